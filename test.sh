@@ -10,7 +10,7 @@ fi
 dotnet build RelevanceFeedback.slnx || exit 1
 nuget=$(dotnet nuget locals global-packages --list | sed 's/^[^:]*: *//')
 log=$(mktemp)
-MONO_IOMAP=all xvfb-run -a -s "-screen 0 1280x1024x24" \
+MONO_IOMAP=all timeout 1800 xvfb-run -a -s "-screen 0 1280x1024x24" \
   mono "$nuget/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/tests/Tests.dll -noshadow | tee "$log"
 rc=${PIPESTATUS[0]}
 awk '/Total: /{gsub(",","");for(i=1;i<=NF;i++){if($i=="Total:")t+=$(i+1);if($i=="Failed:"||$i=="Errors:")f+=$(i+1)}}

@@ -392,9 +392,9 @@ namespace TaldeRo.RelevanceFeedback
         return;
       }
       if (imageFormatRGB.Checked)
-        m_pixelFormat = new PixelType(PixelType.ColorSpace.CS_RGB);
+        m_pixelFormat = new PixelType(PixelType.ColorSpace.RGB);
       else
-        m_pixelFormat = new PixelType(PixelType.ColorSpace.CS_GRAY8);
+        m_pixelFormat = new PixelType(PixelType.ColorSpace.GRAYSCALE);
       // The combo indexes map one-to-one onto the size arrays because the items were added in
       // array order.
       m_imageSize = m_imageSizes[imageSizeBox.SelectedIndex];

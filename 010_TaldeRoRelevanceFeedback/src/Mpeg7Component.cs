@@ -7,7 +7,7 @@ using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;
 
-using Profile;
+using static TaldeRo.RelevanceFeedback.Profile;
 
 namespace TaldeRo.RelevanceFeedback {
     /// <summary>
@@ -76,7 +76,7 @@ namespace TaldeRo.RelevanceFeedback {
             if (m_initialized) {
                 return new MError(3601);
             }
-            m_pixelFormat = new PixelType(PixelType.ColorSpace.Color);
+            m_pixelFormat = new PixelType(PixelType.ColorSpace.RGB);
             m_imageSize = 0;
             m_syntheticCount = 0;
             m_thumbnailSize = 0;
@@ -129,7 +129,7 @@ namespace TaldeRo.RelevanceFeedback {
                 while (true) {
                     // Sampled blocks are counted by probing thumbnail files 0_t.jpg, 1_t.jpg and
                     // so on until the first missing number, so the numbering must have no gaps.
-                    m_storageComponent.ExistsFile("images", m_imageCount + "_t.jpg", ref exists);
+                    m_storageComponent.ExistsFile("images", m_imageCount + "_t.jpg", out exists);
                     if (exists == false) {
                         break;
                     }
@@ -139,7 +139,7 @@ namespace TaldeRo.RelevanceFeedback {
                 // Synthetic entries from an earlier session are deleted on startup, so synthetic
                 // identifiers are only meaningful within one run.
                 for (int i = 0; ; i++) {
-                    error = m_storageComponent.ExistsFile("synthetic", i + "_s.jpg", ref exists);
+                    error = m_storageComponent.ExistsFile("synthetic", i + "_s.jpg", out exists);
                     if (error.Code != 0) {
                         return new MError(3605);
                     }
@@ -168,7 +168,7 @@ namespace TaldeRo.RelevanceFeedback {
                 return m_success;
             }
             catch (Exception) {
-                m_pixelFormat = new PixelType(PixelType.ColorSpace.Color);
+                m_pixelFormat = new PixelType(PixelType.ColorSpace.RGB);
                 m_imageCount = 0;
                 m_syntheticCount = 0;
                 m_imageSize = 0;
@@ -589,7 +589,7 @@ namespace TaldeRo.RelevanceFeedback {
             Bitmap image = new Bitmap(imageSize, imageSize);
             BitmapData data = image.LockBits(new Rectangle(0, 0, imageSize, imageSize), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
             switch (m_pixelFormat.Color) {
-                case PixelType.ColorSpace.Color:
+                case PixelType.ColorSpace.RGB:
                     for (int i = 0; i < imageSize; i++) {
                         unsafe {
                             byte* pixel = (byte*)data.Scan0 + (i * data.Stride);
@@ -602,7 +602,7 @@ namespace TaldeRo.RelevanceFeedback {
                         }
                     }
                     break;
-                case PixelType.ColorSpace.Grayscale:
+                case PixelType.ColorSpace.GRAYSCALE:
                     for (int i = 0; i < imageSize; i++) {
                         unsafe {
                             byte* pixel = (byte*)data.Scan0 + (i * data.Stride);
@@ -629,33 +629,31 @@ namespace TaldeRo.RelevanceFeedback {
         private void Calculate(ProgressForm form, ManualResetEvent stopEvent) {
             IError error;
 
-            form.SetText(ProgressForm.ProgressBar.First, "processing images...");
-            form.SetMinimum(ProgressForm.ProgressBar.First, 0);
-            form.SetMaximum(ProgressForm.ProgressBar.First, 2);
-            form.SetStep(ProgressForm.ProgressBar.First, 1);
-            form.SetStyle(ProgressForm.ProgressBar.First, ProgressBarStyle.Blocks);
-            form.SetText(ProgressForm.ProgressBar.Second, "");
-            form.SetMinimum(ProgressForm.ProgressBar.Second, 0);
-            form.SetMaximum(ProgressForm.ProgressBar.Second, m_imageList.Count);
-            form.SetStep(ProgressForm.ProgressBar.Second, 1);
-            form.SetStyle(ProgressForm.ProgressBar.Second, ProgressBarStyle.Blocks);
+            form.SetText(ProgressForm.ProgressBar.FIRST, "processing images...");
+            form.SetMinimum(ProgressForm.ProgressBar.FIRST, 0);
+            form.SetMaximum(ProgressForm.ProgressBar.FIRST, 2);
+            form.SetStep(ProgressForm.ProgressBar.FIRST, 1);
+            form.SetStyle(ProgressForm.ProgressBar.FIRST, ProgressBarStyle.Blocks);
+            form.SetText(ProgressForm.ProgressBar.LAST, "");
+            form.SetMinimum(ProgressForm.ProgressBar.LAST, 0);
+            form.SetMaximum(ProgressForm.ProgressBar.LAST, m_imageList.Count);
+            form.SetStep(ProgressForm.ProgressBar.LAST, 1);
+            form.SetStyle(ProgressForm.ProgressBar.LAST, ProgressBarStyle.Blocks);
 
             // Every block gets the next number in this list, so block file names, category
             // identifiers and feature rows all share one index.
             List<MatrixF> samplificationList = new List<MatrixF>(m_imageList.Count * m_blockCount);
             for (int i = 0; i < m_imageList.Count; i++) {
-                form.SetText(ProgressForm.ProgressBar.Second, "image " + (i + 1) + " of " + m_imageList.Count);
+                form.SetText(ProgressForm.ProgressBar.LAST, "image " + (i + 1) + " of " + m_imageList.Count);
 
                 try {
                     string file = m_imageList[i];
-                    int id = file.LastIndexOf('\\');
-                    int dotPosition = file.LastIndexOf('.');
-                    // A path without a folder separator or extension, or with an empty name, ends
-                    // sampling entirely, not just this image.
-                    if (id == -1 || dotPosition == -1 || dotPosition <= id + 1) {
+                    string filename = Path.GetFileNameWithoutExtension(file);
+                    // A path without an extension, or with an empty name, ends sampling entirely,
+                    // not just this image.
+                    if (!Path.HasExtension(file) || filename.Length == 0) {
                         return;
                     }
-                    string filename = file.Substring(id + 1, dotPosition - (id + 1));
                     using (FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read)) {
                         using (Bitmap originalImage = (Bitmap)Image.FromStream(fileStream, true, false)) {
                             using (Bitmap bitmap = new Bitmap(m_imageSize, m_imageSize)) {
@@ -672,11 +670,11 @@ namespace TaldeRo.RelevanceFeedback {
                                 {
                                     Point position = new Point();
                                     do {
-                                        // Positions range from 0 to m_imageSize - m_blockSize - 1,
+                                        // Positions range from 0 to m_imageSize - m_blockSize,
                                         // keeping each block inside the image; with 256 and 64 the
-                                        // corner ranges up to 191.
-                                        position.X = StaticRandom.Next(m_imageSize - m_blockSize);
-                                        position.Y = StaticRandom.Next(m_imageSize - m_blockSize);
+                                        // corner ranges up to 192.
+                                        position.X = StaticRandom.Next(m_imageSize - m_blockSize + 1);
+                                        position.Y = StaticRandom.Next(m_imageSize - m_blockSize + 1);
                                     }
                                     while (positionList.Contains(position));
                                     positionList.Add(position);
@@ -684,7 +682,7 @@ namespace TaldeRo.RelevanceFeedback {
                                     MatrixF matrix = null;
 
                                     unsafe {
-                                        if (m_pixelFormat.Color == PixelType.ColorSpace.Grayscale) {
+                                        if (m_pixelFormat.Color == PixelType.ColorSpace.GRAYSCALE) {
                                             matrix = new MatrixF(1, m_blockSize * m_blockSize);
                                             int index = 0;
                                             for (int y = 0; y < m_blockSize; y++) {
@@ -699,7 +697,7 @@ namespace TaldeRo.RelevanceFeedback {
                                                 }
                                             }
                                         }
-                                        else if (m_pixelFormat.Color == PixelType.ColorSpace.Color) {
+                                        else if (m_pixelFormat.Color == PixelType.ColorSpace.RGB) {
                                             matrix = new MatrixF(3, m_blockSize * m_blockSize);
                                             int index = 0;
                                             for (int y = 0; y < m_blockSize; y++) {
@@ -760,7 +758,7 @@ namespace TaldeRo.RelevanceFeedback {
                 }
                 // The loop stops only when the progress step reports failure and the stop event
                 // has been raised.
-                if (!form.PerformStep(ProgressForm.ProgressBar.Second) && stopEvent.WaitOne(0, false)) {
+                if (!form.PerformStep(ProgressForm.ProgressBar.LAST) && stopEvent.WaitOne(0, false)) {
                     return;
                 }
             }
@@ -772,11 +770,11 @@ namespace TaldeRo.RelevanceFeedback {
             // From here on, m_imageSize is the block size, because stored entries are blocks and
             // the header saves this value as the image size.
             m_imageSize = m_blockSize;
-            form.SetText(ProgressForm.ProgressBar.First, "determining MPEG-7 features...");
-            form.PerformStep(ProgressForm.ProgressBar.First);
-            form.Reset(ProgressForm.ProgressBar.Second);
-            form.SetMaximum(ProgressForm.ProgressBar.Second, samplificationList.Count);
-            form.SetText(ProgressForm.ProgressBar.Second, "");
+            form.SetText(ProgressForm.ProgressBar.FIRST, "determining MPEG-7 features...");
+            form.PerformStep(ProgressForm.ProgressBar.FIRST);
+            form.Reset(ProgressForm.ProgressBar.LAST);
+            form.SetMaximum(ProgressForm.ProgressBar.LAST, samplificationList.Count);
+            form.SetText(ProgressForm.ProgressBar.LAST, "");
             m_mpeg7Matrix = new MatrixF(samplificationList.Count, m_mpeg7Features);
 
             Thread[] threads = new Thread[Environment.ProcessorCount];
@@ -797,17 +795,17 @@ namespace TaldeRo.RelevanceFeedback {
                     // the shared feature matrix, so no locking is needed for the results.
                     float[] features = new float[m_mpeg7Features];
                     for (int j = start; j <= end; j++) {
-                        int index = form.GetValue(ProgressForm.ProgressBar.Second);
+                        int index = form.GetValue(ProgressForm.ProgressBar.LAST);
                         if (m_blockCount == 1) {
-                            form.SetText(ProgressForm.ProgressBar.Second, "processing image " + (index + 1) + " of " + samplificationList.Count);
+                            form.SetText(ProgressForm.ProgressBar.LAST, "processing image " + (index + 1) + " of " + samplificationList.Count);
                         }
                         else {
-                            form.SetText(ProgressForm.ProgressBar.Second, "processing block " + (index + 1) + " of " + samplificationList.Count);
+                            form.SetText(ProgressForm.ProgressBar.LAST, "processing block " + (index + 1) + " of " + samplificationList.Count);
                         }
 
                         byte[] imageFeatureData = new byte[m_imageSize * m_imageSize * 3];
                         byte[] intensityFeatureData = new byte[m_imageSize * m_imageSize];
-                        if (m_pixelFormat.Color == PixelType.ColorSpace.Grayscale) {
+                        if (m_pixelFormat.Color == PixelType.ColorSpace.GRAYSCALE) {
                             for (int k = 0; k < m_imageSize * m_imageSize; k++) {
                                 // Feature input is interleaved red, green, blue bytes; a grayscale
                                 // block repeats its single value in all three.
@@ -817,7 +815,7 @@ namespace TaldeRo.RelevanceFeedback {
                                 intensityFeatureData[k] = (byte)samplificationList[j].Data[0, k];
                             }
                         }
-                        else if (m_pixelFormat.Color == PixelType.ColorSpace.Color) {
+                        else if (m_pixelFormat.Color == PixelType.ColorSpace.RGB) {
                             for (int k = 0; k < m_imageSize * m_imageSize; k++) {
                                 imageFeatureData[k * 3] = (byte)samplificationList[j].Data[0, k];
                                 imageFeatureData[k * 3 + 1] = (byte)samplificationList[j].Data[1, k];
@@ -829,7 +827,7 @@ namespace TaldeRo.RelevanceFeedback {
                         // The byte offset of row j is j * features * 4; with 40 features row 5
                         // starts at byte 800.
                         Buffer.BlockCopy(features, 0, m_mpeg7Matrix.Data, j * m_mpeg7Features * sizeof(float), m_mpeg7Features * sizeof(float));
-                        if (!form.PerformStep(ProgressForm.ProgressBar.Second)) {
+                        if (!form.PerformStep(ProgressForm.ProgressBar.LAST)) {
                             break;
                         }
                     }

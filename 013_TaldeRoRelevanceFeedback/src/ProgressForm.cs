@@ -79,6 +79,10 @@ namespace TaldeRo.RelevanceFeedback
 
             // Every guard below depends on DialogResult starting as None.
             DialogResult = DialogResult.None;
+
+            // The handle exists from here on, so calls from a worker started before ShowDialog
+            // are marshalled to this thread instead of touching the controls from the worker.
+            CreateHandle();
         }
 
         #endregion
