@@ -10,16 +10,23 @@ namespace TaldeRo.RelevanceFeedback.Tests
 {
     public class CoreTests
     {
+        private static object[] Listed(ProfileForm form, string list)
+        {
+            return ((ListBox)typeof(ProfileForm).GetField(list, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Items.Cast<object>().ToArray();
+        }
+
         [Fact]
-        public void ProfileFormLoadsFileSystemFromStorageFolder()
+        public void ProfileFormListsTheComponentsOfEachFolder()
         {
             Layout.EnterBin();
             using (var form = new ProfileForm())
             {
-                var list = (ListBox)typeof(ProfileForm).GetField("storageList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-                var storage = list.Items.OfType<IStorageComponent>().Single(c => c.ToString() == "Default File System");
                 Assert.NotNull(form.Icon);
+                var storage = Listed(form, "storageList").OfType<IStorageComponent>().Single(c => c.ToString() == "Default File System");
                 Assert.Equal(Path.Combine(Layout.Bin, "storage", "FileSystem.dll"), storage.Assembly.Location);
+                Assert.Contains("MPEG-7", Listed(form, "offlineList").Select(c => c.ToString()));
+                Assert.Equal(new[] { Online.Rocchio001, Online.Rocchio014 }.OrderBy(g => g),
+                    Listed(form, "onlineList").OfType<IOnlineComponent>().Where(c => c.ToString() == "Rocchio").Select(c => c.Guid).OrderBy(g => g));
             }
         }
 

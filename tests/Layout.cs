@@ -22,6 +22,11 @@ namespace TaldeRo.RelevanceFeedback.Tests
             return LoadComponents<T>(Path.Combine(Bin, folder)).Single(c => c.ToString() == name);
         }
 
+        public static T Component<T>(string folder, Guid guid) where T : IGenericComponent
+        {
+            return LoadComponents<T>(Path.Combine(Bin, folder)).Single(c => c.Guid == guid);
+        }
+
         public static string TempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "rf-tests", Guid.NewGuid().ToString("N"));

@@ -203,11 +203,11 @@ namespace TaldeRo.RelevanceFeedback
 				}
 				session.m_randomIdentifiers.Add(identifier);
 
-				Representation representation = new Representation();
+				Representation representation;
 				IError error = m_offlineComponent.GetImageRepresentation(identifier, out representation);
 				// Stops at the first failure; images already appended stay in resultList and their
 				// identifiers stay in the session history.
-				if (error.Code != Success.Code)
+				if (error.Code != m_success.Code)
 					return error;
 				resultList.Add(representation);
 			}
@@ -289,7 +289,7 @@ namespace TaldeRo.RelevanceFeedback
 			// find closest image iteratively
 			List<ImageDistance> distanceList = new List<ImageDistance>(resultLists[0].Capacity);
 			IError error = m_offlineComponent.GetNearestImages(session.m_queryPoint, distanceList);
-			if (error.Code != Success.Code)
+			if (error.Code != m_success.Code)
 				return error;
 
 			// add representation to result list
@@ -305,7 +305,7 @@ namespace TaldeRo.RelevanceFeedback
 					{
 						// not in history, so we need to read the configuration file to get the features
 						error = m_offlineComponent.GetImageRepresentation(imageDistance.Identifier, out representation);
-						if (error.Code != Success.Code)
+						if (error.Code != m_success.Code)
 							return error;
 					}
 				}

@@ -301,7 +301,7 @@ namespace TaldeRo
                     currentSession.m_randomIdentifiers.Add(identifier);
 
                     // add representation
-                    result = m_offlineComponent.GetImageRepresentation(identifier, ref representation);
+                    result = m_offlineComponent.GetImageRepresentation(identifier, out representation);
                     // On failure, the images already added stay in resultList and their
                     // identifiers stay recorded as shown.
                     if (result.Code != 0)
@@ -452,7 +452,7 @@ namespace TaldeRo
                         rep = currentSession.m_irrelevantHistory.Find(Representation.EqualsID(id.Identifier));
                         if (null == rep)
                         {
-                            result = m_offlineComponent.GetImageRepresentation(id.Identifier, ref rep);
+                            result = m_offlineComponent.GetImageRepresentation(id.Identifier, out rep);
                             if (result.Code != 0)
                             {
                                 return result;
