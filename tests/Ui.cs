@@ -8,7 +8,12 @@ namespace TaldeRo.RelevanceFeedback.Tests
     /// <summary>Answers the modal dialogs that a call opens, the way a person would.</summary>
     static class Ui
     {
-        /// <summary>Once a visible form of the given class opens on this thread, answer gets it.</summary>
+        private static Exception failure;
+
+        /// <summary>
+        /// Once a visible form of the given class opens on this thread, answer gets it. What the
+        /// answer throws closes the form and is thrown again by Check.
+        /// </summary>
         public static Timer When(string formClass, Action<Form> answer)
         {
             var timer = new Timer { Interval = 50 };
@@ -18,15 +23,36 @@ namespace TaldeRo.RelevanceFeedback.Tests
                 if (form == null) return;
                 timer.Stop();
                 timer.Dispose();
-                answer(form);
+                form.BeginInvoke((Action)(() =>
+                {
+                    try { answer(form); }
+                    catch (Exception ex) { failure = failure ?? ex; form.Close(); }
+                }));
             };
             timer.Start();
             return timer;
         }
 
+        public static void Check()
+        {
+            var thrown = failure;
+            failure = null;
+            if (thrown != null) throw new Exception("failed in a dialog", thrown);
+        }
+
         public static T Field<T>(object owner, string name)
         {
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        public static void Call(object owner, string method, params object[] arguments)
+        {
+            owner.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, arguments);
+        }
+
+        public static void Press(Form form, string text)
+        {
+            form.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == text).PerformClick();
         }
 
         /// <summary>In a settings dialog (MForm, ...): picks the folder as Browse would, then OK.</summary>
@@ -37,6 +63,24 @@ namespace TaldeRo.RelevanceFeedback.Tests
             var ok = Field<Button>(settings, "okButton");
             ok.Enabled = true;
             ok.PerformClick();
+        }
+
+        /// <summary>A click on the "-" or "+" under a thumbnail of a ThumbnailListView.</summary>
+        public static void Mark(ListView view, int index, bool relevant)
+        {
+            var position = view.Items[index].Position;
+            Call(view, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, position.X + (relevant ? 86 : 10), position.Y + 106, 0));
+        }
+
+        public static void DoubleClick(ListView view, int index)
+        {
+            var position = view.Items[index].Position;
+            Call(view, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, position.X + 40, position.Y + 40, 0));
+        }
+
+        public static Representation Shown(ListView view, int index)
+        {
+            return (Representation)view.Items[index].Tag;
         }
     }
 }

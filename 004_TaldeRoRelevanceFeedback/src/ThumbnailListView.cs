@@ -86,6 +86,14 @@ namespace TaldeRo.RelevanceFeedback
             m_thumbnailList.ImageSize = new System.Drawing.Size(m_thumbnailSize, m_thumbnailSize + 20);
             this.LargeImageList = m_thumbnailList;
             this.DoubleBuffered = true;
+            // Mono's ListView sends no custom draw notifications, so items are drawn through
+            // OnDrawItem instead.
+            this.OwnerDraw = true;
+        }
+
+        protected override void OnDrawItem(DrawListViewItemEventArgs e)
+        {
+            DrawItem(e.Graphics, e.ItemIndex);
         }
 
         System.Drawing.Pen m_penNeutral = new System.Drawing.Pen(System.Drawing.Color.White, m_borderNeutral);
@@ -132,7 +140,8 @@ namespace TaldeRo.RelevanceFeedback
             this.BeginUpdate();
             foreach (Representation r in thumbnailList)
             {
-                ListViewItem item = this.Items.Add("");
+                // A blank text, not an empty one, for Mono lays out items without text one to a row.
+                ListViewItem item = this.Items.Add(" ");
                 // Each item's Tag must hold a Representation, because drawing and mouse handling
                 // cast it back without checks.
                 item.Tag = r;
@@ -383,12 +392,12 @@ namespace TaldeRo.RelevanceFeedback
                         // at all when the item is off screen.
                         m.Result = new IntPtr(CDRF_SKIPDEFAULT);
 
-                        if (IsItemVisible(nmcustomdraw.dwItemSpec))
+                        if (IsItemVisible((int)nmcustomdraw.dwItemSpec))
                         {
                             Graphics g = Graphics.FromHdc(nmcustomdraw.hdc);
                             try
                             {
-                                this.DrawItem(g, nmcustomdraw.dwItemSpec);
+                                this.DrawItem(g, (int)nmcustomdraw.dwItemSpec);
                                 consumed = true;
                             }
                             finally

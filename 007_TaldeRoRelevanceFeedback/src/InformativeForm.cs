@@ -188,7 +188,8 @@ namespace TaldeRo.RelevanceFeedback
             // informative thumbnails
             informativeListView.Size = new System.Drawing.Size(554, 124);
             informativeListView.Location = new System.Drawing.Point(6, 664);
-            informativeListView.Visible = false;
+            // The strip is not hidden here, since it lies below the client area anyway: Mono
+            // never shows a control that was hidden before the form was first shown.
             // The window height ends at the top of the hidden informative strip (y 664).
             // searchButton_Click enlarges it when the strip is shown.
             this.ClientSize = new System.Drawing.Size(566, 664);
@@ -335,7 +336,7 @@ namespace TaldeRo.RelevanceFeedback
             {
                 m_interfaceComponent.OnlineComponent.CloseSession(m_sessionId);
             }
-            m_interfaceComponent.OnlineComponent.NewSession(ref m_sessionId);
+            m_interfaceComponent.OnlineComponent.NewSession(out m_sessionId);
 
             // The result is returned, but both callers ignore it, so a failed fetch just leaves
             // the list short or empty.

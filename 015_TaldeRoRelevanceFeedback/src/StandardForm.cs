@@ -233,7 +233,7 @@ namespace TaldeRo.RelevanceFeedback
 			}
 
 			// create a new session
-			m_interfaceComponent.OnlineComponent.NewSession(ref m_sessionId);
+			m_interfaceComponent.OnlineComponent.NewSession(out m_sessionId);
 		
 			// open a session 
 			IError error = m_interfaceComponent.OnlineComponent.GetRandomImages(m_sessionId, list);
@@ -306,7 +306,7 @@ namespace TaldeRo.RelevanceFeedback
 		{
 			Bitmap bitmapOriginal = null;
 
-			m_interfaceComponent.OfflineComponent.GetImageOriginal(r.Identifier, ref bitmapOriginal);
+			m_interfaceComponent.OfflineComponent.GetImageOriginal(r.Identifier, out bitmapOriginal);
 
 			using(ImageForm imageForm = new ImageForm(bitmapOriginal))
 			{
