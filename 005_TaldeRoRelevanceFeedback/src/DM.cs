@@ -8,7 +8,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
-using Profile;
+using static TaldeRo.RelevanceFeedback.Profile;
 
 namespace TaldeRo.RelevanceFeedback
 {
@@ -103,7 +103,7 @@ namespace TaldeRo.RelevanceFeedback
                 return new DMError(3201u);
 
             // initialize member variables
-            m_pixelFormat = new PixelType(PixelType.ColorSpace.Monochrome);
+            m_pixelFormat = new PixelType(PixelType.ColorSpace.GRAYSCALE);
             m_imageSize = 0;
             m_syntheticCount = 0;
             m_thumbnailSize = 0;
@@ -186,7 +186,7 @@ namespace TaldeRo.RelevanceFeedback
                 bool exists = false;
                 while(true)
                 {
-                    m_storageComponent.ExistsFile("images", m_imageCount + "_t.jpg", ref exists);
+                    m_storageComponent.ExistsFile("images", m_imageCount + "_t.jpg", out exists);
                     if(exists == false)
                         break;
                     ++m_imageCount;
@@ -197,7 +197,7 @@ namespace TaldeRo.RelevanceFeedback
                 int syntheticCount = 0;
                 while(true)
                 {
-                    error = m_storageComponent.ExistsFile("synthetic", syntheticCount + "_s.jpg", ref exists);
+                    error = m_storageComponent.ExistsFile("synthetic", syntheticCount + "_s.jpg", out exists);
                     if(error.Code != 0u)
                         return new DMError(3205u);
                     if(exists == false)
@@ -227,7 +227,7 @@ namespace TaldeRo.RelevanceFeedback
             {
                 // Any load failure resets the state and falls through to recompute everything from
                 // a user-chosen image collection.
-                m_pixelFormat = new PixelType(PixelType.ColorSpace.Monochrome);
+                m_pixelFormat = new PixelType(PixelType.ColorSpace.GRAYSCALE);
                 m_imageCount = 0;
                 m_syntheticCount = 0;
                 m_imageSize = 0;
@@ -756,7 +756,7 @@ namespace TaldeRo.RelevanceFeedback
             // all three. Any other color space leaves the bitmap unwritten.
             switch(m_pixelFormat.Color)
             {
-                case PixelType.ColorSpace.Rgb:
+                case PixelType.ColorSpace.RGB:
                     for(int row = 0; row < imageSize; ++row)
                     {
                         byte* ptr = (byte*)bitmapData.Scan0 + row * bitmapData.Stride;
@@ -771,7 +771,7 @@ namespace TaldeRo.RelevanceFeedback
                         }
                     }
                     break;
-                case PixelType.ColorSpace.Monochrome:
+                case PixelType.ColorSpace.GRAYSCALE:
                     for(int row = 0; row < imageSize; ++row)
                     {
                         byte* ptr = (byte*)bitmapData.Scan0 + row * bitmapData.Stride;
@@ -808,18 +808,18 @@ namespace TaldeRo.RelevanceFeedback
         private unsafe void Calculate(ProgressForm form, ManualResetEvent stopEvent)
         {
             // set progress bar 1
-            form.SetText(ProgressForm.ProgressBar.Progress1, "processing images...");
-            form.SetMinimum(ProgressForm.ProgressBar.Progress1, 0);
-            form.SetMaximum(ProgressForm.ProgressBar.Progress1, 3);
-            form.SetStep(ProgressForm.ProgressBar.Progress1, 1);
-            form.SetStyle(ProgressForm.ProgressBar.Progress1, ProgressBarStyle.Blocks);
+            form.SetText(ProgressForm.ProgressBar.FIRST, "processing images...");
+            form.SetMinimum(ProgressForm.ProgressBar.FIRST, 0);
+            form.SetMaximum(ProgressForm.ProgressBar.FIRST, 3);
+            form.SetStep(ProgressForm.ProgressBar.FIRST, 1);
+            form.SetStyle(ProgressForm.ProgressBar.FIRST, ProgressBarStyle.Blocks);
 
             // set progress bar 2
-            form.SetText(ProgressForm.ProgressBar.Progress2, "");
-            form.SetMinimum(ProgressForm.ProgressBar.Progress2, 0);
-            form.SetMaximum(ProgressForm.ProgressBar.Progress2, m_imageList.Count);
-            form.SetStep(ProgressForm.ProgressBar.Progress2, 1);
-            form.SetStyle(ProgressForm.ProgressBar.Progress2, ProgressBarStyle.Blocks);
+            form.SetText(ProgressForm.ProgressBar.LAST, "");
+            form.SetMinimum(ProgressForm.ProgressBar.LAST, 0);
+            form.SetMaximum(ProgressForm.ProgressBar.LAST, m_imageList.Count);
+            form.SetStep(ProgressForm.ProgressBar.LAST, 1);
+            form.SetStyle(ProgressForm.ProgressBar.LAST, ProgressBarStyle.Blocks);
 
             // create samplification list
             List<MatrixF> samplificationList = new List<MatrixF>(m_imageList.Count * m_blockCount);
@@ -829,21 +829,18 @@ namespace TaldeRo.RelevanceFeedback
             for(int imageIndex = 0; imageIndex < m_imageList.Count; ++imageIndex)
             {
                 // set progress bar text
-                form.SetText(ProgressForm.ProgressBar.Progress2, "image " + (imageIndex + 1) + " of " + m_imageList.Count);
+                form.SetText(ProgressForm.ProgressBar.LAST, "image " + (imageIndex + 1) + " of " + m_imageList.Count);
 
                 try
                 {
                     // load image
                     string filename = m_imageList[imageIndex];
-                    int separatorIndex = filename.LastIndexOf('\\');
-                    int pointIndex = filename.LastIndexOf('.');
-                    if(separatorIndex == -1 || pointIndex == -1 || pointIndex <= separatorIndex + 1)
-                        return;
-
                     // The source file name without its folder and extension is compared with
                     // ImageNumber.Name to attach categories. For example, "C:\\a\\beach.jpg" gives
                     // "beach".
-                    string categoryDirectory = filename.Substring(separatorIndex + 1, pointIndex - (separatorIndex + 1));
+                    string categoryDirectory = Path.GetFileNameWithoutExtension(filename);
+                    if(!Path.HasExtension(filename) || categoryDirectory.Length == 0)
+                        return;
 
                     using(FileStream fileStream = new FileStream(m_imageList[imageIndex], FileMode.Open, FileAccess.Read))
 
@@ -867,12 +864,12 @@ namespace TaldeRo.RelevanceFeedback
                             Point blockLocation = new Point();
                             do
                             {
-                                // Next(imageSize - blockSize) keeps X and Y in 0..imageSize -
-                                // blockSize - 1, so the whole block lies inside the resized image.
-                                // The retry loop only ends if blockCount does not exceed
-                                // (imageSize - blockSize)^2 distinct positions.
-                                blockLocation.X = StaticRandom.Next(m_imageSize - m_blockSize);
-                                blockLocation.Y = StaticRandom.Next(m_imageSize - m_blockSize);
+                                // Next(imageSize - blockSize + 1) keeps X and Y in 0..imageSize -
+                                // blockSize, so the whole block lies inside the resized image.
+                                // The retry loop ends because blockCount does not exceed the
+                                // (imageSize - blockSize + 1)^2 distinct positions.
+                                blockLocation.X = StaticRandom.Next(m_imageSize - m_blockSize + 1);
+                                blockLocation.Y = StaticRandom.Next(m_imageSize - m_blockSize + 1);
                             }
                             while(blockLocationList.Contains(blockLocation));
                             blockLocationList.Add(blockLocation);
@@ -882,7 +879,7 @@ namespace TaldeRo.RelevanceFeedback
 
                             // load samplification part of the image into a matrix
                             MatrixF samplification = null;
-                            if(m_pixelFormat.Color == PixelType.ColorSpace.Monochrome)
+                            if(m_pixelFormat.Color == PixelType.ColorSpace.GRAYSCALE)
                             {
                                 int pos = 0;
                                 samplification = new MatrixF(1, m_blockSize * m_blockSize);
@@ -898,7 +895,7 @@ namespace TaldeRo.RelevanceFeedback
                                     }
                                 }
                             }
-                            else if(m_pixelFormat.Color == PixelType.ColorSpace.Rgb)
+                            else if(m_pixelFormat.Color == PixelType.ColorSpace.RGB)
                             {
                                 int pos = 0;
                                 samplification = new MatrixF(3, m_blockSize * m_blockSize);
@@ -973,7 +970,7 @@ namespace TaldeRo.RelevanceFeedback
 
                 // Stops only when the progress step reports failure and the cancel event is set,
                 // so a full progress bar alone does not stop the loop.
-                if(form.PerformStep(ProgressForm.ProgressBar.Progress2) == false && stopEvent.WaitOne(0, false) == true)
+                if(form.PerformStep(ProgressForm.ProgressBar.LAST) == false && stopEvent.WaitOne(0, false) == true)
                     return;
             }
 
@@ -989,18 +986,18 @@ namespace TaldeRo.RelevanceFeedback
             m_imageSize = m_blockSize;
 
             // fill quantization table
-            form.SetText(ProgressForm.ProgressBar.Progress1, "filling quantization table...");
-            form.PerformStep(ProgressForm.ProgressBar.Progress1);
+            form.SetText(ProgressForm.ProgressBar.FIRST, "filling quantization table...");
+            form.PerformStep(ProgressForm.ProgressBar.FIRST);
             int col = 0;
             int tableRow = 0;
             bool dir = false;
-            form.Reset(ProgressForm.ProgressBar.Progress2);
-            form.SetMaximum(ProgressForm.ProgressBar.Progress2, m_coefficientsPerChannel);
-            form.SetText(ProgressForm.ProgressBar.Progress2, "");
+            form.Reset(ProgressForm.ProgressBar.LAST);
+            form.SetMaximum(ProgressForm.ProgressBar.LAST, m_coefficientsPerChannel);
+            form.SetText(ProgressForm.ProgressBar.LAST, "");
             m_quantizationTable = new MatrixI(1, m_coefficientsPerChannel);
             for(int coefficientIndex = 0; coefficientIndex < m_coefficientsPerChannel; ++coefficientIndex)
             {
-                form.SetText(ProgressForm.ProgressBar.Progress2, "calculating element " + (coefficientIndex + 1) + " of " + m_coefficientsPerChannel);
+                form.SetText(ProgressForm.ProgressBar.LAST, "calculating element " + (coefficientIndex + 1) + " of " + m_coefficientsPerChannel);
                 // Builds a zigzag scan order over the imageSize x imageSize coefficient grid,
                 // stored as flat indices row * imageSize + col. For imageSize 8 the first entries
                 // are 0, 1, 8, 16, 9, 2, 3, so low frequencies come first and the first
@@ -1047,16 +1044,16 @@ namespace TaldeRo.RelevanceFeedback
                     }
                 }
 
-                if(form.PerformStep(ProgressForm.ProgressBar.Progress2) == false && stopEvent.WaitOne(0, false) == true)
+                if(form.PerformStep(ProgressForm.ProgressBar.LAST) == false && stopEvent.WaitOne(0, false) == true)
                     return;
             }
 
             // start multiple threads that transform grayscale and color images
-            form.SetText(ProgressForm.ProgressBar.Progress1, "determining coefficients...");
-            form.PerformStep(ProgressForm.ProgressBar.Progress1);
-            form.Reset(ProgressForm.ProgressBar.Progress2);
-            form.SetMaximum(ProgressForm.ProgressBar.Progress2, samplificationList.Count);
-            form.SetText(ProgressForm.ProgressBar.Progress2, "");
+            form.SetText(ProgressForm.ProgressBar.FIRST, "determining coefficients...");
+            form.PerformStep(ProgressForm.ProgressBar.FIRST);
+            form.Reset(ProgressForm.ProgressBar.LAST);
+            form.SetMaximum(ProgressForm.ProgressBar.LAST, samplificationList.Count);
+            form.SetText(ProgressForm.ProgressBar.LAST, "");
             m_transformationMatrix = new MatrixF(samplificationList.Count, m_coefficientsPerChannel * m_pixelFormat.Channels);
 
             // create samplification part
@@ -1091,11 +1088,11 @@ namespace TaldeRo.RelevanceFeedback
 
 
             // determine MPEG-7 features
-            form.SetText(ProgressForm.ProgressBar.Progress1, "determining MPEG-7 features...");
-            form.PerformStep(ProgressForm.ProgressBar.Progress1);
-            form.Reset(ProgressForm.ProgressBar.Progress2);
-            form.SetMaximum(ProgressForm.ProgressBar.Progress2, samplificationList.Count);
-            form.SetText(ProgressForm.ProgressBar.Progress2, "");
+            form.SetText(ProgressForm.ProgressBar.FIRST, "determining MPEG-7 features...");
+            form.PerformStep(ProgressForm.ProgressBar.FIRST);
+            form.Reset(ProgressForm.ProgressBar.LAST);
+            form.SetMaximum(ProgressForm.ProgressBar.LAST, samplificationList.Count);
+            form.SetText(ProgressForm.ProgressBar.LAST, "");
             m_mpeg7Matrix = new MatrixF(samplificationList.Count, m_mpeg7Features);
 
             // create threads
@@ -1116,15 +1113,15 @@ namespace TaldeRo.RelevanceFeedback
                                                   float[] features = new float[m_mpeg7Features];
                                                   for(int index = start; index <= end; ++index)
                                                   {
-                                                      int progress = form.GetValue(ProgressForm.ProgressBar.Progress2);
+                                                      int progress = form.GetValue(ProgressForm.ProgressBar.LAST);
                                                       if (m_blockCount == 1)
-                                                          form.SetText(ProgressForm.ProgressBar.Progress2, "processing image " + (progress + 1) + " of " + samplificationList.Count);
+                                                          form.SetText(ProgressForm.ProgressBar.LAST, "processing image " + (progress + 1) + " of " + samplificationList.Count);
                                                       else
-                                                          form.SetText(ProgressForm.ProgressBar.Progress2, "processing block " + (progress + 1) + " of " + samplificationList.Count);
+                                                          form.SetText(ProgressForm.ProgressBar.LAST, "processing block " + (progress + 1) + " of " + samplificationList.Count);
 
                                                       byte[] imageRgb = new byte[m_imageSize * m_imageSize * 3];
                                                       byte[] imageLum = new byte[m_imageSize * m_imageSize];
-                                                      if(m_pixelFormat.Color == PixelType.ColorSpace.Monochrome)
+                                                      if(m_pixelFormat.Color == PixelType.ColorSpace.GRAYSCALE)
                                                           for(int i2 = 0; i2 < m_imageSize * m_imageSize; ++i2)
                                                           {
                                                               // In monochrome the single channel is replicated
@@ -1135,7 +1132,7 @@ namespace TaldeRo.RelevanceFeedback
                                                               imageRgb[i2 * 3 + 2] = (byte)samplificationList[index].Data[0, i2];
                                                               imageLum[i2] = (byte)samplificationList[index].Data[0, i2];
                                                           }
-                                                      else if(m_pixelFormat.Color == PixelType.ColorSpace.Rgb)
+                                                      else if(m_pixelFormat.Color == PixelType.ColorSpace.RGB)
                                                           for(int i2 = 0; i2 < m_imageSize * m_imageSize; ++i2)
                                                           {
                                                               imageRgb[i2 * 3] = (byte)samplificationList[index].Data[0, i2];
@@ -1155,7 +1152,7 @@ namespace TaldeRo.RelevanceFeedback
                                                       // its own rows.
                                                       Buffer.BlockCopy(features, 0, m_mpeg7Matrix.Data, index * m_mpeg7Features * sizeof(float), m_mpeg7Features * sizeof(float));
 
-                                                      if(form.PerformStep(ProgressForm.ProgressBar.Progress2) == false)
+                                                      if(form.PerformStep(ProgressForm.ProgressBar.LAST) == false)
                                                           return;
                                                   }
                                               };
@@ -1211,20 +1208,23 @@ namespace TaldeRo.RelevanceFeedback
             for(int index = start; index <= end; ++index)
             {
                 // set progress bar text
-                int progress = form.GetValue(ProgressForm.ProgressBar.Progress2);
+                int progress = form.GetValue(ProgressForm.ProgressBar.LAST);
                 // With one block per image, the progress text says image instead of block. The
                 // count is the same either way.
                 if(m_blockCount == 1)
-                    form.SetText(ProgressForm.ProgressBar.Progress2, "processing image " + (progress + 1) + " of " + samplificationList.Count);
+                    form.SetText(ProgressForm.ProgressBar.LAST, "processing image " + (progress + 1) + " of " + samplificationList.Count);
                 else
-                    form.SetText(ProgressForm.ProgressBar.Progress2, "processing block " + (progress + 1) + " of " + samplificationList.Count);
+                    form.SetText(ProgressForm.ProgressBar.LAST, "processing block " + (progress + 1) + " of " + samplificationList.Count);
+
+                // The DCT works on a copy, so the MPEG-7 step still reads the block's pixels.
+                MatrixF block = new MatrixF(samplificationList[index]);
 
                 // for each channel
                 for(int channel = 0; channel < m_pixelFormat.Channels; ++channel)
                 {
                     // center image around zero
                     for(int i = 0; i < m_imageSize * m_imageSize; ++i)
-                        samplificationList[index].Data[channel, i] -= 128;
+                        block.Data[channel, i] -= 128;
 
                     // DCT
                     for(int i = 0; i < m_imageSize; ++i)
@@ -1234,7 +1234,7 @@ namespace TaldeRo.RelevanceFeedback
                             // First pass: 1-D cosine sum along each row, without scaling. Alpha is
                             // applied once at the end for both dimensions.
                             for(int j = 0; j < m_imageSize; ++j)
-                                value += samplificationList[index].Data[channel, i * m_imageSize + j] * Math.Cos(((2 * j + 1) * Math.PI * u) / (2 * m_imageSize));
+                                value += block.Data[channel, i * m_imageSize + j] * Math.Cos(((2 * j + 1) * Math.PI * u) / (2 * m_imageSize));
 
                             result.Data[channel, i * m_imageSize + u] = (float)value;
                         }
@@ -1252,17 +1252,17 @@ namespace TaldeRo.RelevanceFeedback
                             // frequency v and the column index is the horizontal frequency u.
                             // Alpha is applied once here for both directions. The quantization
                             // table indices address this same layout.
-                            samplificationList[index].Data[channel, v * m_imageSize + u] = (float)(Alpha(u, m_imageSize) * Alpha(v, m_imageSize) * value);
+                            block.Data[channel, v * m_imageSize + u] = (float)(Alpha(u, m_imageSize) * Alpha(v, m_imageSize) * value);
                         }
 
-                    // The block is overwritten in place with its coefficients. The kept ones are
+                    // The copy is overwritten in place with its coefficients. The kept ones are
                     // copied out in zigzag order, channel after channel, so row index of
                     // m_transformationMatrix equals the block identifier.
                     for(int i = 0; i < m_coefficientsPerChannel; ++i)
-                        m_transformationMatrix.Data[index, channel * m_coefficientsPerChannel + i] = samplificationList[index].Data[channel, m_quantizationTable.Data[0, i]];
+                        m_transformationMatrix.Data[index, channel * m_coefficientsPerChannel + i] = block.Data[channel, m_quantizationTable.Data[0, i]];
                 }
 
-                if(form.PerformStep(ProgressForm.ProgressBar.Progress2) == false)
+                if(form.PerformStep(ProgressForm.ProgressBar.LAST) == false)
                     return;
             }
         }

@@ -275,7 +275,7 @@ namespace TaldeRo.RelevanceFeedback
 			if (imageFormatRGB.Checked)
 				m_pixelFormat = new PixelType(PixelType.ColorSpace.RGB);
 			else
-				m_pixelFormat = new PixelType(PixelType.ColorSpace.Gray);
+				m_pixelFormat = new PixelType(PixelType.ColorSpace.GRAYSCALE);
 
 			m_imageSize = m_imageSizes[imageSizeBox.SelectedIndex];
 			m_thumbnailSize = m_thumbnailSizes[thumbnailSizeBox.SelectedIndex];

@@ -8,7 +8,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Reflection;
 using System.ComponentModel;
-using TaldeRo.RelevanceFeedback.Profile;
+using static TaldeRo.RelevanceFeedback.Profile;
 
 namespace TaldeRo.RelevanceFeedback
 {
@@ -127,7 +127,7 @@ namespace TaldeRo.RelevanceFeedback
             {
                 MatrixI blockSize = new MatrixI(0, 0);
                 error = m_storageComponent.LoadObject("features", "blocks.dat", blockSize);
-                if (error.Code != IError.NoError)
+                if (error.Code != 0u)
                     throw new Exception(error.ToString());
                 // blocks.dat is one row of five ints: image size, thumbnail size, NLCH count,
                 // MPEG-7 count, category count.
@@ -142,12 +142,12 @@ namespace TaldeRo.RelevanceFeedback
 
                 m_featureMatrix = new MatrixF(0, 0);
                 error = m_storageComponent.LoadObject("features", "features.dat", m_featureMatrix);
-                if (error.Code != IError.NoError)
+                if (error.Code != 0u)
                     throw new Exception(error.ToString());
 
                 m_categoryManager = new CategoryManager();
                 error = m_storageComponent.LoadObject("categories", "categories.dat", m_categoryManager);
-                if (error.Code != IError.NoError)
+                if (error.Code != 0u)
                     throw new Exception(error.ToString());
 
                 // Counts real images as the run of consecutive thumbnails 0_t.jpg, 1_t.jpg, ...;
@@ -156,7 +156,7 @@ namespace TaldeRo.RelevanceFeedback
                 while (true)
                 {
                     bool exists = false;
-                    m_storageComponent.ExistsFile("images", m_imageCount + "_t.jpg", ref exists);
+                    m_storageComponent.ExistsFile("images", m_imageCount + "_t.jpg", out exists);
                     if (!exists)
                         break;
                     m_imageCount++;
@@ -168,13 +168,13 @@ namespace TaldeRo.RelevanceFeedback
                 while (true)
                 {
                     bool exists = false;
-                    error = m_storageComponent.ExistsFile("synthetic", index + "_s.jpg", ref exists);
-                    if (error.Code != IError.NoError)
+                    error = m_storageComponent.ExistsFile("synthetic", index + "_s.jpg", out exists);
+                    if (error.Code != 0u)
                         return new NMError(NMError.CorruptDatabase);
                     if (!exists)
                         break;
                     error = m_storageComponent.DeleteFile("synthetic", index + "_s.jpg");
-                    if (error.Code != IError.NoError)
+                    if (error.Code != 0u)
                         return new NMError(NMError.CorruptDatabase);
                     index++;
                 }
@@ -206,7 +206,7 @@ namespace TaldeRo.RelevanceFeedback
             }
 
             string folder;
-            using (NMForm form = new NMForm(@"D:\Media\Image Databases"))
+            using (MForm form = new MForm(@"D:\Media\Image Databases"))
             {
                 if (form.ShowDialog() != DialogResult.OK)
                     return new NMError(NMError.Cancel);
@@ -305,7 +305,7 @@ namespace TaldeRo.RelevanceFeedback
                 error = m_storageComponent.LoadFile("synthetic", -(identifier+1) + "_s.jpg", out buffer);
                 
 
-            if (error.Code != IError.NoError)
+            if (error.Code != 0u)
                 return error;
 
             try
@@ -340,7 +340,7 @@ namespace TaldeRo.RelevanceFeedback
                 // Synth image
                 error = m_storageComponent.LoadFile("synthetic", -(identifier + 1) + "_t.jpg", out buffer);
             
-            if (error.Code != IError.NoError)
+            if (error.Code != 0u)
                 return error;
 
             try
@@ -374,7 +374,7 @@ namespace TaldeRo.RelevanceFeedback
             {
                 MatrixF feature_matrix = new MatrixF(0, 0);
                 IError error = m_storageComponent.LoadObject("synthetic", -(identifier + 1) + ".dat", feature_matrix);
-                if (error.Code != IError.NoError)
+                if (error.Code != 0u)
                     return error;
                 // A synthetic feature file must have exactly FeatureCount columns; only its first
                 // row is copied.
@@ -413,17 +413,17 @@ namespace TaldeRo.RelevanceFeedback
 
             Bitmap thumbnail;
             IError error = GetImageThumbnail(identifier, out thumbnail);
-            if (error.Code != IError.NoError)
+            if (error.Code != 0u)
                 return error;
 
             List<Category> categories = new List<Category>();
             error = GetImageCategories(identifier, categories);
-            if (error.Code != IError.NoError)
+            if (error.Code != 0u)
                 return error;
 
             float[] features;
             error = GetImageFeatures(identifier, out features);
-            if (error.Code != IError.NoError)
+            if (error.Code != 0u)
                 return error;
 
             representation = new Representation(identifier, thumbnail, categories, features);
@@ -545,7 +545,7 @@ namespace TaldeRo.RelevanceFeedback
             {
                 bitmap.Save(stream, ImageFormat.Jpeg);
                 error = m_storageComponent.SaveFile("synthetic", m_syntheticCount + "_s.jpg", stream.ToArray());
-                if (error.Code != IError.NoError)
+                if (error.Code != 0u)
                 {
                     bitmap.Dispose();
                     return error;
@@ -564,7 +564,7 @@ namespace TaldeRo.RelevanceFeedback
             {
                 thumb.Save(stream, ImageFormat.Jpeg);
                 error = m_storageComponent.SaveFile("synthetic", m_syntheticCount + "_t.jpg", stream.ToArray());
-                if (error.Code != IError.NoError)
+                if (error.Code != 0u)
                 {
                     m_storageComponent.DeleteFile("synthetic", m_syntheticCount + "_s.jpg");
                     thumb.Dispose();
@@ -614,7 +614,7 @@ namespace TaldeRo.RelevanceFeedback
             for (int i = 0; i < features.Length; i++)
                 featureMatrix.Data[0, i] = features[i];
             error = m_storageComponent.SaveObject("synthetic", m_syntheticCount + ".dat", featureMatrix);
-            if (error.Code != IError.NoError)
+            if (error.Code != 0u)
             {
                 m_storageComponent.DeleteFile("synthetic", m_syntheticCount + "_s.jpg");
                 m_storageComponent.DeleteFile("synthetic", m_syntheticCount + "_t.jpg");
