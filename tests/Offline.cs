@@ -1,3 +1,5 @@
+using System;
+using System.Windows.Forms;
 using Xunit;
 using static TaldeRo.RelevanceFeedback.Profile;
 
@@ -19,10 +21,14 @@ namespace TaldeRo.RelevanceFeedback.Tests
         }
 
         /// <summary>First run: the settings dialog gets the collection and the database is built.</summary>
-        public IError Build(string settingsForm, string collection)
+        public IError Build(string settingsForm, string collection, Action<Form> choose = null)
         {
-            Ui.When(settingsForm, form => Ui.ChooseFolder(form, collection));
-            return Component.Initialize(Storage);
+            using (Ui.When(settingsForm, form => { if (choose != null) choose(form); Ui.ChooseFolder(form, collection); }))
+            {
+                IError error = Component.Initialize(Storage);
+                Ui.Check();
+                return error;
+            }
         }
 
         public float[] Features(int id)

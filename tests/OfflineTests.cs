@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -19,12 +20,26 @@ namespace TaldeRo.RelevanceFeedback.Tests
             new object[] { "MPEG-7", "MForm", 3600u, new[] { "mpeg7.dat" } },
             new object[] { "DCT and MPEG-7", "DMForm", 3200u, new[] { "table.dat", "transformation.dat", "mpeg7.dat" } },
             new object[] { "NLCH and MPEG-7", "MForm", 3500u, new[] { "features.dat" } },
+            new object[] { "KLT", "KLTForm", 3000u, new[] { "meanimage.dat", "eigenvectors.dat", "eigenvalues.dat", "eigenspace.dat" } },
+            new object[] { "KLT and MPEG-7", "KMForm", 3300u, new[] { "meanimage.dat", "eigenvectors.dat", "eigenvalues.dat", "eigenspace.dat", "mpeg7.dat" } },
+            new object[] { "NLCH", "MForm", 3400u, new[] { "histogram.dat" } },
         };
+
+        /// <summary>KLT's dialog: one 16x16 RGB block of each 16x16 picture, and 4 eigenvectors.</summary>
+        private static void SmallKlt(Form settings)
+        {
+            if (settings.GetType().Name != "KLTForm") return;
+            Ui.Field<ComboBox>(settings, "imageSizeBox").SelectedIndex = 1;
+            Ui.Field<ComboBox>(settings, "blockSizeBox").SelectedIndex = 4;
+            Ui.Field<NumericUpDown>(settings, "blockCountUpDown").Value = 1;
+            Ui.Field<NumericUpDown>(settings, "vectorUpDown").Value = 4;
+            Ui.Field<RadioButton>(settings, "imageFormatRGB").Checked = true;
+        }
 
         private static Offline Built(string part, string settings)
         {
             var offline = new Offline(part);
-            Assert.Equal(0u, offline.Build(settings, Collection.Make()).Code);
+            Assert.Equal(0u, offline.Build(settings, Collection.Make(), SmallKlt).Code);
             return offline;
         }
 
@@ -125,6 +140,41 @@ namespace TaldeRo.RelevanceFeedback.Tests
                 Assert.Equal(128 * 128, nm.Features(id).Take(152).Sum());
         }
 
+        [Fact]
+        public void KltSynthesizesTheMeanImageForZeroCoefficients()
+        {
+            var klt = Built("KLT", "KLTForm").Component;
+            int identifier;
+            Assert.Equal(0u, klt.SynthesizeImage(new float[klt.FeatureCount], out identifier).Code);
+
+            Bitmap image;
+            Func<int, double[]> meanColour = id =>
+            {
+                Assert.Equal(0u, klt.GetImageStandard(id, out image).Code);
+                var pixels = Enumerable.Range(0, image.Width * image.Height).Select(p => image.GetPixel(p % image.Width, p / image.Width)).ToList();
+                return new double[] { pixels.Average(c => c.R), pixels.Average(c => c.G), pixels.Average(c => c.B) };
+            };
+            var blocks = Enumerable.Range(0, 6).Select(meanColour).ToList();
+            double[] synthesized = meanColour(identifier);
+            for (int channel = 0; channel < 3; channel++)
+                Assert.InRange(synthesized[channel], blocks.Average(b => b[channel]) - 8, blocks.Average(b => b[channel]) + 8);
+        }
+
+        [Fact]
+        public void KltSamplesAsManyBlocksAsTheDialogAllows()
+        {
+            var offline = new Offline("KLT");
+            Assert.Equal(0u, offline.Build("KLTForm", Collection.Make(), settings =>
+            {
+                Ui.Field<ComboBox>(settings, "imageSizeBox").SelectedIndex = 1;
+                Ui.Field<ComboBox>(settings, "blockSizeBox").SelectedIndex = 3;
+                var count = Ui.Field<NumericUpDown>(settings, "blockCountUpDown");
+                count.Value = count.Maximum;
+                Ui.Field<NumericUpDown>(settings, "vectorUpDown").Value = 4;
+            }).Code);
+            Assert.Equal(6 * 9 * 9, offline.Component.ImageCount);
+        }
+
         [Theory, MemberData(nameof(Parts))]
         public void ReportsTheErrorsItChecks(string part, string settings, uint errors, string[] stored)
         {
@@ -135,7 +185,8 @@ namespace TaldeRo.RelevanceFeedback.Tests
 
             string collection = Collection.Make();
             File.WriteAllText(Path.Combine(collection, "categories", "broken.xml"), "<category><id>9</id></category>");
-            Assert.Equal(errors + 12, offline.Build(settings, collection).Code);
+            uint parseCategoriesError = errors + (part == "KLT" || part == "NLCH" ? 10u : 12u);
+            Assert.Equal(parseCategoriesError, offline.Build(settings, collection, SmallKlt).Code);
 
             var built = Built(part, settings);
             Assert.Equal(errors + 1, built.Component.Initialize(built.Storage).Code);

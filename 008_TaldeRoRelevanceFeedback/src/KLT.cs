@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Threading;
-using Profile;
+using static TaldeRo.RelevanceFeedback.Profile;
 
 namespace TaldeRo.RelevanceFeedback {
     /// <summary>
@@ -93,7 +93,7 @@ namespace TaldeRo.RelevanceFeedback {
                 return new KLTError(3001);
             }
 
-            m_pixelFormat = new PixelType(PixelType.ColorSpace.Greyscale);
+            m_pixelFormat = new PixelType(PixelType.ColorSpace.GRAYSCALE);
             m_imageSize = 0;
             m_imageCount = 0;
             m_syntheticCount = 0;
@@ -163,7 +163,7 @@ namespace TaldeRo.RelevanceFeedback {
                 m_imageCount = 0;
                 bool exists = false;
                 while (true) {
-                    m_storageComponent.ExistsFile("images", m_imageCount + "_t.jpg", ref exists);
+                    m_storageComponent.ExistsFile("images", m_imageCount + "_t.jpg", out exists);
                     if (!exists) {
                         break;
                     }
@@ -176,7 +176,7 @@ namespace TaldeRo.RelevanceFeedback {
                 // files are looked for and removed here.
                 int n = 0;
                 while (true) {
-                    error = m_storageComponent.ExistsFile("synthetic", n + "_s.jpg", ref exists);
+                    error = m_storageComponent.ExistsFile("synthetic", n + "_s.jpg", out exists);
                     if (error.Code != 0) {
                         return new KLTError(3005);
                     }
@@ -215,7 +215,7 @@ namespace TaldeRo.RelevanceFeedback {
                 return m_success;
             }
             catch (Exception) {
-                m_pixelFormat = new PixelType(PixelType.ColorSpace.Greyscale);
+                m_pixelFormat = new PixelType(PixelType.ColorSpace.GRAYSCALE);
                 m_imageSize = 0;
                 m_imageCount = 0;
                 m_syntheticCount = 0;
@@ -602,16 +602,16 @@ namespace TaldeRo.RelevanceFeedback {
 
         private void Calculate(ProgressForm form, ManualResetEvent stopEvent) {
             // 1. load the images into main memory
-            form.SetText(ProgressForm.ProgressBar.ProgressBar1, "processing images...");
-            form.SetMinimum(ProgressForm.ProgressBar.ProgressBar1, 0);
-            form.SetMaximum(ProgressForm.ProgressBar.ProgressBar1, 4);
-            form.SetStep(ProgressForm.ProgressBar.ProgressBar1, 1);
-            form.SetStyle(ProgressForm.ProgressBar.ProgressBar1, ProgressBarStyle.Blocks);
-            form.SetText(ProgressForm.ProgressBar.ProgressBar2, "");
-            form.SetMinimum(ProgressForm.ProgressBar.ProgressBar2, 0);
-            form.SetMaximum(ProgressForm.ProgressBar.ProgressBar2, m_imageList.Count);
-            form.SetStep(ProgressForm.ProgressBar.ProgressBar2, 1);
-            form.SetStyle(ProgressForm.ProgressBar.ProgressBar2, ProgressBarStyle.Blocks);
+            form.SetText(ProgressForm.ProgressBar.FIRST, "processing images...");
+            form.SetMinimum(ProgressForm.ProgressBar.FIRST, 0);
+            form.SetMaximum(ProgressForm.ProgressBar.FIRST, 4);
+            form.SetStep(ProgressForm.ProgressBar.FIRST, 1);
+            form.SetStyle(ProgressForm.ProgressBar.FIRST, ProgressBarStyle.Blocks);
+            form.SetText(ProgressForm.ProgressBar.LAST, "");
+            form.SetMinimum(ProgressForm.ProgressBar.LAST, 0);
+            form.SetMaximum(ProgressForm.ProgressBar.LAST, m_imageList.Count);
+            form.SetStep(ProgressForm.ProgressBar.LAST, 1);
+            form.SetStyle(ProgressForm.ProgressBar.LAST, ProgressBarStyle.Blocks);
             // Each selected image contributes m_blockCount blocks. Each block becomes its own
             // indexed image, numbered in the order it is added to sampleImages.
             var sampleImages = new List<MatrixF>(m_imageList.Count * m_blockCount);
@@ -620,17 +620,15 @@ namespace TaldeRo.RelevanceFeedback {
             m_meanImage = new MatrixF(1, m_blockSize * m_blockSize * m_pixelFormat.Channels);
             m_imageCount = 0;
             for (int i = 0; i < m_imageList.Count; ++i) {
-                form.SetText(ProgressForm.ProgressBar.ProgressBar2, "image " + (i + 1) + " of " + m_imageList.Count);
+                form.SetText(ProgressForm.ProgressBar.LAST, "image " + (i + 1) + " of " + m_imageList.Count);
                 try {
                     string path = m_imageList[i];
-                    int startPos = path.LastIndexOf('\\');
-                    int endPos = path.LastIndexOf('.');
-                    if (startPos == -1 || endPos == -1 || endPos <= startPos + 1) {
-                        // A path without a backslash or extension ends the whole calculation, not
+                    string name = Path.GetFileNameWithoutExtension(path);
+                    if (!Path.HasExtension(path) || name.Length == 0) {
+                        // A path without an extension or a name ends the whole calculation, not
                         // just this image, and the dialog then stays open.
                         return;
                     }
-                    string name = path.Substring(startPos + 1, endPos - (startPos + 1));
                     using (var file = new FileStream(path, FileMode.Open, FileAccess.Read)) {
                         using (var image = (Bitmap)Image.FromStream(file, true, false)) {
                             using (var newImage = new Bitmap(m_imageSize, m_imageSize)) {
@@ -646,18 +644,18 @@ namespace TaldeRo.RelevanceFeedback {
                                     do {
                                         // Random.Next(n) returns 0..n-1, so a block always fits:
                                         // with an image size of 64 and a block size of 16, X is
-                                        // between 0 and 47. The Contains loop only prevents
+                                        // between 0 and 48. The Contains loop only prevents
                                         // duplicate origins; blocks may still overlap, and a block
-                                        // as large as the image makes Next receive 0.
-                                        location.X = StaticRandom.Next(m_imageSize - m_blockSize);
-                                        location.Y = StaticRandom.Next(m_imageSize - m_blockSize);
+                                        // as large as the image makes Next receive 1.
+                                        location.X = StaticRandom.Next(m_imageSize - m_blockSize + 1);
+                                        location.Y = StaticRandom.Next(m_imageSize - m_blockSize + 1);
                                     } while (blockLocations.Contains(location));
                                     blockLocations.Add(location);
                                     // Locked as 24bpp, so each pixel is 3 bytes in B, G, R order;
                                     // the index 2 reads red and index 0 reads blue.
                                     BitmapData data = newImage.LockBits(new Rectangle(0, 0, m_imageSize, m_imageSize), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
                                     MatrixF sampleImage = null;
-                                    if (m_pixelFormat.Color == PixelType.ColorSpace.Greyscale) { // luminance = 0.299f * red + 0.587f * green + 0.114f * blue
+                                    if (m_pixelFormat.Color == PixelType.ColorSpace.GRAYSCALE) { // luminance = 0.299f * red + 0.587f * green + 0.114f * blue
                                         sampleImage = new MatrixF(1, m_blockSize * m_blockSize);
                                         int l = 0;
                                         unsafe {
@@ -677,7 +675,7 @@ namespace TaldeRo.RelevanceFeedback {
                                             }
                                         }
                                     }
-                                    else if (m_pixelFormat.Color == PixelType.ColorSpace.Color) {
+                                    else if (m_pixelFormat.Color == PixelType.ColorSpace.RGB) {
                                         sampleImage = new MatrixF(3, m_blockSize * m_blockSize);
                                         int l = 0;
                                         unsafe {
@@ -746,7 +744,7 @@ namespace TaldeRo.RelevanceFeedback {
                 }
                 // The loop stops only when PerformStep returns false and the stop event is set, so
                 // a false PerformStep alone does not end the work.
-                if (!form.PerformStep(ProgressForm.ProgressBar.ProgressBar2) && stopEvent.WaitOne(0, false)) {
+                if (!form.PerformStep(ProgressForm.ProgressBar.LAST) && stopEvent.WaitOne(0, false)) {
                     return;
                 }
             }
@@ -766,18 +764,18 @@ namespace TaldeRo.RelevanceFeedback {
             }
 
             // 4. determine the difference between the mean image and the sample images
-            form.SetText(ProgressForm.ProgressBar.ProgressBar1, "merging image data...");
-            form.PerformStep(ProgressForm.ProgressBar.ProgressBar1);
-            form.Reset(ProgressForm.ProgressBar.ProgressBar2);
-            form.SetMaximum(ProgressForm.ProgressBar.ProgressBar2, sampleImages.Count);
-            form.SetText(ProgressForm.ProgressBar.ProgressBar2, "");
+            form.SetText(ProgressForm.ProgressBar.FIRST, "merging image data...");
+            form.PerformStep(ProgressForm.ProgressBar.FIRST);
+            form.Reset(ProgressForm.ProgressBar.LAST);
+            form.SetMaximum(ProgressForm.ProgressBar.LAST, sampleImages.Count);
+            form.SetText(ProgressForm.ProgressBar.LAST, "");
             MatrixF samplificationMatrix = new MatrixF(m_imageSize * m_imageSize * m_pixelFormat.Channels, sampleImages.Count);
             for (int i = 0; i < sampleImages.Count; ++i) {
                 if (m_blockCount == 1) {
-                    form.SetText(ProgressForm.ProgressBar.ProgressBar2, "processing image " + (i + 1) + " of " + sampleImages.Count);
+                    form.SetText(ProgressForm.ProgressBar.LAST, "processing image " + (i + 1) + " of " + sampleImages.Count);
                 }
                 else {
-                    form.SetText(ProgressForm.ProgressBar.ProgressBar2, "processing block " + (i + 1) + " of " + sampleImages.Count);
+                    form.SetText(ProgressForm.ProgressBar.LAST, "processing block " + (i + 1) + " of " + sampleImages.Count);
                 }
                 for (int j = 0; j < m_pixelFormat.Channels; ++j) {
                     for (int k = 0; k < m_imageSize * m_imageSize; ++k) {
@@ -787,7 +785,7 @@ namespace TaldeRo.RelevanceFeedback {
                         samplificationMatrix.Data[(k * m_pixelFormat.Channels) + j, i] = sampleImages[i].Data[j, k] - m_meanImage.Data[0, k * m_pixelFormat.Channels + j];
                     }
                 }
-                if (!form.PerformStep(ProgressForm.ProgressBar.ProgressBar2) && stopEvent.WaitOne(0, false)) {
+                if (!form.PerformStep(ProgressForm.ProgressBar.LAST) && stopEvent.WaitOne(0, false)) {
                     return;
                 }
             }
@@ -808,10 +806,10 @@ namespace TaldeRo.RelevanceFeedback {
                 covariance = new MatrixF(samplificationMatrix.Columns, samplificationMatrix.Columns);
                 shorter = true;
             }
-            form.SetText(ProgressForm.ProgressBar.ProgressBar1, "calculating covariance...");
-            form.PerformStep(ProgressForm.ProgressBar.ProgressBar1);
-            form.Reset(ProgressForm.ProgressBar.ProgressBar2);
-            form.SetMaximum(ProgressForm.ProgressBar.ProgressBar2, covariance.Rows * covariance.Columns);
+            form.SetText(ProgressForm.ProgressBar.FIRST, "calculating covariance...");
+            form.PerformStep(ProgressForm.ProgressBar.FIRST);
+            form.Reset(ProgressForm.ProgressBar.LAST);
+            form.SetMaximum(ProgressForm.ProgressBar.LAST, covariance.Rows * covariance.Columns);
             // Work is split by upper-triangle cells, not rows. An n x n matrix has n(n+1)/2 of
             // them; with n = 100 and 4 processors that is 5050 / 4 = 1262 cells per thread.
             // Earlier rows contain more cells, so early threads get fewer rows.
@@ -848,11 +846,11 @@ namespace TaldeRo.RelevanceFeedback {
             }
 
             // 7. calculate the eigenvectors and eigenvalues
-            form.SetText(ProgressForm.ProgressBar.ProgressBar1, "calculating eigenvalues and eigenvectors...");
-            form.PerformStep(ProgressForm.ProgressBar.ProgressBar1);
-            form.Reset(ProgressForm.ProgressBar.ProgressBar2);
-            form.SetText(ProgressForm.ProgressBar.ProgressBar2, "running ARPACK");
-            form.SetStyle(ProgressForm.ProgressBar.ProgressBar2, ProgressBarStyle.Marquee);
+            form.SetText(ProgressForm.ProgressBar.FIRST, "calculating eigenvalues and eigenvectors...");
+            form.PerformStep(ProgressForm.ProgressBar.FIRST);
+            form.Reset(ProgressForm.ProgressBar.LAST);
+            form.SetText(ProgressForm.ProgressBar.LAST, "running ARPACK");
+            form.SetStyle(ProgressForm.ProgressBar.LAST, ProgressBarStyle.Marquee);
             MatrixF tempVectors = null;
             MatrixF tempValues = null;
             // The requested eigenvector count is capped at one less than the covariance size
@@ -869,16 +867,16 @@ namespace TaldeRo.RelevanceFeedback {
 
             // 8. liberate main memory
             GC.Collect(GC.GetGeneration(covariance));            
-            form.SetStyle(ProgressForm.ProgressBar.ProgressBar2, ProgressBarStyle.Blocks);
+            form.SetStyle(ProgressForm.ProgressBar.LAST, ProgressBarStyle.Blocks);
             if (samplificationMatrix.Rows <= samplificationMatrix.Columns) {
                 m_eigenVectors = tempVectors;
                 m_eigenValues = tempValues;
             }
             else {
                 // 9.1 calculate the eigenvectors
-                form.Reset(ProgressForm.ProgressBar.ProgressBar2);
-                form.SetText(ProgressForm.ProgressBar.ProgressBar2, "adjusting eigenvectors");
-                form.SetMaximum(ProgressForm.ProgressBar.ProgressBar2, samplificationMatrix.Rows);
+                form.Reset(ProgressForm.ProgressBar.LAST);
+                form.SetText(ProgressForm.ProgressBar.LAST, "adjusting eigenvectors");
+                form.SetMaximum(ProgressForm.ProgressBar.LAST, samplificationMatrix.Rows);
                 // An eigenvector v of AᵀA maps to Av, an eigenvector of AAᵀ with the same
                 // eigenvalue, which lifts the results back to pixel space. The lifted vectors do
                 // not have unit length, so they are normalized in 9.2.
@@ -891,16 +889,16 @@ namespace TaldeRo.RelevanceFeedback {
                         }
                         fullVectors.Data[i, j] = value;
                     }
-                    if (!form.PerformStep(ProgressForm.ProgressBar.ProgressBar2) && stopEvent.WaitOne(0, false)) {
+                    if (!form.PerformStep(ProgressForm.ProgressBar.LAST) && stopEvent.WaitOne(0, false)) {
                         return;
                     }
                 }
                 GC.Collect(GC.GetGeneration(tempVectors));
 
                 // 9.2 normalize the eigenvectors
-                form.Reset(ProgressForm.ProgressBar.ProgressBar2);
-                form.SetText(ProgressForm.ProgressBar.ProgressBar2, "normalizing eigenvectors");
-                form.SetMaximum(ProgressForm.ProgressBar.ProgressBar2, fullVectors.Columns);
+                form.Reset(ProgressForm.ProgressBar.LAST);
+                form.SetText(ProgressForm.ProgressBar.LAST, "normalizing eigenvectors");
+                form.SetMaximum(ProgressForm.ProgressBar.LAST, fullVectors.Columns);
                 for (int j = 0; j < fullVectors.Columns; ++j) {
                     float length = 0;
                     for (int i = 0; i < fullVectors.Rows; ++i) {
@@ -914,7 +912,7 @@ namespace TaldeRo.RelevanceFeedback {
                             fullVectors.Data[i, j] *= divideBy;
                         }
                     }
-                    if (!form.PerformStep(ProgressForm.ProgressBar.ProgressBar2) && stopEvent.WaitOne(0, false)) {
+                    if (!form.PerformStep(ProgressForm.ProgressBar.LAST) && stopEvent.WaitOne(0, false)) {
                         return;
                     }
                 }
@@ -926,18 +924,18 @@ namespace TaldeRo.RelevanceFeedback {
             m_vectorCount = m_eigenValues.Rows;
 
             // 10. convert the images to eigenspace
-            form.SetText(ProgressForm.ProgressBar.ProgressBar1, "converting images to eigenspace...");
-            form.PerformStep(ProgressForm.ProgressBar.ProgressBar1);
-            form.Reset(ProgressForm.ProgressBar.ProgressBar2);
-            form.SetMaximum(ProgressForm.ProgressBar.ProgressBar2, samplificationMatrix.Columns);
-            form.SetText(ProgressForm.ProgressBar.ProgressBar2, "");
+            form.SetText(ProgressForm.ProgressBar.FIRST, "converting images to eigenspace...");
+            form.PerformStep(ProgressForm.ProgressBar.FIRST);
+            form.Reset(ProgressForm.ProgressBar.LAST);
+            form.SetMaximum(ProgressForm.ProgressBar.LAST, samplificationMatrix.Columns);
+            form.SetText(ProgressForm.ProgressBar.LAST, "");
             m_eigenSpace = new MatrixF(samplificationMatrix.Columns, m_eigenVectors.Columns);
             for (int i = 0; i < m_eigenSpace.Rows; ++i) {
                 if (m_blockCount == 1) {
-                    form.SetText(ProgressForm.ProgressBar.ProgressBar2, "processing image " + (i + 1) + " of " + samplificationMatrix.Columns);
+                    form.SetText(ProgressForm.ProgressBar.LAST, "processing image " + (i + 1) + " of " + samplificationMatrix.Columns);
                 }
                 else {
-                    form.SetText(ProgressForm.ProgressBar.ProgressBar2, "processing block " + (i + 1) + " of " + samplificationMatrix.Columns);
+                    form.SetText(ProgressForm.ProgressBar.LAST, "processing block " + (i + 1) + " of " + samplificationMatrix.Columns);
                 }
                 for (int j = 0; j < m_vectorCount; ++j) {
                     for (int k = 0; k < samplificationMatrix.Rows; ++k) {
@@ -947,7 +945,7 @@ namespace TaldeRo.RelevanceFeedback {
                         m_eigenSpace.Data[i, j] += samplificationMatrix.Data[k, i] * m_eigenVectors.Data[k, j];
                     }
                 }
-                if (!form.PerformStep(ProgressForm.ProgressBar.ProgressBar2) && stopEvent.WaitOne(0, false)) {
+                if (!form.PerformStep(ProgressForm.ProgressBar.LAST) && stopEvent.WaitOne(0, false)) {
                     return;
                 }
             }
@@ -999,8 +997,8 @@ namespace TaldeRo.RelevanceFeedback {
                 for (int i = start; i <= end; ++i) {
                     // The approximate row number is estimated from shared progress, so with
                     // several threads it only describes overall progress.
-                    int progress = (form.GetValue(ProgressForm.ProgressBar.ProgressBar2) / covariance.Rows) + 1;
-                    form.SetText(ProgressForm.ProgressBar.ProgressBar2, "processing dimension " + progress + " of " + covariance.Rows);
+                    int progress = (form.GetValue(ProgressForm.ProgressBar.LAST) / covariance.Rows) + 1;
+                    form.SetText(ProgressForm.ProgressBar.LAST, "processing dimension " + progress + " of " + covariance.Rows);
                     for (int j = i; j < data.Rows; ++j) {
                         float value = 0;
                         for (int k = 0; k < data.Columns; ++k) {
@@ -1010,7 +1008,7 @@ namespace TaldeRo.RelevanceFeedback {
                         covariance.Data[j, i] = covariance.Data[i, j];
                         // Each cell counts two steps, one for each mirrored half, matching the
                         // Rows * Columns maximum; a false return stops this thread early.
-                        if (!form.PerformStep(ProgressForm.ProgressBar.ProgressBar2) || !form.PerformStep(ProgressForm.ProgressBar.ProgressBar2)) {
+                        if (!form.PerformStep(ProgressForm.ProgressBar.LAST) || !form.PerformStep(ProgressForm.ProgressBar.LAST)) {
                             return;
                         }
                     }
@@ -1018,8 +1016,8 @@ namespace TaldeRo.RelevanceFeedback {
             }
             else { // transpose
                 for (int i = start; i <= end; ++i) {
-                    int progress = (form.GetValue(ProgressForm.ProgressBar.ProgressBar2) / covariance.Rows) + 1;
-                    form.SetText(ProgressForm.ProgressBar.ProgressBar2, "processing dimension " + progress + " of " + covariance.Rows);
+                    int progress = (form.GetValue(ProgressForm.ProgressBar.LAST) / covariance.Rows) + 1;
+                    form.SetText(ProgressForm.ProgressBar.LAST, "processing dimension " + progress + " of " + covariance.Rows);
                     for (int j = i; j < data.Columns; ++j) {
                         float value = 0;
                         for (int k = 0; k < data.Rows; ++k) {
@@ -1027,7 +1025,7 @@ namespace TaldeRo.RelevanceFeedback {
                         }
                         covariance.Data[i, j] = value / data.Rows;
                         covariance.Data[j, i] = covariance.Data[i, j];
-                        if (!form.PerformStep(ProgressForm.ProgressBar.ProgressBar2) || !form.PerformStep(ProgressForm.ProgressBar.ProgressBar2)) {
+                        if (!form.PerformStep(ProgressForm.ProgressBar.LAST) || !form.PerformStep(ProgressForm.ProgressBar.LAST)) {
                             return;
                         }
                     }
@@ -1043,7 +1041,7 @@ namespace TaldeRo.RelevanceFeedback {
             Bitmap output = new Bitmap(imageSize, imageSize);
             BitmapData data = output.LockBits(new Rectangle(0, 0, imageSize, imageSize), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
             switch (m_pixelFormat.Color) {
-                case PixelType.ColorSpace.Color: // bgr format
+                case PixelType.ColorSpace.RGB: // bgr format
                     for (int y = 0; y < imageSize; ++y) {
                         // Rows start at Scan0 plus y * Stride, because Stride can be larger than
                         // width * 3.
@@ -1056,7 +1054,7 @@ namespace TaldeRo.RelevanceFeedback {
                         }
                     }
                     break;
-                case PixelType.ColorSpace.Greyscale:
+                case PixelType.ColorSpace.GRAYSCALE:
                     for (int y = 0; y < imageSize; ++y) {
                         byte* ptrOutputRow = (byte*)data.Scan0 + y * data.Stride;
                         for (int x = 0; x < imageSize; ++x) {

@@ -508,7 +508,7 @@ namespace TaldeRo.RelevanceFeedback
 			if (imageFormatRGB.Checked)
 				m_pixelFormat = new PixelType(PixelType.ColorSpace.RGB);
 			else
-				m_pixelFormat = new PixelType(PixelType.ColorSpace.Grayscale);
+				m_pixelFormat = new PixelType(PixelType.ColorSpace.GRAYSCALE);
 			m_imageSize = m_imageSizes[imageSizeBox.SelectedIndex];
 			m_thumbnailSize = m_thumbnailSizes[thumbnailSizeBox.SelectedIndex];
 			m_blockSize = m_blockSizes[blockSizeBox.SelectedIndex];

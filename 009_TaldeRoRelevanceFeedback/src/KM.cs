@@ -8,11 +8,11 @@ using System.Runtime.InteropServices;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using ProgressForm = TaldeRo.Profile.ProgressForm;
+using ProgressForm = TaldeRo.RelevanceFeedback.ProgressForm;
 
 namespace TaldeRo.RelevanceFeedback
 {
-    public class KM : TaldeRo.Profile.IOfflineComponent, TaldeRo.Profile.IGenericComponent
+    public class KM : TaldeRo.RelevanceFeedback.Profile.IOfflineComponent, TaldeRo.RelevanceFeedback.Profile.IGenericComponent
     {
         private const int	m_featuresToUse = 3;
 
@@ -80,7 +80,7 @@ namespace TaldeRo.RelevanceFeedback
             get { return m_categoryManager.CategoryList; }
         }
 
-		public IError Initialize(TaldeRo.Profile.IStorageComponent storageComponent)
+		public IError Initialize(TaldeRo.RelevanceFeedback.Profile.IStorageComponent storageComponent)
 		{
 			IError error;
 
@@ -91,7 +91,7 @@ namespace TaldeRo.RelevanceFeedback
 			if (m_initialized == true)
 				return new KMError(3301U);
 
-			m_pixelFormat = new PixelType(PixelType.ColorSpace.Grayscale);
+			m_pixelFormat = new PixelType(PixelType.ColorSpace.GRAYSCALE);
             m_imageSize = 0;
             m_syntheticCount = 0;
             m_thumbnailSize = 0;
@@ -176,7 +176,7 @@ namespace TaldeRo.RelevanceFeedback
                 m_imageCount = 0;
                 while (true)
                 {
-                    m_storageComponent.ExistsFile("images", m_imageCount.ToString() + "_t.jpg", ref fileFound);
+                    m_storageComponent.ExistsFile("images", m_imageCount.ToString() + "_t.jpg", out fileFound);
                     if (fileFound == false)
                         break;
                     m_imageCount++;
@@ -187,7 +187,7 @@ namespace TaldeRo.RelevanceFeedback
                 syntheticIndex = 0;
                 while (true)
                 {
-                    error = m_storageComponent.ExistsFile("synthetic", syntheticIndex.ToString() + "_s.jpg", ref fileFound);
+                    error = m_storageComponent.ExistsFile("synthetic", syntheticIndex.ToString() + "_s.jpg", out fileFound);
                     if (error.Code != 0)
                         return new KMError(3305U);
                     if (fileFound == false)
@@ -215,7 +215,7 @@ namespace TaldeRo.RelevanceFeedback
 			}
 			catch (Exception)
 			{
-                m_pixelFormat = new PixelType(PixelType.ColorSpace.Grayscale);
+                m_pixelFormat = new PixelType(PixelType.ColorSpace.GRAYSCALE);
                 m_imageCount = 0;
                 m_syntheticCount = 0;
                 m_imageSize = 0;
@@ -671,7 +671,7 @@ namespace TaldeRo.RelevanceFeedback
             BitmapData bd = bitmap.LockBits(new Rectangle(0, 0, imageSize, imageSize), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
             switch (m_pixelFormat.Color)
             {
-                case PixelType.ColorSpace.Color:
+                case PixelType.ColorSpace.RGB:
                     for (int j = 0; j < imageSize; j++)
                     {
                         byte* x = (byte*)bd.Scan0 + j * bd.Stride;
@@ -684,7 +684,7 @@ namespace TaldeRo.RelevanceFeedback
                         }
                     }
                     break;
-                case PixelType.ColorSpace.Grayscale:
+                case PixelType.ColorSpace.GRAYSCALE:
                     for (int j = 0; j < imageSize; j++)
                     {
                         byte* x = (byte*)bd.Scan0 + j * bd.Stride;
@@ -707,16 +707,16 @@ namespace TaldeRo.RelevanceFeedback
         {
             IError error;
 
-            form.SetText(ProgressForm.ProgressBar.Form1, "processing images...");
-            form.SetMinimum(ProgressForm.ProgressBar.Form1, 0);
-            form.SetMaximum(ProgressForm.ProgressBar.Form1, 5);
-            form.SetStep(ProgressForm.ProgressBar.Form1, 1);
-            form.SetStyle(ProgressForm.ProgressBar.Form1, ProgressBarStyle.Blocks);
-            form.SetText(ProgressForm.ProgressBar.Form2, "");
-            form.SetMinimum(ProgressForm.ProgressBar.Form2, 0);
-            form.SetMaximum(ProgressForm.ProgressBar.Form2, m_imageList.Count);
-            form.SetStep(ProgressForm.ProgressBar.Form2, 1);
-            form.SetStyle(ProgressForm.ProgressBar.Form2, ProgressBarStyle.Blocks);
+            form.SetText(ProgressForm.ProgressBar.FIRST, "processing images...");
+            form.SetMinimum(ProgressForm.ProgressBar.FIRST, 0);
+            form.SetMaximum(ProgressForm.ProgressBar.FIRST, 5);
+            form.SetStep(ProgressForm.ProgressBar.FIRST, 1);
+            form.SetStyle(ProgressForm.ProgressBar.FIRST, ProgressBarStyle.Blocks);
+            form.SetText(ProgressForm.ProgressBar.LAST, "");
+            form.SetMinimum(ProgressForm.ProgressBar.LAST, 0);
+            form.SetMaximum(ProgressForm.ProgressBar.LAST, m_imageList.Count);
+            form.SetStep(ProgressForm.ProgressBar.LAST, 1);
+            form.SetStyle(ProgressForm.ProgressBar.LAST, ProgressBarStyle.Blocks);
 
             List<MatrixF> samplificationList = new List<MatrixF>(m_imageList.Count * m_blockCount);
             // Colour blocks store the mean interleaved per pixel (R, G, B at l*3, l*3+1, l*3+2).
@@ -727,17 +727,15 @@ namespace TaldeRo.RelevanceFeedback
 
             for (int i = 0; i < m_imageList.Count; i++)
             {
-                form.SetText(ProgressForm.ProgressBar.Form2, "image " + (i + 1) + " of " + m_imageList.Count);
+                form.SetText(ProgressForm.ProgressBar.LAST, "image " + (i + 1) + " of " + m_imageList.Count);
                 try
                 {
                     string fileName = m_imageList[i];
-                    // shortName is the file name between the last backslash and the last dot, and
-                    // is what category entries are matched against.
-                    int start = fileName.LastIndexOf('\\');
-                    int end = fileName.LastIndexOf('.');
-                    if (start == -1 || end == -1 || end <= (start + 1))
+                    // shortName is the file name without folder and extension, and is what
+                    // category entries are matched against.
+                    string shortName = Path.GetFileNameWithoutExtension(fileName);
+                    if (!Path.HasExtension(fileName) || shortName.Length == 0)
                         return;
-                    string shortName = fileName.Substring(start + 1, end - (start + 1));
                     using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                     using (Bitmap isrc = (Bitmap)Image.FromStream(fileStream, true, false))
                     using (Bitmap imgs = new Bitmap(m_imageSize, m_imageSize))
@@ -755,12 +753,12 @@ namespace TaldeRo.RelevanceFeedback
                             Point t = new Point();
                             do
                             {
-                                // Offsets are drawn from 0 to imageSize - blockSize - 1, so a
-                                // block always fits inside the resized image. Duplicate positions
-                                // are redrawn, which needs m_blockCount to be at most (imageSize -
-                                // blockSize)^2.
-                                t.X = StaticRandom.Next(m_imageSize - m_blockSize);
-                                t.Y = StaticRandom.Next(m_imageSize - m_blockSize);
+                                // Offsets are drawn from 0 to imageSize - blockSize, so a block
+                                // always fits inside the resized image. Duplicate positions are
+                                // redrawn, which needs m_blockCount to be at most (imageSize -
+                                // blockSize + 1)^2.
+                                t.X = StaticRandom.Next(m_imageSize - m_blockSize + 1);
+                                t.Y = StaticRandom.Next(m_imageSize - m_blockSize + 1);
                             } while (points.Contains(t));
                             points.Add(t);
                             BitmapData bitmapData;
@@ -770,7 +768,7 @@ namespace TaldeRo.RelevanceFeedback
                             {
                                 switch (m_pixelFormat.Color)
                                 {
-                                    case PixelType.ColorSpace.Grayscale:
+                                    case PixelType.ColorSpace.GRAYSCALE:
                                         {
                                             current = new MatrixF(1, m_blockSize * m_blockSize);
                                             int l = 0;
@@ -795,7 +793,7 @@ namespace TaldeRo.RelevanceFeedback
                                             }
                                             break;
                                         }
-                                    case PixelType.ColorSpace.Color:
+                                    case PixelType.ColorSpace.RGB:
                                         {
                                             current = new MatrixF(3, m_blockSize * m_blockSize);
                                             int l = 0;
@@ -869,7 +867,7 @@ namespace TaldeRo.RelevanceFeedback
                 }
                 // Cancellation is checked only between images, and only when the progress step
                 // reports false and the stop event is set.
-                if (form.PerformStep(ProgressForm.ProgressBar.Form2) == false && stopEvent.WaitOne(0, false) == true)
+                if (form.PerformStep(ProgressForm.ProgressBar.LAST) == false && stopEvent.WaitOne(0, false) == true)
                     return;
             }
             if (samplificationList.Count == 0)
@@ -883,22 +881,22 @@ namespace TaldeRo.RelevanceFeedback
                 m_meanImage.Data[0, i] /= samplificationList.Count;
 
             MatrixF samplificationMatrix;
-            form.SetText(ProgressForm.ProgressBar.Form1, "merging image data...");
-            form.PerformStep(ProgressForm.ProgressBar.Form1);
-            form.Reset(ProgressForm.ProgressBar.Form2);
-            form.SetMaximum(ProgressForm.ProgressBar.Form2, samplificationList.Count);
-            form.SetText(ProgressForm.ProgressBar.Form2, "");
+            form.SetText(ProgressForm.ProgressBar.FIRST, "merging image data...");
+            form.PerformStep(ProgressForm.ProgressBar.FIRST);
+            form.Reset(ProgressForm.ProgressBar.LAST);
+            form.SetMaximum(ProgressForm.ProgressBar.LAST, samplificationList.Count);
+            form.SetText(ProgressForm.ProgressBar.LAST, "");
             samplificationMatrix = new MatrixF(m_imageSize * m_imageSize * m_pixelFormat.Channels, samplificationList.Count);
             for (int i = 0; i < samplificationList.Count; i++)
             {
                 if (m_blockCount == 1)
-                    form.SetText(ProgressForm.ProgressBar.Form2, "processing image " + (i + 1) + " of " + samplificationList.Count);
+                    form.SetText(ProgressForm.ProgressBar.LAST, "processing image " + (i + 1) + " of " + samplificationList.Count);
                 else
-                    form.SetText(ProgressForm.ProgressBar.Form2, "processing block " + (i + 1) + " of " + samplificationList.Count);
+                    form.SetText(ProgressForm.ProgressBar.LAST, "processing block " + (i + 1) + " of " + samplificationList.Count);
                 for (int j = 0; j < m_pixelFormat.Channels; j++)
                     for (int k = 0; k < m_imageSize * m_imageSize; k++)
                         samplificationMatrix.Data[k * m_pixelFormat.Channels + j, i] = samplificationList[i].Data[j, k] - m_meanImage.Data[0, k * m_pixelFormat.Channels + j];
-                if (form.PerformStep(ProgressForm.ProgressBar.Form2) == false && stopEvent.WaitOne(0, false) == true)
+                if (form.PerformStep(ProgressForm.ProgressBar.LAST) == false && stopEvent.WaitOne(0, false) == true)
                     return;
             }
             // Large intermediate matrices are followed by a collection to reduce peak memory
@@ -921,10 +919,10 @@ namespace TaldeRo.RelevanceFeedback
                 covariance = new MatrixF(samplificationMatrix.Columns, samplificationMatrix.Columns);
                 transpose = true;
             }
-            form.SetText(ProgressForm.ProgressBar.Form1, "calculating covariance...");
-            form.PerformStep(ProgressForm.ProgressBar.Form1);
-            form.Reset(ProgressForm.ProgressBar.Form2);
-            form.SetMaximum(ProgressForm.ProgressBar.Form2, (covariance.Rows * covariance.Columns));
+            form.SetText(ProgressForm.ProgressBar.FIRST, "calculating covariance...");
+            form.PerformStep(ProgressForm.ProgressBar.FIRST);
+            form.Reset(ProgressForm.ProgressBar.LAST);
+            form.SetMaximum(ProgressForm.ProgressBar.LAST, (covariance.Rows * covariance.Columns));
             // Row i of the upper triangle costs (n - i) products, and the whole triangle has
             // n(n+1)/2 entries, which is split evenly across the processors. For n = 4 on 2 cores
             // the budget is 10 / 2 = 5. The first thread takes rows until its running cost reaches
@@ -959,11 +957,11 @@ namespace TaldeRo.RelevanceFeedback
 
             MatrixF eigenVectors;
             MatrixF eigenValues;
-            form.SetText(ProgressForm.ProgressBar.Form1, "calculating eigenvalues and eigenvectors...");
-            form.PerformStep(ProgressForm.ProgressBar.Form1);
-            form.Reset(ProgressForm.ProgressBar.Form2);
-            form.SetText(ProgressForm.ProgressBar.Form2, "running ARPACK");
-            form.SetStyle(ProgressForm.ProgressBar.Form2, ProgressBarStyle.Marquee);
+            form.SetText(ProgressForm.ProgressBar.FIRST, "calculating eigenvalues and eigenvectors...");
+            form.PerformStep(ProgressForm.ProgressBar.FIRST);
+            form.Reset(ProgressForm.ProgressBar.LAST);
+            form.SetText(ProgressForm.ProgressBar.LAST, "running ARPACK");
+            form.SetStyle(ProgressForm.ProgressBar.LAST, ProgressBarStyle.Marquee);
             eigenVectors = null;
             eigenValues = null;
             // At most Rows - 1 eigenvectors are requested from ARPACK. For example, a 64x64
@@ -975,7 +973,7 @@ namespace TaldeRo.RelevanceFeedback
             if (stopEvent.WaitOne(0, false) == true)
                 return;
             GC.Collect(GC.GetGeneration(covariance));
-            form.SetStyle(ProgressForm.ProgressBar.Form2, ProgressBarStyle.Blocks);
+            form.SetStyle(ProgressForm.ProgressBar.LAST, ProgressBarStyle.Blocks);
 
             // This test must match the one that chose transpose. Only the transposed case needs
             // its eigenvectors multiplied by the data and renormalised.
@@ -986,9 +984,9 @@ namespace TaldeRo.RelevanceFeedback
             }
             else
             {
-                form.Reset(ProgressForm.ProgressBar.Form2);
-                form.SetText(ProgressForm.ProgressBar.Form2, "adjusting eigenvectors");
-                form.SetMaximum(ProgressForm.ProgressBar.Form2, samplificationMatrix.Rows);
+                form.Reset(ProgressForm.ProgressBar.LAST);
+                form.SetText(ProgressForm.ProgressBar.LAST, "adjusting eigenvectors");
+                form.SetMaximum(ProgressForm.ProgressBar.LAST, samplificationMatrix.Rows);
                 MatrixF mtemp;
                 // Each eigenvector v of the small block-by-block matrix gives A*v, an eigenvector
                 // of the full pixel covariance with the same eigenvalue. The result has one row
@@ -1003,13 +1001,13 @@ namespace TaldeRo.RelevanceFeedback
                             temp += samplificationMatrix.Data[i, k] * eigenVectors.Data[k, j];
                         mtemp.Data[i, j] = temp;
                     }
-                    if (form.PerformStep(ProgressForm.ProgressBar.Form2) == false && stopEvent.WaitOne(0, false) == true)
+                    if (form.PerformStep(ProgressForm.ProgressBar.LAST) == false && stopEvent.WaitOne(0, false) == true)
                         return;
                 }
                 GC.Collect(GC.GetGeneration(eigenVectors));
-                form.Reset(ProgressForm.ProgressBar.Form2);
-                form.SetText(ProgressForm.ProgressBar.Form2, "normalizing eigenvectors");
-                form.SetMaximum(ProgressForm.ProgressBar.Form2, mtemp.Columns);
+                form.Reset(ProgressForm.ProgressBar.LAST);
+                form.SetText(ProgressForm.ProgressBar.LAST, "normalizing eigenvectors");
+                form.SetMaximum(ProgressForm.ProgressBar.LAST, mtemp.Columns);
                 // A*v does not have unit length, so each column is rescaled to norm 1. A zero
                 // column is left as it is, to avoid dividing by zero.
                 for (int i = 0; i < mtemp.Columns; i++)
@@ -1024,7 +1022,7 @@ namespace TaldeRo.RelevanceFeedback
                         for (int j = 0; j < mtemp.Rows; j++)
                             mtemp.Data[j, i] *= tmp;
                     }
-                    if (form.PerformStep(ProgressForm.ProgressBar.Form2) == false && stopEvent.WaitOne(0, false) == true)
+                    if (form.PerformStep(ProgressForm.ProgressBar.LAST) == false && stopEvent.WaitOne(0, false) == true)
                         return;
                 }
 
@@ -1035,31 +1033,31 @@ namespace TaldeRo.RelevanceFeedback
             // count, so the saved header and all later loops agree with the matrices.
             m_vectorCount = m_eigenValues.Rows;
 
-            form.SetText(ProgressForm.ProgressBar.Form1, "converting images to eigenspace...");
-            form.PerformStep(ProgressForm.ProgressBar.Form1);
-            form.Reset(ProgressForm.ProgressBar.Form2);
-            form.SetMaximum(ProgressForm.ProgressBar.Form2, samplificationMatrix.Columns);
-            form.SetText(ProgressForm.ProgressBar.Form2, "");
+            form.SetText(ProgressForm.ProgressBar.FIRST, "converting images to eigenspace...");
+            form.PerformStep(ProgressForm.ProgressBar.FIRST);
+            form.Reset(ProgressForm.ProgressBar.LAST);
+            form.SetMaximum(ProgressForm.ProgressBar.LAST, samplificationMatrix.Columns);
+            form.SetText(ProgressForm.ProgressBar.LAST, "");
             m_eigenSpace = new MatrixF(samplificationMatrix.Columns, m_eigenVectors.Columns);
             for (int i = 0; i < m_eigenSpace.Rows; i++)
             {
                 if (m_blockCount == 1)
-                    form.SetText(ProgressForm.ProgressBar.Form2, "processing image " + (i + 1) + " of " + samplificationMatrix.Columns);
+                    form.SetText(ProgressForm.ProgressBar.LAST, "processing image " + (i + 1) + " of " + samplificationMatrix.Columns);
                 else
-                    form.SetText(ProgressForm.ProgressBar.Form2, "processing block " + (i + 1) + " of " + samplificationMatrix.Columns);
+                    form.SetText(ProgressForm.ProgressBar.LAST, "processing block " + (i + 1) + " of " + samplificationMatrix.Columns);
                 for (int j = 0; j < m_vectorCount; j++)
                     for (int k = 0; k < samplificationMatrix.Rows; k++)
                         m_eigenSpace.Data[i, j] += samplificationMatrix.Data[k, i] * m_eigenVectors.Data[k, j];
-                if (form.PerformStep(ProgressForm.ProgressBar.Form2) == false && stopEvent.WaitOne(0, false) == true)
+                if (form.PerformStep(ProgressForm.ProgressBar.LAST) == false && stopEvent.WaitOne(0, false) == true)
                     return;
             }
             GC.Collect(GC.GetGeneration(samplificationMatrix));
 
-            form.SetText(ProgressForm.ProgressBar.Form1, "determining MPEG-7 features...");
-            form.PerformStep(ProgressForm.ProgressBar.Form1);
-            form.Reset(ProgressForm.ProgressBar.Form2);
-            form.SetMaximum(ProgressForm.ProgressBar.Form2, samplificationList.Count);
-            form.SetText(ProgressForm.ProgressBar.Form2, "");
+            form.SetText(ProgressForm.ProgressBar.FIRST, "determining MPEG-7 features...");
+            form.PerformStep(ProgressForm.ProgressBar.FIRST);
+            form.Reset(ProgressForm.ProgressBar.LAST);
+            form.SetMaximum(ProgressForm.ProgressBar.LAST, samplificationList.Count);
+            form.SetText(ProgressForm.ProgressBar.LAST, "");
             m_mpeg7Matrix = new MatrixF(samplificationList.Count, m_mpeg7Features);
             // Blocks are split evenly, and the last thread also takes the remainder. With 10
             // blocks on 4 cores each share is 2: the ranges are 0-1, 2-3 and 4-5, and the last
@@ -1079,16 +1077,16 @@ namespace TaldeRo.RelevanceFeedback
                     float[] features = new float[m_mpeg7Features];
                     for (int j = start; j <= end; j++)
                     {
-                        int value = form.GetValue(ProgressForm.ProgressBar.Form2);
+                        int value = form.GetValue(ProgressForm.ProgressBar.LAST);
                         if (m_blockCount == 1)
-                            form.SetText(ProgressForm.ProgressBar.Form2, "processing image " + (value + 1) + " of " + samplificationList.Count);
+                            form.SetText(ProgressForm.ProgressBar.LAST, "processing image " + (value + 1) + " of " + samplificationList.Count);
                         else
-                            form.SetText(ProgressForm.ProgressBar.Form2, "processing block " + (value + 1) + " of " + samplificationList.Count);
+                            form.SetText(ProgressForm.ProgressBar.LAST, "processing block " + (value + 1) + " of " + samplificationList.Count);
                         byte[] threeChannels;
                         byte[] oneChannel;
                         threeChannels = new byte[m_imageSize * m_imageSize * 3];
                         oneChannel = new byte[m_imageSize * m_imageSize];
-                        if (m_pixelFormat.Color == PixelType.ColorSpace.Grayscale)
+                        if (m_pixelFormat.Color == PixelType.ColorSpace.GRAYSCALE)
                         {
                             for (int k = 0; k < m_imageSize * m_imageSize; k++)
                             {
@@ -1101,7 +1099,7 @@ namespace TaldeRo.RelevanceFeedback
                                 oneChannel[k] = (byte)samplificationList[j].Data[0, k];
                             }
                         }
-                        else if (m_pixelFormat.Color == PixelType.ColorSpace.Color)
+                        else if (m_pixelFormat.Color == PixelType.ColorSpace.RGB)
                         {
                             for (int k = 0; k < m_imageSize * m_imageSize; k++)
                             {
@@ -1115,7 +1113,7 @@ namespace TaldeRo.RelevanceFeedback
                         // Descriptor row j starts at byte j * m_mpeg7Features * 4 in the row-major
                         // MPEG-7 matrix.
                         Buffer.BlockCopy(features, 0, m_mpeg7Matrix.Data, j * m_mpeg7Features * 4, m_mpeg7Features * 4);
-                        if (form.PerformStep(ProgressForm.ProgressBar.Form2) == false)
+                        if (form.PerformStep(ProgressForm.ProgressBar.LAST) == false)
                             return;
                     }
                 };
@@ -1167,8 +1165,8 @@ namespace TaldeRo.RelevanceFeedback
                 {
                     // The dimension shown is derived from the shared progress value, so with
                     // several threads it is approximate.
-                    int value = form.GetValue(ProgressForm.ProgressBar.Form2) / covariance.Rows + 1;
-                    form.SetText(ProgressForm.ProgressBar.Form2, "processing dimension " + value + " of " + covariance.Rows);
+                    int value = form.GetValue(ProgressForm.ProgressBar.LAST) / covariance.Rows + 1;
+                    form.SetText(ProgressForm.ProgressBar.LAST, "processing dimension " + value + " of " + covariance.Rows);
                     for (int j = i; j < data.Rows; j++)
                     {
                         float temp = 0;
@@ -1178,9 +1176,9 @@ namespace TaldeRo.RelevanceFeedback
                         // the mean product of the centred data.
                         covariance.Data[i, j] = temp / data.Columns;
                         covariance.Data[j, i] = covariance.Data[i, j];
-                        if (form.PerformStep(ProgressForm.ProgressBar.Form2) == false)
+                        if (form.PerformStep(ProgressForm.ProgressBar.LAST) == false)
                             return;
-                        if (form.PerformStep(ProgressForm.ProgressBar.Form2) == false)
+                        if (form.PerformStep(ProgressForm.ProgressBar.LAST) == false)
                             return;
                     }
                 }
@@ -1189,8 +1187,8 @@ namespace TaldeRo.RelevanceFeedback
             {
                 for (int i = start; i <= end; i++)
                 {
-                    int value = form.GetValue(ProgressForm.ProgressBar.Form2) / covariance.Rows + 1;
-                    form.SetText(ProgressForm.ProgressBar.Form2, "processing dimension " + value + " of " + covariance.Rows);
+                    int value = form.GetValue(ProgressForm.ProgressBar.LAST) / covariance.Rows + 1;
+                    form.SetText(ProgressForm.ProgressBar.LAST, "processing dimension " + value + " of " + covariance.Rows);
                     for (int j = i; j < data.Columns; j++)
                     {
                         float temp = 0;
@@ -1198,9 +1196,9 @@ namespace TaldeRo.RelevanceFeedback
                             temp += data.Data[k, i] * data.Data[k, j];
                         covariance.Data[i, j] = temp / data.Rows;
                         covariance.Data[j, i] = covariance.Data[i, j];
-                        if (form.PerformStep(ProgressForm.ProgressBar.Form2) == false)
+                        if (form.PerformStep(ProgressForm.ProgressBar.LAST) == false)
                             return;
-                        if (form.PerformStep(ProgressForm.ProgressBar.Form2) == false)
+                        if (form.PerformStep(ProgressForm.ProgressBar.LAST) == false)
                             return;
                     }
                 }

@@ -580,7 +580,7 @@ namespace TaldeRo.RelevanceFeedback
             }
             else
             {
-                m_pixelFormat = new PixelType(PixelType.ColorSpace.Grayscale);
+                m_pixelFormat = new PixelType(PixelType.ColorSpace.GRAYSCALE);
             }
 
             m_imageSize = m_imageSizes[imageSizeBox.SelectedIndex];

@@ -331,7 +331,7 @@ namespace TaldeRo.RelevanceFeedback
                 // Numbering must stay contiguous, because a gap hides every image after it.
                 while (true)
                 {
-                    m_storageComponent.ExistsFile("images", m_imageCount + "_t.jpg", ref fileExists);
+                    m_storageComponent.ExistsFile("images", m_imageCount + "_t.jpg", out fileExists);
                     if (!fileExists)
                         break;
 
@@ -347,7 +347,7 @@ namespace TaldeRo.RelevanceFeedback
                 // no longer resolve.
                 while (true)
                 {
-                    error = m_storageComponent.ExistsFile("synthetic", image + "_s.jpg", ref fileExists);
+                    error = m_storageComponent.ExistsFile("synthetic", image + "_s.jpg", out fileExists);
                     if (error.Code != 0)
                         return new NLCHError(NLCHError.CorruptDatabase);
 
@@ -401,7 +401,7 @@ namespace TaldeRo.RelevanceFeedback
             // Initialize a new database
             string folder;
 
-            using (NLCHForm initializeForm = new NLCHForm("D:\\Media\\Image Databases"))
+            using (MForm initializeForm = new MForm("D:\\Media\\Image Databases"))
             {
                 if (initializeForm.ShowDialog() != DialogResult.OK)
                     return new NLCHError(NLCHError.Cancel);
