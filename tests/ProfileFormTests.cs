@@ -84,7 +84,7 @@ namespace TaldeRo.RelevanceFeedback.Tests
                     Ui.Field<TextBox>(f, "nameBox").Text = name;
                     Ui.When("MessageBoxForm", box =>
                     {
-                        error = box.Text + ": " + string.Concat(box.Controls.Cast<Control>().Select(c => c.Text));
+                        error = Ui.Text(box);
                         Ui.When("ProfileNameForm", again => { askedAgain = true; again.Close(); });
                         Ui.Press(box, "OK");
                     });
@@ -94,6 +94,7 @@ namespace TaldeRo.RelevanceFeedback.Tests
                 Ui.Check();
                 Assert.True(emptyRefused);
                 Assert.StartsWith("Create failed", error);
+                Assert.Contains("Could not create profile", error);
                 Assert.True(askedAgain);
             }
             Directory.Delete(Path.Combine(Layout.Bin, "profiles", name));

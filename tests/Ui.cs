@@ -50,6 +50,13 @@ namespace TaldeRo.RelevanceFeedback.Tests
             owner.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, arguments);
         }
 
+        /// <summary>A message box's title and message (Mono's box draws its message itself).</summary>
+        public static string Text(Form box)
+        {
+            return box.Text + ": " + string.Concat(box.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+                .Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(box)));
+        }
+
         public static void Press(Form form, string text)
         {
             form.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == text).PerformClick();

@@ -1,6 +1,6 @@
 using System;
 using System.Reflection;
-using Profile;
+using static TaldeRo.RelevanceFeedback.Profile;
 
 namespace TaldeRo.RelevanceFeedback
 {

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Drawing;
 using System.Xml.Serialization;
-using Profile;
+using static TaldeRo.RelevanceFeedback.Profile;
 
 namespace TaldeRo.RelevanceFeedback
 {
@@ -165,7 +165,7 @@ namespace TaldeRo.RelevanceFeedback
 
                 // The session must be opened before any search, because GetBetterImages is called
                 // with this session_id.
-                m_interfaceComponent.OnlineComponent.NewSession(ref session_id);
+                m_interfaceComponent.OnlineComponent.NewSession(out session_id);
                 currentTest = 1;
                 currentIteration = 0;
 
@@ -244,7 +244,7 @@ namespace TaldeRo.RelevanceFeedback
             {
 				// A single failed lookup empties the whole list rather than showing a partial
 				// screen.
-				IError error = m_interfaceComponent.OfflineComponent.GetImageRepresentation(imageIndexList[i], ref r);
+				IError error = m_interfaceComponent.OfflineComponent.GetImageRepresentation(imageIndexList[i], out r);
 				if (error.Code != 0)
 				{
 					m_imageList.Clear(); // indicates that nothing could be retrieved.
@@ -259,7 +259,7 @@ namespace TaldeRo.RelevanceFeedback
             // The old session is closed before a new one is opened, so feedback from the previous
             // screen does not carry over.
             m_interfaceComponent.OnlineComponent.CloseSession(session_id);
-            m_interfaceComponent.OnlineComponent.NewSession(ref session_id);
+            m_interfaceComponent.OnlineComponent.NewSession(out session_id);
             m_imageList.Clear();
             
             // Incrementing before GetSpecificRandomImages changes the seed, giving the next
@@ -456,7 +456,7 @@ namespace TaldeRo.RelevanceFeedback
 			Bitmap bitmap = null;
 			// The error returned here is not checked; a null bitmap makes ImageForm throw
 			// ArgumentException.
-			m_interfaceComponent.OfflineComponent.GetImageOriginal(r.Identifier, ref bitmap);
+			m_interfaceComponent.OfflineComponent.GetImageOriginal(r.Identifier, out bitmap);
 			using (ImageForm f = new ImageForm(bitmap))
 			{
 				f.Text = "Original image (" + r.Identifier + ")";

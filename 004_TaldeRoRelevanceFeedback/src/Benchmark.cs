@@ -1,5 +1,4 @@
-using Profile;
-using Representation;
+using static TaldeRo.RelevanceFeedback.Profile;
 using System;
 using System.Reflection;
 using System.Windows.Forms;

@@ -1,4 +1,4 @@
-using Profile;
+using static TaldeRo.RelevanceFeedback.Profile;
 
 namespace TaldeRo.RelevanceFeedback
 {

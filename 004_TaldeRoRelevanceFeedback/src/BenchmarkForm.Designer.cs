@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Drawing;
-using Profile;
-using Representation;
+using static TaldeRo.RelevanceFeedback.Profile;
 using TaldeRo.RelevanceFeedback.Properties;
 
 namespace TaldeRo.RelevanceFeedback
@@ -16,7 +15,7 @@ namespace TaldeRo.RelevanceFeedback
 
 		private Benchmark m_interfaceComponent;
 		private int m_sessionId;
-		private List<Representation.Representation> m_imageList;
+		private List<Representation> m_imageList;
 		private ContextMenuStrip m_contextMenu;
 
 		private int m_test;
@@ -195,7 +194,7 @@ namespace TaldeRo.RelevanceFeedback
 			}
 
 			// create an empty list of thumbnails
-			m_imageList = new List<Representation.Representation>(m_imageCount);
+			m_imageList = new List<Representation>(m_imageCount);
 
 			// notify online component a new session has started; session-specific data is stored in the online component
 			m_interfaceComponent.OnlineComponent.NewSession(out m_sessionId);
@@ -261,7 +260,7 @@ namespace TaldeRo.RelevanceFeedback
 				}
 				images.Add(number);
 			}
-			Representation.Representation repr = null;
+			Representation repr = null;
 			
 			for(int i = 0; i < images.Count; i++)
 			{
@@ -302,11 +301,11 @@ namespace TaldeRo.RelevanceFeedback
 			searchButton.Enabled = false;
 			this.Update();
 			
-			List<Representation.Representation> positiveList = new List<Representation.Representation>();
-			List<Representation.Representation> negativeList = new List<Representation.Representation>();
+			List<Representation> positiveList = new List<Representation>();
+			List<Representation> negativeList = new List<Representation>();
 			
 			// create two lists with positively and negatively labeled images
-			foreach (Representation.Representation r in m_imageList)
+			foreach (Representation r in m_imageList)
 			{
 				if (r.Relevance > 0)
 					positiveList.Add(r);
@@ -319,25 +318,25 @@ namespace TaldeRo.RelevanceFeedback
 			m_iteration++;
 			
 			// retrieve new search results from online component
-			List<Representation.Representation> newImageList = new List<Representation.Representation>(m_imageCount);
+			List<Representation> newImageList = new List<Representation>(m_imageCount);
 			{
-				List<Representation.Representation> newSynthesizedImageList;
+				List<Representation> newSynthesizedImageList;
 				IError error;
 				int position;
 				
 				if (m_iteration != 1 && m_iteration % 4 != 0)
 				{
 					// create a new list for synthesized images
-					newSynthesizedImageList = new List<Representation.Representation>(m_syntheticCount);
+					newSynthesizedImageList = new List<Representation>(m_syntheticCount);
 					
 					// notify OnlineComponent that a reranking of search results is required with new thumbnail representations
-					error = m_interfaceComponent.OnlineComponent.GetBetterImages(m_sessionId, positiveList, negativeList, new List<Representation.Representation>[] { newImageList, newSynthesizedImageList });
+					error = m_interfaceComponent.OnlineComponent.GetBetterImages(m_sessionId, positiveList, negativeList, new List<Representation>[] { newImageList, newSynthesizedImageList });
 					if (error.Code != 0)
 						MessageBox.Show(error.ToString(), "Search failed", MessageBoxButtons.OK);
 					else
 					{
 						// place the synthesized images at random positions in the list of images
-						foreach (Representation.Representation r in newSynthesizedImageList)
+						foreach (Representation r in newSynthesizedImageList)
 						{
 							position = StaticRandom.Next(m_imageCount - m_syntheticCount);
 							newImageList.Insert(position, r);
@@ -356,7 +355,7 @@ namespace TaldeRo.RelevanceFeedback
 				else
 				{
 					// notify OnlineComponent that a reranking of search results is required with new thumbnail representations
-					error = m_interfaceComponent.OnlineComponent.GetBetterImages(m_sessionId, positiveList, negativeList, new List<Representation.Representation>[] { newImageList });
+					error = m_interfaceComponent.OnlineComponent.GetBetterImages(m_sessionId, positiveList, negativeList, new List<Representation>[] { newImageList });
 					if (error.Code != 0)
 						MessageBox.Show(error.ToString(), "Search failed", MessageBoxButtons.OK);
 				}
@@ -376,7 +375,7 @@ namespace TaldeRo.RelevanceFeedback
 
 				// re-enable buttons
 				sessionButton.Enabled = true;
-				foreach (Representation.Representation r in m_imageList)
+				foreach (Representation r in m_imageList)
 				{
 					if (r.Relevance != 0)
 					{
@@ -388,7 +387,7 @@ namespace TaldeRo.RelevanceFeedback
 			}
 		}
 
-		private void ThumbnailRelevanceDecreased(Representation.Representation r)
+		private void ThumbnailRelevanceDecreased(Representation r)
 		{
 			if (r.Relevance > 0)
 				r.Relevance = 0;
@@ -399,7 +398,7 @@ namespace TaldeRo.RelevanceFeedback
 			if (r.Relevance == 0)
 			{
 				bool ok = false;
-				foreach (Representation.Representation ri in m_imageList)
+				foreach (Representation ri in m_imageList)
 				{
 					if (ri.Relevance != 0)
 					{
@@ -416,7 +415,7 @@ namespace TaldeRo.RelevanceFeedback
 			this.Update();
 		}
 		
-		private void ThumbnailRelevanceIncreased(Representation.Representation r)
+		private void ThumbnailRelevanceIncreased(Representation r)
 		{
 			if (r.Relevance < 0)
 				r.Relevance = 0;
@@ -427,7 +426,7 @@ namespace TaldeRo.RelevanceFeedback
 			if (r.Relevance == 0)
 			{
 				bool ok = false;
-				foreach (Representation.Representation ri in m_imageList)
+				foreach (Representation ri in m_imageList)
 				{
 					if (ri.Relevance != 0)
 					{
@@ -443,7 +442,7 @@ namespace TaldeRo.RelevanceFeedback
 			this.Update();
 		}
 
-		private void ThumbnailOriginal(Representation.Representation r)
+		private void ThumbnailOriginal(Representation r)
 		{
 			// retrieve original RGB image from OfflineComponent
 			Bitmap bitmap;
@@ -456,7 +455,7 @@ namespace TaldeRo.RelevanceFeedback
 			bitmap.Dispose();
 		}
 
-		private void ThumbnailContextMenu(Representation.Representation r, int x, int y)
+		private void ThumbnailContextMenu(Representation r, int x, int y)
 		{
 			m_contextMenu.Tag = r;
 
@@ -477,7 +476,7 @@ namespace TaldeRo.RelevanceFeedback
 
 		private void ContextMenuSetUnlabeledPositive(object sender, EventArgs e)
 		{
-			foreach (Representation.Representation r in m_imageList)
+			foreach (Representation r in m_imageList)
 				if (r.Relevance == 0)
 					r.Relevance += 1;
 
@@ -489,7 +488,7 @@ namespace TaldeRo.RelevanceFeedback
 
 		private void ContextMenuSetUnlabeledNegative(object sender, EventArgs e)
 		{
-			foreach (Representation.Representation r in m_imageList)
+			foreach (Representation r in m_imageList)
 				if (r.Relevance == 0)
 					r.Relevance -= 1;
 			
