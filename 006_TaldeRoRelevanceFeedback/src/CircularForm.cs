@@ -198,7 +198,19 @@ namespace TaldeRo.RelevanceFeedback
                     gx.DrawRectangle(m_penNeutral, e.m_big);
                 }
             }
-            IntPtr screenDc = Win32.GetDC(IntPtr.Zero);
+            IntPtr screenDc;
+            try
+            {
+                screenDc = Win32.GetDC(IntPtr.Zero);
+            }
+            catch (EntryPointNotFoundException)
+            {
+                // Without layered windows (Mono), a copy of the picture is shown as the form's
+                // background; m_background itself is disposed when the form closes.
+                BackgroundImage = (Image)m_background.Clone();
+                Invalidate();
+                return;
+            }
             IntPtr memoryDc = Win32.CreateCompatibleDC(screenDc);
             IntPtr hBitmap = IntPtr.Zero;
             IntPtr hOldBitmap = IntPtr.Zero;

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Windows.Forms;
 
-using TaldeRo.Profile;
+using static TaldeRo.RelevanceFeedback.Profile;
 
 namespace TaldeRo.RelevanceFeedback
 {

@@ -1,4 +1,4 @@
-using TaldeRo.Profile;
+using static TaldeRo.RelevanceFeedback.Profile;
 
 namespace TaldeRo.RelevanceFeedback
 {

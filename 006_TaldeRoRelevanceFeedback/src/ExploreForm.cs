@@ -513,7 +513,7 @@ namespace TaldeRo.RelevanceFeedback
             // Returns null for the whole result if any single feature lookup fails.
             for (int i = 0; i < m_interfaceComponent.OfflineComponent.ImageCount; i++)
             {
-                IError error = m_interfaceComponent.OfflineComponent.GetImageFeatures(i, ref features);
+                IError error = m_interfaceComponent.OfflineComponent.GetImageFeatures(i, out features);
                 if (error.Code != 0)
                     return null;
 
@@ -532,7 +532,7 @@ namespace TaldeRo.RelevanceFeedback
             if (m_sessionId != -1)
                 m_interfaceComponent.OnlineComponent.CloseSession(m_sessionId);
 
-            m_interfaceComponent.OnlineComponent.NewSession(ref m_sessionId);
+            m_interfaceComponent.OnlineComponent.NewSession(out m_sessionId);
             m_iteration = 0;
 
             IError error = m_interfaceComponent.OnlineComponent.GetRandomImages(m_sessionId, list);
@@ -626,12 +626,13 @@ namespace TaldeRo.RelevanceFeedback
                 return;
 
             ExploreData originallist = null;
+            object originalIteration = r.UserData[m_iterationGuid];
             ExploreData exploreData = (ExploreData)r.UserData[m_exploreGuid];
             if (exploreData != null)
             {
                 // Keeps a copy so that cancelling the circular view restores the earlier range.
-                // When no explore data existed before, cancelling leaves null, which makes later
-                // feedback rebuild it.
+                // When no explore data existed before, cancelling leaves null with the earlier
+                // iteration stamp, which makes later feedback rebuild it.
                 originallist = new ExploreData(exploreData, GetRepresentation);
             }
             else
@@ -648,6 +649,7 @@ namespace TaldeRo.RelevanceFeedback
                 if (f.DialogResult == DialogResult.Cancel)
                 {
                     r.UserData[m_exploreGuid] = originallist;
+                    r.UserData[m_iterationGuid] = originalIteration;
                 }
                 else
                 {
@@ -693,12 +695,11 @@ namespace TaldeRo.RelevanceFeedback
             m_contextMenu.Tag = r;
             foreach (ToolStripItem menuItem in m_contextMenu.Items)
             {
-                if (menuItem.Text == "View image")
+                if (menuItem.Text == "View image" || menuItem.Text == "Image info")
                 {
-                    // "View image" is disabled when the menu opens over an empty area and no image
-                    // is attached.
+                    // "View image" and "Image info" are disabled when the menu opens over an
+                    // empty area and no image is attached.
                     menuItem.Enabled = (r == null) ? false : true;
-                    break;
                 }
             }
             m_contextMenu.Show(thumbnailListView, x, y);
@@ -970,16 +971,16 @@ namespace TaldeRo.RelevanceFeedback
             string date = DateTime.Now.ToString("yyMMdd hhmm");
             m_categoryList = m_interfaceComponent.OfflineComponent.CategoryList;
 
-            progressForm.SetText(ProgressForm.ProgressBar.TopBar, "processing classes...");
-            progressForm.SetMinimum(ProgressForm.ProgressBar.TopBar, 0);
-            progressForm.SetMaximum(ProgressForm.ProgressBar.TopBar, m_categoryList.Count);
-            progressForm.SetStep(ProgressForm.ProgressBar.TopBar, 1);
-            progressForm.SetStyle(ProgressForm.ProgressBar.TopBar, ProgressBarStyle.Blocks);
-            progressForm.SetText(ProgressForm.ProgressBar.BottomBar, "");
-            progressForm.SetMinimum(ProgressForm.ProgressBar.BottomBar, 0);
-            progressForm.SetMaximum(ProgressForm.ProgressBar.BottomBar, m_testMax);
-            progressForm.SetStep(ProgressForm.ProgressBar.BottomBar, 1);
-            progressForm.SetStyle(ProgressForm.ProgressBar.BottomBar, ProgressBarStyle.Blocks);
+            progressForm.SetText(ProgressForm.ProgressBar.FIRST, "processing classes...");
+            progressForm.SetMinimum(ProgressForm.ProgressBar.FIRST, 0);
+            progressForm.SetMaximum(ProgressForm.ProgressBar.FIRST, m_categoryList.Count);
+            progressForm.SetStep(ProgressForm.ProgressBar.FIRST, 1);
+            progressForm.SetStyle(ProgressForm.ProgressBar.FIRST, ProgressBarStyle.Blocks);
+            progressForm.SetText(ProgressForm.ProgressBar.LAST, "");
+            progressForm.SetMinimum(ProgressForm.ProgressBar.LAST, 0);
+            progressForm.SetMaximum(ProgressForm.ProgressBar.LAST, m_testMax);
+            progressForm.SetStep(ProgressForm.ProgressBar.LAST, 1);
+            progressForm.SetStyle(ProgressForm.ProgressBar.LAST, ProgressBarStyle.Blocks);
 
             List<Representation> initialList = new List<Representation>(m_informativeCount);
 
@@ -1002,9 +1003,9 @@ namespace TaldeRo.RelevanceFeedback
             {
                 Category category = m_categoryList[classNum];
 
-                progressForm.SetText(ProgressForm.ProgressBar.TopBar, "processing class " + (classNum + 1) + " of " + m_categoryList.Count + "...");
-                progressForm.Reset(ProgressForm.ProgressBar.BottomBar);
-                progressForm.SetText(ProgressForm.ProgressBar.BottomBar, "");
+                progressForm.SetText(ProgressForm.ProgressBar.FIRST, "processing class " + (classNum + 1) + " of " + m_categoryList.Count + "...");
+                progressForm.Reset(ProgressForm.ProgressBar.LAST);
+                progressForm.SetText(ProgressForm.ProgressBar.LAST, "");
 
                 if (simulateForm.Rocchio)
                     m_rocchio = new SimulateResult(m_testMax, m_iterationMax);
@@ -1013,7 +1014,7 @@ namespace TaldeRo.RelevanceFeedback
 
                 for (int testNum = 0; testNum < m_testMax; testNum++)
                 {
-                    progressForm.SetText(ProgressForm.ProgressBar.BottomBar, "test " + (testNum + 1) + " of " + m_testMax);
+                    progressForm.SetText(ProgressForm.ProgressBar.LAST, "test " + (testNum + 1) + " of " + m_testMax);
 
                     bool found;
                     // Draws random initial sets until at least one image belongs to the category.
@@ -1048,7 +1049,7 @@ namespace TaldeRo.RelevanceFeedback
                         if (stopEvent.WaitOne(0, false))
                             return;
                     }
-                    progressForm.PerformStep(ProgressForm.ProgressBar.BottomBar);
+                    progressForm.PerformStep(ProgressForm.ProgressBar.LAST);
 
                     // Advances the test row that the next run writes into m_results.
                     if (simulateForm.Rocchio)
@@ -1089,7 +1090,7 @@ namespace TaldeRo.RelevanceFeedback
                     }
                 }
 
-                progressForm.PerformStep(ProgressForm.ProgressBar.TopBar);
+                progressForm.PerformStep(ProgressForm.ProgressBar.FIRST);
             }
 
             if (simulateForm.Rocchio)

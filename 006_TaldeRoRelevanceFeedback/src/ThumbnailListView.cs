@@ -60,6 +60,14 @@ namespace TaldeRo.RelevanceFeedback
             DoubleBuffered = true;
             m_fadetimer.Interval = 10;
             m_fadetimer.Tick += new EventHandler(m_fadetimer_Tick);
+            // Mono's ListView sends no custom draw notifications, so items are drawn through
+            // OnDrawItem instead.
+            OwnerDraw = true;
+        }
+
+        protected override void OnDrawItem(DrawListViewItemEventArgs e)
+        {
+            DrawItem(e.Graphics, e.ItemIndex);
         }
 
         public bool SetRelevanceLevels(float relevanceMin, float relevanceMax)
@@ -89,9 +97,10 @@ namespace TaldeRo.RelevanceFeedback
             BeginUpdate();
             foreach(Representation r in thumbnailList)
             {
-                // Items carry no text or image index; everything is painted from the
-                // Representation in Tag during custom draw.
-                ListViewItem item = Items.Add("");
+                // Items carry no image index; everything is painted from the Representation in
+                // Tag. A blank text, not an empty one, for Mono lays out items without text one
+                // to a row.
+                ListViewItem item = Items.Add(" ");
                 item.Tag = r;
             }
             EndUpdate();
