@@ -1,7 +1,5 @@
-using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using static TaldeRo.RelevanceFeedback.Profile;
@@ -12,7 +10,7 @@ namespace TaldeRo.RelevanceFeedback.Tests
     {
         private static object[] Listed(ProfileForm form, string list)
         {
-            return ((ListBox)typeof(ProfileForm).GetField(list, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Items.Cast<object>().ToArray();
+            return Ui.Field<ListBox>(form, list).Items.Cast<object>().ToArray();
         }
 
         [Fact]
