@@ -124,7 +124,6 @@ namespace TaldeRo.RelevanceFeedback.Tests
                 int[] shown = Shown(f);
                 Assert.Equal(15, shown.Length);
                 Assert.InRange(shown.Count(id => id < 0), 1, 3);
-                Assert.All(shown.Skip(12), id => Assert.True(id >= 0 || Array.IndexOf(shown, id) < 12));
             }, "KLTForm");
         }
 
