@@ -110,6 +110,19 @@ namespace TaldeRo.RelevanceFeedback.Tests
         }
 
         [Fact]
+        public void EveryRowFitsTheListAndTheLastRowCanBeMarked()
+        {
+            Profiles.Run(Benchmark("BenchmarkClubs", Online.Rocchio001), "BenchmarkForm", f =>
+            {
+                var view = View(f);
+                Assert.All(Enumerable.Range(0, 15), i => Assert.True(view.ClientRectangle.Contains(
+                    new System.Drawing.Rectangle(view.Items[i].Position, new System.Drawing.Size(96, 116)))));
+                Ui.Mark(view, 14, true);
+                Assert.Equal(1f, Ui.Shown(view, 14).Relevance);
+            }, "KLTForm");
+        }
+
+        [Fact]
         public void SpadesMixesSynthesizedImagesOf014BetweenCheckpoints()
         {
             Profiles.Run(Benchmark("BenchmarkSpades", Online.Rocchio014), "BenchmarkForm", f =>

@@ -74,8 +74,15 @@ namespace TaldeRo.RelevanceFeedback
             // Packs the spacing into one value: cX in the low 16 bits and cY in the high 16 bits,
             // each masked to 15 bits. For example, cX = 110 and cY = 140 give 0x008C006E.
             int n = (cX & 0x7FFF) | ((cY & 0x7FFF) << 16);
-            Win32.SendMessage(this.Handle, LVM_SETICONSPACING, 
-                IntPtr.Zero, new IntPtr((Int32)n));
+            // Windows answers with the previous spacing, never zero. Mono ignores the message and
+            // answers zero; its large-icon rows are too far apart for the list, so its small-icon
+            // layout, with rows as high as the images, is used there.
+            if (Win32.SendMessage(this.Handle, LVM_SETICONSPACING, 
+                IntPtr.Zero, new IntPtr((Int32)n)) == IntPtr.Zero)
+            {
+                this.SmallImageList = m_thumbnailList;
+                this.View = View.SmallIcon;
+            }
         }
 
         public ThumbnailListView()

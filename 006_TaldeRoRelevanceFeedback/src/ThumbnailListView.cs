@@ -320,7 +320,14 @@ namespace TaldeRo.RelevanceFeedback
             // cut to 15 bits; 120 and 140 give 0x008C0078.
             int param = cX & 0x7FFF;
             param |= (cY & 0x7FFF) << 16;
-            Win32.SendMessage(Handle, 0x1035, IntPtr.Zero, (IntPtr)param);
+            // Windows answers with the previous spacing, never zero; Mono ignores the message and
+            // answers zero. Its large-icon rows are too far apart for the list, so there the
+            // small-icon layout, with rows as high as the images, is used.
+            if (Win32.SendMessage(Handle, 0x1035, IntPtr.Zero, (IntPtr)param) == IntPtr.Zero)
+            {
+                SmallImageList = m_thumbnailList;
+                View = View.SmallIcon;
+            }
         }
 
         [System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.LinkDemand, Flags = System.Security.Permissions.SecurityPermissionFlag.UnmanagedCode)]
