@@ -62,13 +62,17 @@ namespace TaldeRo.RelevanceFeedback.Tests
             return form.Controls.OfType<Label>().Single(l => l.Text.StartsWith("Initial Screen")).Text;
         }
 
-        /// <summary>Presses Search!, answering the checkpoint box if one opens; gives its text.</summary>
+        /// <summary>Presses Search!, answering each box that opens; gives their texts, or null for none.</summary>
         private static string Search(Form form)
         {
-            string checkpoint = null;
-            using (Ui.When("MessageBoxForm", box => { checkpoint = Ui.Text(box); Ui.Press(box, "OK"); }))
-                Ui.Press(form, "Search!");
-            return checkpoint;
+            var boxes = new List<string>();
+            var timers = new List<Timer>();
+            Action<Form> answer = null;
+            answer = box => { boxes.Add(Ui.Text(box)); timers.Add(Ui.When("MessageBoxForm", answer)); Ui.Press(box, "OK"); };
+            timers.Add(Ui.When("MessageBoxForm", answer));
+            Ui.Press(form, "Search!");
+            timers.ForEach(t => t.Dispose());
+            return boxes.Count == 0 ? null : string.Join("\n", boxes);
         }
 
         [Theory, MemberData(nameof(Parts))]
@@ -119,6 +123,24 @@ namespace TaldeRo.RelevanceFeedback.Tests
                     new System.Drawing.Rectangle(view.Items[i].Position, new System.Drawing.Size(96, 116)))));
                 Ui.Mark(view, 14, true);
                 Assert.Equal(1f, Ui.Shown(view, 14).Relevance);
+            }, "KLTForm");
+        }
+
+        [Fact]
+        public void ClubsKeepsItsImagesAfterAFailedSearch()
+        {
+            Profiles.Run(Benchmark("BenchmarkClubs", Online.Rocchio001), "BenchmarkForm", f =>
+            {
+                var view = View(f);
+                Ui.Field<ContextMenuStrip>(f, "m_contextMenu").Items.Cast<ToolStripItem>().Single(i => i.Text == "Set all unlabeled images to negative").PerformClick();
+                Assert.StartsWith("Search failed", Search(f));
+                Assert.Equal(Screen1, Shown(f));
+
+                int red = Enumerable.Range(0, 15).First(i => Ui.Shown(view, i).Categories.Single().Name == "Red");
+                Ui.Mark(view, red, true);
+                Ui.Mark(view, red, true);
+                Assert.Null(Search(f));
+                Assert.Equal("Red", Ui.Shown(view, 0).Categories.Single().Name);
             }, "KLTForm");
         }
 

@@ -317,16 +317,17 @@ namespace TaldeRo.RelevanceFeedback
 					negative.Add( r );
 				}
 			}
-			// The list is cleared because GetBetterImages fills this same list object as its
-			// result slot.
-			m_imageList.Clear();
+			// GetBetterImages fills a new list, which replaces the shown one only when the search
+			// succeeds.
+			List<Representation> found = new List<Representation>( m_imageCount );
 
 			// Search again, considering the new relevance factors:
 			IError error = m_interfaceComponent.OnlineComponent.
-				GetBetterImages( this.session_id, positive, negative, new List<Representation>[] { m_imageList } );
+				GetBetterImages( this.session_id, positive, negative, new List<Representation>[] { found } );
 			if( error.Code == 0 )
 			{
 				// Update thumbnails:
+				m_imageList = found;
 				imageListView.SetThumbnails( m_imageList );
 			}
 			else
