@@ -146,6 +146,8 @@ namespace TaldeRo.RelevanceFeedback.Tests
             var profile = Profiles.Create("Explore_ISPA2009", Online.Rocchio001);
             Run((f, view) =>
             {
+                Ui.Mark(view, 0, true);
+                Ui.Press(f, "Search!");
                 using (Ui.When("SimulateForm", s =>
                 {
                     Ui.Field<NumericUpDown>(s, "testUpDown").Value = 1;
@@ -155,6 +157,14 @@ namespace TaldeRo.RelevanceFeedback.Tests
                     Ui.Press(s, "Simulate");
                 }))
                     Ui.Press(f, "Simulate");
+
+                // The simulation leaves a new session: a mark and Search work on it.
+                int index = Enumerable.Range(0, view.Items.Count).First(i => Ui.Shown(view, i).Relevance == 0);
+                var marked = Ui.Shown(view, index);
+                Ui.Mark(view, index, true);
+                Ui.Press(f, "Search!");
+                Assert.Equal(6, Ui.Field<System.Collections.Generic.List<Representation>>(f, "m_informativeList").Select(x => x.Identifier).Distinct().Count());
+                Assert.Equal(new[] { marked }, Ui.Field<System.Collections.Generic.List<Representation>>(f, "m_bestList"));
             }, profile);
             var folders = Directory.GetDirectories(Path.Combine(profile.Location, "db", "results"));
             Assert.Equal(2, folders.Length);

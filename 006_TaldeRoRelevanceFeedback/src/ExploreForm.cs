@@ -937,7 +937,8 @@ namespace TaldeRo.RelevanceFeedback
                 {
                     // The simulation runs on a background thread while the progress dialog is
                     // modal. Cancelling signals the thread and waits for it to stop before the
-                    // form is shown again.
+                    // form is shown again. It runs on the form's own session and state, so a new
+                    // session follows it either way.
                     Visible = false;
                     ManualResetEvent stopEvent = new ManualResetEvent(false);
                     ThreadStart threadDelegate = new ThreadStart(delegate()
@@ -951,12 +952,14 @@ namespace TaldeRo.RelevanceFeedback
                     {
                         stopEvent.Set();
                         thread.Join();
+                        sessionButton_Click(this, EventArgs.Empty);
                         Visible = true;
                         return;
                     }
                 }
             }
 
+            sessionButton_Click(this, EventArgs.Empty);
             Visible = true;
         }
 
