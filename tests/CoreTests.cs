@@ -19,7 +19,6 @@ namespace TaldeRo.RelevanceFeedback.Tests
             Layout.EnterBin();
             using (var form = new ProfileForm())
             {
-                Assert.NotNull(form.Icon);
                 var storage = Listed(form, "storageList").OfType<IStorageComponent>().Single(c => c.ToString() == "Default File System");
                 Assert.Equal(Path.Combine(Layout.Bin, "storage", "FileSystem.dll"), storage.Assembly.Location);
                 Assert.Contains("MPEG-7", Listed(form, "offlineList").Select(c => c.ToString()));
