@@ -18,8 +18,11 @@ namespace TaldeRo.RelevanceFeedback.Tests
             Assert.Equal(0u, online.Component.GetRandomImages(online.Session, first).Code);
             Assert.Equal(0u, online.Component.GetRandomImages(online.Session, second).Code);
             Assert.Equal(6, first.Concat(second).Select(r => r.Identifier).Distinct().Count());
+            // A list filled to its capacity asks for as many images again.
+            Assert.Equal(0u, online.Component.GetRandomImages(online.Session, first).Code);
+            Assert.Equal(6, first.Count);
 
-            var all = first.Concat(second).ToList();
+            var all = first.Take(3).Concat(second).ToList();
             var better = new List<Representation>(2);
             Assert.Equal(0u, online.Component.GetBetterImages(online.Session, Online.In(all, "Red"), Online.In(all, "Blue"), better).Code);
             Assert.Equal(new[] { "Red" }, Online.Categories(better));

@@ -184,7 +184,8 @@ namespace TaldeRo.RelevanceFeedback
 			if (imageCount - session.m_randomIdentifiers.Count < resultList.Capacity)
 				session.m_randomIdentifiers.Clear();
 
-			for (uint i = 0; i < resultList.Capacity; i++)
+			// The count is read once: each Add to a full list grows its Capacity.
+			for (uint i = 0, count = (uint)resultList.Capacity; i < count; i++)
 			{
 				int identifier = 0;
 				bool valid = false;

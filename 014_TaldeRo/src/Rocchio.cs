@@ -277,7 +277,8 @@ namespace TaldeRo
 
                 IError result;
                 Representation representation = null;
-                for (UInt32 i = 0; i < resultList.Capacity; i++)
+                // The count is read once: each Add to a full list grows its Capacity.
+                for (UInt32 i = 0, count = (UInt32)resultList.Capacity; i < count; i++)
                 {
                     Int32 identifier = 0;
                     Boolean okay = false;
@@ -377,8 +378,7 @@ namespace TaldeRo
                         // session goes back to random browsing and the iteration count is reset.
                         currentSession.m_iteration = 0;
                         // we have to do a random search
-                        GetRandomImages(sessionId, resultLists[0]);
-                        return m_success;
+                        return GetRandomImages(sessionId, resultLists[0]);
                     }
                     else
                     {
