@@ -110,9 +110,12 @@ namespace TaldeRo.RelevanceFeedback.Tests
                 int index = Enumerable.Range(0, view.Items.Count).First(i => Ui.Shown(view, i) == marked);
                 using (Ui.When("CircularForm", c => Key(c, Keys.Escape)))
                     Ui.DoubleClick(view, index);
+                // An image that Search added at random keeps its mark through the next Search.
+                var random = Ui.Shown(view, index == 0 ? 1 : 0);
                 Ui.Mark(view, index == 0 ? 1 : 0, true);
                 Ui.Press(f, "Search!");
                 Assert.Equal(6, informative.Select(x => x.Identifier).Distinct().Count());
+                Assert.Equal(1f, informative.Single(x => x.Identifier == random.Identifier).Relevance);
             });
         }
 

@@ -273,6 +273,7 @@ namespace TaldeRo.RelevanceFeedback
             path.AddLine(x, y + height - d, x, y + d / 2);
 
             g.DrawPath(p, path);
+            path.Dispose();
 
         }
 
@@ -297,6 +298,7 @@ namespace TaldeRo.RelevanceFeedback
             path.AddLine(x, y + height - d, x, y + d / 2);
 
             g.FillPath(b, path);
+            path.Dispose();
         }
 
         #region Windows Form Designer generated code

@@ -392,7 +392,7 @@ namespace TaldeRo.RelevanceFeedback
             m_activeState = new ActiveState();
             m_activeSet = new List<Representation>();
 
-            GetInitialImages(m_informativeList);
+            m_error = GetInitialImages(m_informativeList);
             m_informativeDisplay.AddRange(m_informativeList);
             thumbnailListView.SetThumbnails(m_informativeDisplay);
         }
@@ -752,7 +752,7 @@ namespace TaldeRo.RelevanceFeedback
             // disables itself once the final page is reached.
             m_informativeIndex += m_listDisplay;
             int end = m_informativeIndex + m_listDisplay;
-            if (end > m_informativeList.Count)
+            if (end >= m_informativeList.Count)
             {
                 end = m_informativeList.Count;
                 moreInformativeButton.Enabled = false;
@@ -912,6 +912,13 @@ namespace TaldeRo.RelevanceFeedback
                         r.UserData[m_bestGuid] = 0.0f;
                         r.UserData[m_exploreGuid] = null;
                         r.UserData[m_iterationGuid] = -1;
+                        // An image seen before is shown as its cached instance, which keeps its
+                        // feedback; a new one joins the cache, as GetRepresentation does.
+                        int index = m_historyList.IndexOf(r);
+                        if (index < 0)
+                            m_historyList.Add(r);
+                        else
+                            r = m_historyList[index];
                         informativeList.Add(r);
                     }
                 }
@@ -971,7 +978,7 @@ namespace TaldeRo.RelevanceFeedback
             m_bestCount = simulateForm.BestCount;
             m_exploreThreshold = simulateForm.ExploreThreshold;
 
-            string date = DateTime.Now.ToString("yyMMdd hhmm");
+            string date = DateTime.Now.ToString("yyMMdd HHmm");
             m_categoryList = m_interfaceComponent.OfflineComponent.CategoryList;
 
             progressForm.SetText(ProgressForm.ProgressBar.FIRST, "processing classes...");
@@ -1239,10 +1246,11 @@ namespace TaldeRo.RelevanceFeedback
                     list[j] = true;
             }
 
-            int count = c.Count;
+            int count = Array.FindAll(list, member => member).Length;
             int i;
             for (i = exploreData.RangeMax; i >= 0; i--)
             {
+                // count is the number of category members within the explore list up to i.
                 // Walks down from the widest range and stops at the first range whose ratio count
                 // / (range + 1) reaches the threshold. For example, with count 10 and threshold
                 // 0.7, range 13 gives 10/14 ≈ 0.71 and stops. Each member of the category passed
@@ -1258,6 +1266,9 @@ namespace TaldeRo.RelevanceFeedback
 
         private void SimulateExplore(Category c, SimulateResult sr, List<Representation> initialList)
         {
+            // Each run starts from an empty active set and state, as a new session does.
+            m_activeState = new ActiveState();
+            m_activeSet.Clear();
             List<Representation> srcPositive = new List<Representation>();
             List<Representation> destPositive = new List<Representation>();
             List<Representation> srcNegative = new List<Representation>();
@@ -1364,6 +1375,8 @@ namespace TaldeRo.RelevanceFeedback
             if (disposing && (components != null))
             {
                 components.Dispose();
+                foreach (Bitmap bitmap in new Bitmap[] { m_informativeNormalBitmap, m_informativeActiveBitmap, m_informativeDisabledBitmap, m_bestNormalBitmap, m_bestActiveBitmap, m_bestDisabledBitmap })
+                    bitmap.Dispose();
             }
             base.Dispose(disposing);
         }

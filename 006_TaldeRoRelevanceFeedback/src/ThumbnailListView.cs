@@ -188,6 +188,7 @@ namespace TaldeRo.RelevanceFeedback
                     imageg.FillRectangle(mybrush, 0, 0, m_thumbnailSize, m_thumbnailSize);
                     mybrush.Dispose();
                 }
+                imageg.Dispose();
                 // Draw the image
                 g.DrawImage(image, item.Bounds.X + ((item.Bounds.Width - m_thumbnailSize) / 2), item.Bounds.Y + m_borderNeutral, m_thumbnailSize, m_thumbnailSize + m_stripSize);
             }
