@@ -66,9 +66,9 @@ namespace TaldeRo.RelevanceFeedback
 			// --- Method's body:
 			switch (m_code)
 			{
-				// InvalidParameter has no case here and falls through to the unknown-code text.
 				case NotYetInitialized:  return "Interface has not been initialized yet";
 				case AlreadyInitialized: return "Interface has already been initialized";
+				case InvalidParameter:   return "Interface has received invalid parameters to a function call";
 			}
 			return "Unknown error code";
 			// --- End of method's body.

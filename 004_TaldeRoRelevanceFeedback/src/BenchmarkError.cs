@@ -23,9 +23,6 @@ namespace TaldeRo.RelevanceFeedback
 			get { return m_code; }
 		}
 
-		/// <summary>
-		/// InvalidParameter has no message here and falls through to the generic text.
-		/// </summary>
 		public override string ToString()
 		{
 			switch (m_code)
@@ -34,6 +31,8 @@ namespace TaldeRo.RelevanceFeedback
 					return "Interface has not been initialized yet";
 				case AlreadyInitialized:
 					return "Interface has already been initialized";
+				case InvalidParameter:
+					return "Interface has received invalid parameters to a function call";
 			}
 			return "Unknown error code";
 		}

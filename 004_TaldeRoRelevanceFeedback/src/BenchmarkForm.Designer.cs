@@ -39,6 +39,8 @@ namespace TaldeRo.RelevanceFeedback
 			if (disposing && (components != null))
 			{
 				components.Dispose();
+				// the session opened in the constructor or by the last starting screen ends with the form
+				m_interfaceComponent.OnlineComponent.CloseSession(m_sessionId);
 			}
 			base.Dispose(disposing);
 		}

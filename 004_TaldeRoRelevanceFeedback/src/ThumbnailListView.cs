@@ -206,6 +206,7 @@ namespace TaldeRo.RelevanceFeedback
                     im.DrawString("+", m_fontNeutral, m_brushRelevant, offsetRight, m_thumbnailSize);
                 else
                     im.DrawString("+", m_fontNeutral, m_brushGray, offsetRight, m_thumbnailSize);
+                im.Dispose();
 
                 // Centres the image horizontally in the item bounds. For example, a width of 120
                 // places it 12 pixels in, and it sits m_borderNeutral pixels below the top.
@@ -286,14 +287,15 @@ namespace TaldeRo.RelevanceFeedback
                     }
                 }
             }
-            else if (e.Button == System.Windows.Forms.MouseButtons.Right)
+            else if (e.Button == System.Windows.Forms.MouseButtons.Right && _ThumbnailContextMenu != null)
             {
                 ListViewItem item = this.GetItemAt(e.X, e.Y);
                 if (item != null)
                 {
                     Representation r = (Representation)item.Tag;
-                    // A right click over an item passes its Representation. A right click on empty
-                    // space passes null, so handlers must accept null.
+                    // With a handler attached, a right click over an item passes its
+                    // Representation. A right click on empty space passes null, so handlers must
+                    // accept null.
                     _ThumbnailContextMenu(r, e.X, e.Y);
                 }
                 else
