@@ -28,8 +28,9 @@ namespace TaldeRo.RelevanceFeedback.Tests
                 File.WriteAllText(Path.Combine(dir, "categories", category.Key.ToLower() + ".xml"),
                     "<category><name>" + category.Key + "</name><id>" + id++ + "</id>" +
                     string.Concat(category.Value.Select(i => "<image>" + i + "</image>")) + "</category>");
+                // stripes2 has an upper-case extension, as cameras write.
                 for (int n = 0; n < category.Value.Length; n++)
-                    Picture(category.Value[n], n).Save(Path.Combine(dir, "pictures", category.Value[n] + ".png"), ImageFormat.Png);
+                    Picture(category.Value[n], n).Save(Path.Combine(dir, "pictures", category.Value[n] + (category.Value[n] == "stripes2" ? ".PNG" : ".png")), ImageFormat.Png);
             }
             return dir;
         }

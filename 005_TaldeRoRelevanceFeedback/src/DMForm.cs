@@ -246,7 +246,7 @@ namespace TaldeRo.RelevanceFeedback
 			m_imageList = new List<string>();
 
 			// Get images from dir
-			string[] files = Directory.GetFiles(browseBox.Text, "*.*", SearchOption.AllDirectories);
+			string[] files = DirectoryHelper.GetFiles(browseBox.Text);
 			foreach (string file in files)
 			{
 				// The extension test is case-insensitive and uses the invariant culture, so .JPG

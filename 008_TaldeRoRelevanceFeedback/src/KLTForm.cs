@@ -485,11 +485,12 @@ namespace TaldeRo.RelevanceFeedback
 			m_imageList = new List<string>();
 			// Searches browseBox.Text, while Folder comes from the dialog. The browse handler sets
 			// both from the same path.
-			string[] files = Directory.GetFiles(browseBox.Text, "*.*", SearchOption.AllDirectories);
+			string[] files = DirectoryHelper.GetFiles(browseBox.Text);
 			foreach (string file in files)
 			{
-				// Throw away unsupported file formats
-				if (!file.EndsWith(".bmp") && !file.EndsWith(".jpg") && !file.EndsWith(".jpeg") && !file.EndsWith(".png") && !file.EndsWith(".tif") && !file.EndsWith(".tiff"))
+				// Throw away unsupported file formats, whatever the case of the extension
+				string lowerFile = file.ToLowerInvariant();
+				if (!lowerFile.EndsWith(".bmp") && !lowerFile.EndsWith(".jpg") && !lowerFile.EndsWith(".jpeg") && !lowerFile.EndsWith(".png") && !lowerFile.EndsWith(".tif") && !lowerFile.EndsWith(".tiff"))
 					continue;
 
 				// Add file as registered image

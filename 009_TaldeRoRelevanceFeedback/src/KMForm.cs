@@ -551,15 +551,17 @@ namespace TaldeRo.RelevanceFeedback
             m_imageList = new List<string>();
             // Searches subfolders recursively. browseBox holds the path picked in the dialog, the
             // same one stored in m_folder.
-            string[] files = System.IO.Directory.GetFiles(browseBox.Text, "*.*", System.IO.SearchOption.AllDirectories);
+            string[] files = DirectoryHelper.GetFiles(browseBox.Text);
             foreach (string file in files)
             {
-                if (file.EndsWith(".bmp") ||
-                    file.EndsWith(".jpg") ||
-                    file.EndsWith(".jpeg") ||
-                    file.EndsWith(".png") ||
-                    file.EndsWith(".tif") ||
-                    file.EndsWith(".tiff"))
+                // The extension test ignores case, so .JPG is accepted as well.
+                string lowerFile = file.ToLowerInvariant();
+                if (lowerFile.EndsWith(".bmp") ||
+                    lowerFile.EndsWith(".jpg") ||
+                    lowerFile.EndsWith(".jpeg") ||
+                    lowerFile.EndsWith(".png") ||
+                    lowerFile.EndsWith(".tif") ||
+                    lowerFile.EndsWith(".tiff"))
                 {
                     m_imageList.Add(file);
                 }

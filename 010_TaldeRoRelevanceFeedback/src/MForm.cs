@@ -378,11 +378,14 @@ namespace TaldeRo.RelevanceFeedback
     {
       m_folder = browseDialog.SelectedPath;
       m_imageList = new List<string>();
-      string[] files = Directory.GetFiles(browseBox.Text, "*.*", SearchOption.AllDirectories);
-      // The extension match is a plain EndsWith, so it is case-sensitive.
+      string[] files = DirectoryHelper.GetFiles(browseBox.Text);
+      // The extension match ignores case, so .JPG is accepted as well.
       foreach (var file in files)
-        if (file.EndsWith(".bmp") || file.EndsWith(".jpg") || file.EndsWith(".jpeg") || file.EndsWith(".png") || file.EndsWith(".tif") || file.EndsWith(".tiff"))
+      {
+        string lowerFile = file.ToLowerInvariant();
+        if (lowerFile.EndsWith(".bmp") || lowerFile.EndsWith(".jpg") || lowerFile.EndsWith(".jpeg") || lowerFile.EndsWith(".png") || lowerFile.EndsWith(".tif") || lowerFile.EndsWith(".tiff"))
           m_imageList.Add(file);
+      }
       if (m_imageList.Count == 0)
       {
         MessageBox.Show("No supported image formats found in specified directory.\n" +
