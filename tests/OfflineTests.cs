@@ -59,7 +59,11 @@ namespace TaldeRo.RelevanceFeedback.Tests
         [Theory, MemberData(nameof(Parts))]
         public void LaterRunReloadsTheStoredDatabase(string part, string settings, uint errors, string[] stored)
         {
-            var first = Built(part, settings);
+            // The profile holds a block file of an earlier, larger build.
+            var first = new Offline(part);
+            Directory.CreateDirectory(Path.Combine(first.ProfileDir, "db", "images"));
+            File.WriteAllBytes(Path.Combine(first.ProfileDir, "db", "images", "6_t.jpg"), new byte[1]);
+            Assert.Equal(0u, first.Build(settings, Collection.Make(), SmallKlt).Code);
             float[] features = first.Features(3);
             first.Component.Terminate();
 
@@ -161,6 +165,22 @@ namespace TaldeRo.RelevanceFeedback.Tests
         }
 
         [Fact]
+        public void KltDistanceUsesEveryFeatureWhenThereAreFewerThanThree()
+        {
+            var offline = new Offline("KLT");
+            Assert.Equal(0u, offline.Build("KLTForm", Collection.Make(), settings =>
+            {
+                SmallKlt(settings);
+                Ui.Field<NumericUpDown>(settings, "vectorUpDown").Value = 2;
+            }).Code);
+            float[] first = offline.Features(0), second = offline.Features(1);
+            Assert.Equal(2, first.Length);
+            float distance;
+            Assert.Equal(0u, offline.Component.GetDistance(first, second, out distance).Code);
+            Assert.Equal(Math.Abs(first[0] - second[0]) + Math.Abs(first[1] - second[1]), distance, 3);
+        }
+
+        [Fact]
         public void KltSamplesAsManyBlocksAsTheDialogAllows()
         {
             var offline = new Offline("KLT");
@@ -187,6 +207,10 @@ namespace TaldeRo.RelevanceFeedback.Tests
             File.WriteAllText(Path.Combine(collection, "categories", "broken.xml"), "<category><id>9</id></category>");
             uint parseCategoriesError = errors + (part == "KLT" || part == "NLCH" ? 10u : 12u);
             Assert.Equal(parseCategoriesError, offline.Build(settings, collection, SmallKlt).Code);
+
+            var blocked = new Offline(part);
+            Directory.CreateDirectory(Path.Combine(blocked.ProfileDir, "db", "features", stored.Last()));
+            Assert.Equal(errors + 4, blocked.Build(settings, Collection.Make(), SmallKlt).Code);
 
             var built = Built(part, settings);
             Assert.Equal(errors + 1, built.Component.Initialize(built.Storage).Code);

@@ -145,7 +145,7 @@ namespace TaldeRo.RelevanceFeedback
                 if(error.Code != 0u)
                     throw new Exception(error.ToString());
 
-                if(matrixI.Rows != 1 && matrixI.Columns != 6)
+                if(matrixI.Rows != 1 || matrixI.Columns != 6)
                     return new DMError(3205u);
 
                 m_pixelFormat = new PixelType((PixelType.ColorSpace)matrixI.Data[0, 0]);
@@ -276,13 +276,15 @@ namespace TaldeRo.RelevanceFeedback
                 thread.IsBackground = true;
                 thread.Start();
 
-                if(progressForm.ShowDialog() != DialogResult.OK)
+                DialogResult dialogResult = progressForm.ShowDialog();
+                if(dialogResult != DialogResult.OK)
                 {
                     // On cancel, the worker is signalled and joined so it no longer touches
-                    // members before the error is returned.
+                    // members before the error is returned. Abort comes from a failed save or from a
+                    // collection without any block.
                     stopEvent.Set();
                     thread.Join();
-                    return new DMError(3203u);
+                    return new DMError(dialogResult == DialogResult.Abort ? 3204u : 3203u);
                 }
 
                 // process successful, remove members
@@ -357,8 +359,10 @@ namespace TaldeRo.RelevanceFeedback
             // try to read image from byte array
             try
             {
+                // The image is copied, for a loaded image needs its stream, which closes here.
                 using(MemoryStream memoryStream = new MemoryStream(buffer))
-                    image = (Bitmap)Bitmap.FromStream(memoryStream);
+                    using(Image loaded = Image.FromStream(memoryStream))
+                        image = new Bitmap(loaded);
             }
             catch(Exception exception)
             {
@@ -391,7 +395,8 @@ namespace TaldeRo.RelevanceFeedback
             try
             {
                 using(MemoryStream memoryStream = new MemoryStream(buffer))
-                    image = (Bitmap)Bitmap.FromStream(memoryStream);
+                    using(Image loaded = Image.FromStream(memoryStream))
+                        image = new Bitmap(loaded);
             }
             catch(Exception exception)
             {
@@ -480,13 +485,19 @@ namespace TaldeRo.RelevanceFeedback
             List<Category> categories = new List<Category>();
             error = GetImageCategories(identifier, categories);
             if(error.Code != 0u)
+            {
+                image.Dispose();
                 return error;
+            }
 
             // get features
             float[] features;
             error = GetImageFeatures(identifier, out features);
             if(error.Code != 0u)
+            {
+                image.Dispose();
                 return error;
+            }
 
             representation = new Representation(identifier, image, categories, features);
 
@@ -840,7 +851,7 @@ namespace TaldeRo.RelevanceFeedback
                     // "beach".
                     string categoryDirectory = Path.GetFileNameWithoutExtension(filename);
                     if(!Path.HasExtension(filename) || categoryDirectory.Length == 0)
-                        return;
+                        continue;
 
                     using(FileStream fileStream = new FileStream(m_imageList[imageIndex], FileMode.Open, FileAccess.Read))
 
@@ -975,7 +986,21 @@ namespace TaldeRo.RelevanceFeedback
             }
 
             if(samplificationList.Count == 0)
+            {
+                form.Done(DialogResult.Abort);
                 return;
+            }
+            // Block files of an earlier, larger build are removed, so that the next start counts
+            // only the blocks of this one.
+            for(int stale = samplificationList.Count; ; ++stale)
+            {
+                bool exists;
+                m_storageComponent.ExistsFile("images", stale + "_t.jpg", out exists);
+                if(exists == false)
+                    break;
+                m_storageComponent.DeleteFile("images", stale + "_s.jpg");
+                m_storageComponent.DeleteFile("images", stale + "_t.jpg");
+            }
 
             // An image identifier is a block index. With blockCount blocks per source file, one
             // file yields blockCount consecutive identifiers.
@@ -1184,14 +1209,20 @@ namespace TaldeRo.RelevanceFeedback
                 matrixI.Data[0, 4] = m_mpeg7Features;
                 matrixI.Data[0, 5] = m_categoryManager.CategoryList.Count;
 
-                IError error = m_storageComponent.SaveObject("features", "blocks.dat", matrixI);
-                error = m_storageComponent.SaveObject("features", "table.dat", m_quantizationTable);
-                error = m_storageComponent.SaveObject("features", "transformation.dat", m_transformationMatrix);
-                error = m_storageComponent.SaveObject("features", "mpeg7.dat", m_mpeg7Matrix);
-                error = m_storageComponent.SaveObject("categories", "categories.dat", m_categoryManager);
+                // The first failed save ends the calculation, and the dialog closes with Abort.
+                if(m_storageComponent.SaveObject("features", "blocks.dat", matrixI).Code != 0u ||
+                   m_storageComponent.SaveObject("features", "table.dat", m_quantizationTable).Code != 0u ||
+                   m_storageComponent.SaveObject("features", "transformation.dat", m_transformationMatrix).Code != 0u ||
+                   m_storageComponent.SaveObject("features", "mpeg7.dat", m_mpeg7Matrix).Code != 0u ||
+                   m_storageComponent.SaveObject("categories", "categories.dat", m_categoryManager).Code != 0u)
+                {
+                    form.Done(DialogResult.Abort);
+                    return;
+                }
             }
             catch(Exception)
             {
+                form.Done(DialogResult.Abort);
                 return;
             }
 

@@ -539,6 +539,7 @@ namespace TaldeRo.RelevanceFeedback
 			// 
 			this.blockSizeBox.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.blockSizeBox.FormattingEnabled = true;
+			this.blockSizeBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.blockSizeBox.Location = new System.Drawing.Point(127, 185);
 			this.blockSizeBox.MaxDropDownItems = 100;
 			this.blockSizeBox.Name = "blockSizeBox";
@@ -580,6 +581,7 @@ namespace TaldeRo.RelevanceFeedback
 			// 
 			this.imageSizeBox.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.imageSizeBox.FormattingEnabled = true;
+			this.imageSizeBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.imageSizeBox.Location = new System.Drawing.Point(128, 122);
 			this.imageSizeBox.MaxDropDownItems = 100;
 			this.imageSizeBox.Name = "imageSizeBox";
@@ -608,6 +610,7 @@ namespace TaldeRo.RelevanceFeedback
 			// 
 			this.thumbnailSizeBox.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.thumbnailSizeBox.FormattingEnabled = true;
+			this.thumbnailSizeBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.thumbnailSizeBox.Location = new System.Drawing.Point(128, 152);
 			this.thumbnailSizeBox.MaxDropDownItems = 100;
 			this.thumbnailSizeBox.Name = "thumbnailSizeBox";

@@ -116,9 +116,9 @@ namespace TaldeRo.RelevanceFeedback {
                 if (error.Code != 0) {
                     throw new Exception(error.ToString());
                 }
-                // Because of && the file is rejected only when both the row count and the column
-                // count are wrong; the full consistency checks run in step 4 below.
-                if (blocks.Rows != 1 && blocks.Columns != 5) {
+                // A header that is not one row of five values is rejected; the full consistency
+                // checks run in step 4 below.
+                if (blocks.Rows != 1 || blocks.Columns != 5) {
                     return new KLTError(3005);
                 }
                 // The stored value is cast directly to the ColorSpace enum, so the enum values
@@ -260,7 +260,8 @@ namespace TaldeRo.RelevanceFeedback {
             using (var form = new ProgressForm("Performing KLT...")) {
                 var stopEvent = new ManualResetEvent(false);
                 // Calculate ends by calling form.Done(DialogResult.OK) on success, which closes
-                // the dialog below with OK. Every early return in Calculate leaves the dialog open
+                // the dialog below with OK, or Done(DialogResult.Abort) when no block was sampled
+                // or saving fails. Every other early return in Calculate leaves the dialog open
                 // until the user cancels.
                 ThreadStart threadStart = delegate {
                     Calculate(form, stopEvent);
@@ -279,7 +280,7 @@ namespace TaldeRo.RelevanceFeedback {
                     // background thread keeps writing fields or files after a failed Initialize.
                     stopEvent.Set();
                     thread.Join();
-                    return new KLTError(3003);
+                    return new KLTError(result == DialogResult.Abort ? 3004u : 3003u);
                 }
                 // These fields are only needed while building, and they are cleared once the build
                 // has succeeded.
@@ -330,7 +331,9 @@ namespace TaldeRo.RelevanceFeedback {
             }
             try {
                 using (var stream = new MemoryStream(bytes)) {
-                    image = (Bitmap)Bitmap.FromStream(stream);
+                    // The image is copied, for a loaded image needs its stream, which closes here.
+                    using (Image loaded = Image.FromStream(stream))
+                        image = new Bitmap(loaded);
                 }
             }
             catch (Exception exception) {
@@ -357,7 +360,8 @@ namespace TaldeRo.RelevanceFeedback {
             }
             try {
                 using (var stream = new MemoryStream(bytes)) {
-                    image = (Bitmap)Bitmap.FromStream(stream);
+                    using (Image loaded = Image.FromStream(stream))
+                        image = new Bitmap(loaded);
                 }
             }
             catch (Exception exception) {
@@ -486,9 +490,8 @@ namespace TaldeRo.RelevanceFeedback {
             }
             double dist = 0;
             // Compares the last m_featuresToUse components, for example indices 9, 8 and 7 when
-            // there are 10 features. Unlike GetNearestImages, nothing clamps the lower bound, so
-            // this relies on m_vectorCount being at least m_featuresToUse.
-            for (int i = features1.Length - 1; i > features1.Length - 1 - m_featuresToUse; --i) {
+            // there are 10 features, or all of them when there are fewer.
+            for (int i = features1.Length - 1; i > features1.Length - 1 - m_featuresToUse && i >= 0; --i) {
                 double d = features1[i] - features2[i];
                 dist += Math.Sqrt(d * d);
             }
@@ -625,9 +628,8 @@ namespace TaldeRo.RelevanceFeedback {
                     string path = m_imageList[i];
                     string name = Path.GetFileNameWithoutExtension(path);
                     if (!Path.HasExtension(path) || name.Length == 0) {
-                        // A path without an extension or a name ends the whole calculation, not
-                        // just this image, and the dialog then stays open.
-                        return;
+                        // A path without an extension or a name is passed over.
+                        continue;
                     }
                     using (var file = new FileStream(path, FileMode.Open, FileAccess.Read)) {
                         using (var image = (Bitmap)Image.FromStream(file, true, false)) {
@@ -751,7 +753,19 @@ namespace TaldeRo.RelevanceFeedback {
 
             // 2. make sure there is at least one image
             if (sampleImages.Count == 0) {
+                form.Done(DialogResult.Abort);
                 return;
+            }
+            // Block files of an earlier, larger build are removed, so that the next start counts
+            // only the blocks of this one.
+            for (int stale = sampleImages.Count; ; ++stale) {
+                bool exists;
+                m_storageComponent.ExistsFile("images", stale + "_t.jpg", out exists);
+                if (!exists) {
+                    break;
+                }
+                m_storageComponent.DeleteFile("images", stale + "_s.jpg");
+                m_storageComponent.DeleteFile("images", stale + "_t.jpg");
             }
 
             // 3. calculate the mean image
@@ -962,26 +976,24 @@ namespace TaldeRo.RelevanceFeedback {
                 blocks.Data[0, 2] = m_thumbnailSize;
                 blocks.Data[0, 3] = m_vectorCount;
                 blocks.Data[0, 4] = m_categoryManager.CategoryList.Count;
-                // The returned error codes are overwritten without being checked; only exceptions
-                // end the method before Done.
-                IError error = m_storageComponent.SaveObject("features", "blocks.dat", blocks);
-
-                // 12.2 write features/meanimage.dat (one row with pixelformat.channels * piximagesize * m_imagesize floats)
-                error = m_storageComponent.SaveObject("features", "meanimage.dat", m_meanImage);
-
-                // 12.3 write features/eigenvalues.dat (one column with m_vectorCount floats)
-                error = m_storageComponent.SaveObject("features", "eigenvalues.dat", m_eigenValues);
-
-                // 12.4 write features/eigenvectors.dat (pixelformat.channels * imagesize * imagesize rows with m_vectorCount floats)
-                error = m_storageComponent.SaveObject("features", "eigenvectors.dat", m_eigenVectors);
-
-                // 12.5 write features/eigenspace.dat
-                error = m_storageComponent.SaveObject("features", "eigenspace.dat", m_eigenSpace);
-
-                // 12.6 write categories/categories.dat
-                error = m_storageComponent.SaveObject("categories", "categories.dat", m_categoryManager);
+                // The first failed save ends the method, and the dialog closes with Abort.
+                if (m_storageComponent.SaveObject("features", "blocks.dat", blocks).Code != 0 ||
+                    // 12.2 write features/meanimage.dat (one row with pixelformat.channels * piximagesize * m_imagesize floats)
+                    m_storageComponent.SaveObject("features", "meanimage.dat", m_meanImage).Code != 0 ||
+                    // 12.3 write features/eigenvalues.dat (one column with m_vectorCount floats)
+                    m_storageComponent.SaveObject("features", "eigenvalues.dat", m_eigenValues).Code != 0 ||
+                    // 12.4 write features/eigenvectors.dat (pixelformat.channels * imagesize * imagesize rows with m_vectorCount floats)
+                    m_storageComponent.SaveObject("features", "eigenvectors.dat", m_eigenVectors).Code != 0 ||
+                    // 12.5 write features/eigenspace.dat
+                    m_storageComponent.SaveObject("features", "eigenspace.dat", m_eigenSpace).Code != 0 ||
+                    // 12.6 write categories/categories.dat
+                    m_storageComponent.SaveObject("categories", "categories.dat", m_categoryManager).Code != 0) {
+                    form.Done(DialogResult.Abort);
+                    return;
+                }
             }
             catch (Exception) {
+                form.Done(DialogResult.Abort);
                 return;
             }
 
@@ -1023,7 +1035,7 @@ namespace TaldeRo.RelevanceFeedback {
                         for (int k = 0; k < data.Rows; ++k) {
                             value += data.Data[k, i] * data.Data[k, j];
                         }
-                        covariance.Data[i, j] = value / data.Rows;
+                        covariance.Data[i, j] = value / data.Columns;
                         covariance.Data[j, i] = covariance.Data[i, j];
                         if (!form.PerformStep(ProgressForm.ProgressBar.LAST) || !form.PerformStep(ProgressForm.ProgressBar.LAST)) {
                             return;

@@ -368,6 +368,7 @@ namespace TaldeRo.RelevanceFeedback
 			// blockSizeBox
 			blockSizeBox.FlatStyle = FlatStyle.System;
 			blockSizeBox.FormattingEnabled = true;
+			blockSizeBox.DropDownStyle = ComboBoxStyle.DropDownList;
 			blockSizeBox.Location = new System.Drawing.Point(126, 188);
 			blockSizeBox.MaxDropDownItems = 100;
 			blockSizeBox.Name = "blockSizeBox";
@@ -394,6 +395,7 @@ namespace TaldeRo.RelevanceFeedback
 			// imageSizeBox
 			imageSizeBox.FlatStyle = FlatStyle.System;
 			imageSizeBox.FormattingEnabled = true;
+			imageSizeBox.DropDownStyle = ComboBoxStyle.DropDownList;
 			imageSizeBox.Location = new System.Drawing.Point(128, 122);
 			imageSizeBox.MaxDropDownItems = 100;
 			imageSizeBox.Name = "imageSizeBox";
@@ -419,6 +421,7 @@ namespace TaldeRo.RelevanceFeedback
 			// thumbnailSizeBox
 			thumbnailSizeBox.FlatStyle = FlatStyle.System;
 			thumbnailSizeBox.FormattingEnabled = true;
+			thumbnailSizeBox.DropDownStyle = ComboBoxStyle.DropDownList;
 			thumbnailSizeBox.Location = new System.Drawing.Point(129, 153);
 			thumbnailSizeBox.MaxDropDownItems = 100;
 			thumbnailSizeBox.Name = "thumbnailSizeBox";

@@ -265,10 +265,11 @@ namespace TaldeRo.RelevanceFeedback
                 if (dialogResult != DialogResult.OK)
                 {
                     // The worker is signalled and joined before returning, so it stops touching
-                    // the component's fields after cancellation.
+                    // the component's fields after cancellation. Abort comes from a failed save or
+                    // from a collection without any block.
                     stopEvent.Set();
                     thread.Join();
-                    return new KMError(3303U);
+                    return new KMError(dialogResult == DialogResult.Abort ? 3304U : 3303U);
                 }
             }
 
@@ -330,7 +331,9 @@ namespace TaldeRo.RelevanceFeedback
             {
                 using (MemoryStream ms = new MemoryStream(data))
                 {
-                    image = (Bitmap)Image.FromStream(ms);
+                    // The image is copied, for a loaded image needs its stream, which closes here.
+                    using (Image loaded = Image.FromStream(ms))
+                        image = new Bitmap(loaded);
                 }
             }
             catch (Exception ex)
@@ -361,7 +364,8 @@ namespace TaldeRo.RelevanceFeedback
             {
                 using (MemoryStream ms = new MemoryStream(data))
                 {
-                    image = (Bitmap)Image.FromStream(ms);
+                    using (Image loaded = Image.FromStream(ms))
+                        image = new Bitmap(loaded);
                 }
             }
             catch (Exception ex)
@@ -735,7 +739,7 @@ namespace TaldeRo.RelevanceFeedback
                     // category entries are matched against.
                     string shortName = Path.GetFileNameWithoutExtension(fileName);
                     if (!Path.HasExtension(fileName) || shortName.Length == 0)
-                        return;
+                        continue;
                     using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                     using (Bitmap isrc = (Bitmap)Image.FromStream(fileStream, true, false))
                     using (Bitmap imgs = new Bitmap(m_imageSize, m_imageSize))
@@ -871,7 +875,21 @@ namespace TaldeRo.RelevanceFeedback
                     return;
             }
             if (samplificationList.Count == 0)
+            {
+                form.Done(DialogResult.Abort);
                 return;
+            }
+            // Block files of an earlier, larger build are removed, so that the next start counts
+            // only the blocks of this one.
+            for (int stale = samplificationList.Count; ; ++stale)
+            {
+                bool exists;
+                m_storageComponent.ExistsFile("images", stale + "_t.jpg", out exists);
+                if (exists == false)
+                    break;
+                m_storageComponent.DeleteFile("images", stale + "_s.jpg");
+                m_storageComponent.DeleteFile("images", stale + "_t.jpg");
+            }
 
             m_imageCount = samplificationList.Count;
             // From here on each sampled block is treated as a stored image. The image size becomes
@@ -1139,21 +1157,28 @@ namespace TaldeRo.RelevanceFeedback
                 dataMatrix.Data[0, 3] = m_vectorCount;
                 dataMatrix.Data[0, 4] = m_mpeg7Features;
                 dataMatrix.Data[0, 5] = m_categoryManager.CategoryList.Count;
-                error = m_storageComponent.SaveObject("features", "blocks.dat", dataMatrix);
-                error = m_storageComponent.SaveObject("features", "meanimage.dat", m_meanImage);
-                error = m_storageComponent.SaveObject("features", "eigenvalues.dat", m_eigenValues);
-                error = m_storageComponent.SaveObject("features", "eigenvectors.dat", m_eigenVectors);
-                error = m_storageComponent.SaveObject("features", "eigenspace.dat", m_eigenSpace);
-                error = m_storageComponent.SaveObject("features", "mpeg7.dat", m_mpeg7Matrix);
-                error = m_storageComponent.SaveObject("categories", "categories.dat", m_categoryManager);
+                // The first failed save ends the calculation, and the dialog closes with Abort.
+                if (m_storageComponent.SaveObject("features", "blocks.dat", dataMatrix).Code != 0 ||
+                    m_storageComponent.SaveObject("features", "meanimage.dat", m_meanImage).Code != 0 ||
+                    m_storageComponent.SaveObject("features", "eigenvalues.dat", m_eigenValues).Code != 0 ||
+                    m_storageComponent.SaveObject("features", "eigenvectors.dat", m_eigenVectors).Code != 0 ||
+                    m_storageComponent.SaveObject("features", "eigenspace.dat", m_eigenSpace).Code != 0 ||
+                    m_storageComponent.SaveObject("features", "mpeg7.dat", m_mpeg7Matrix).Code != 0 ||
+                    m_storageComponent.SaveObject("categories", "categories.dat", m_categoryManager).Code != 0)
+                {
+                    form.Done(DialogResult.Abort);
+                    return;
+                }
             }
             catch (Exception)
             {
+                form.Done(DialogResult.Abort);
                 return;
             }
 
-            // Reaching this point is the only way the progress dialog closes with OK. Every early
-            // return leaves the outcome to the dialog's own cancel path.
+            // Reaching this point is the only way the progress dialog closes with OK. A failed
+            // save closes it with Abort; every other early return leaves the outcome to the
+            // dialog's own cancel path.
             form.Done(DialogResult.OK);
         }
 
@@ -1194,7 +1219,7 @@ namespace TaldeRo.RelevanceFeedback
                         float temp = 0;
                         for (int k = 0; k < data.Rows; k++)
                             temp += data.Data[k, i] * data.Data[k, j];
-                        covariance.Data[i, j] = temp / data.Rows;
+                        covariance.Data[i, j] = temp / data.Columns;
                         covariance.Data[j, i] = covariance.Data[i, j];
                         if (form.PerformStep(ProgressForm.ProgressBar.LAST) == false)
                             return;

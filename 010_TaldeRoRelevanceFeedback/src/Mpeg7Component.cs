@@ -106,7 +106,7 @@ namespace TaldeRo.RelevanceFeedback {
                 }
                 // The header matrix must hold one row of five values: colour space, block size,
                 // thumbnail size, feature count and category count, in that order.
-                if (blockDatMatrix.Rows != 1 && blockDatMatrix.Columns != 5) {
+                if (blockDatMatrix.Rows != 1 || blockDatMatrix.Columns != 5) {
                     return new MError(3605);
                 }
                 m_pixelFormat = new PixelType((PixelType.ColorSpace)blockDatMatrix.Data[0, 0]);
@@ -207,12 +207,14 @@ namespace TaldeRo.RelevanceFeedback {
                 Thread thread = new Thread(threadStart);
                 thread.IsBackground = true;
                 thread.Start();
-                if (form.ShowDialog() != DialogResult.OK) {
+                DialogResult result = form.ShowDialog();
+                if (result != DialogResult.OK) {
                     // On cancel the stop event is raised and the worker is awaited before
                     // returning, so it no longer touches this component's fields afterwards.
+                    // Abort comes from a failed save or from a collection without any block.
                     stopEvent.Set();
                     thread.Join();
-                    return new MError(3603);
+                    return new MError(result == DialogResult.Abort ? 3604U : 3603U);
                 }
                 // Block size, block count and the per-file category list are only needed while
                 // sampling and are cleared once it is done.
@@ -274,7 +276,9 @@ namespace TaldeRo.RelevanceFeedback {
 
             try {
                 using (MemoryStream ms = new MemoryStream(imageData)) {
-                    image = (Bitmap)Image.FromStream(ms);
+                    // The image is copied, for a loaded image needs its stream, which closes here.
+                    using (Image loaded = Image.FromStream(ms))
+                        image = new Bitmap(loaded);
                 }
             }
             catch (Exception e) {
@@ -306,7 +310,8 @@ namespace TaldeRo.RelevanceFeedback {
 
             try {
                 using (MemoryStream ms = new MemoryStream(imageData)) {
-                    image = (Bitmap)Image.FromStream(ms);
+                    using (Image loaded = Image.FromStream(ms))
+                        image = new Bitmap(loaded);
                 }
             }
             catch (Exception e) {
@@ -649,10 +654,9 @@ namespace TaldeRo.RelevanceFeedback {
                 try {
                     string file = m_imageList[i];
                     string filename = Path.GetFileNameWithoutExtension(file);
-                    // A path without an extension, or with an empty name, ends sampling entirely,
-                    // not just this image.
+                    // A path without an extension, or with an empty name, is passed over.
                     if (!Path.HasExtension(file) || filename.Length == 0) {
-                        return;
+                        continue;
                     }
                     using (FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read)) {
                         using (Bitmap originalImage = (Bitmap)Image.FromStream(fileStream, true, false)) {
@@ -763,7 +767,19 @@ namespace TaldeRo.RelevanceFeedback {
                 }
             }
             if (samplificationList.Count == 0) {
+                form.Done(DialogResult.Abort);
                 return;
+            }
+            // Block files of an earlier, larger build are removed, so that the next start counts
+            // only the blocks of this one.
+            for (int stale = samplificationList.Count; ; ++stale) {
+                bool exists;
+                m_storageComponent.ExistsFile("images", stale + "_t.jpg", out exists);
+                if (!exists) {
+                    break;
+                }
+                m_storageComponent.DeleteFile("images", stale + "_s.jpg");
+                m_storageComponent.DeleteFile("images", stale + "_t.jpg");
             }
 
             m_imageCount = samplificationList.Count;
@@ -853,11 +869,16 @@ namespace TaldeRo.RelevanceFeedback {
                 blockDatMatrix.Data[0, 2] = m_thumbnailSize;
                 blockDatMatrix.Data[0, 3] = m_mpeg7Features;
                 blockDatMatrix.Data[0, 4] = m_categoryManager.CategoryList.Count;
-                error = m_storageComponent.SaveObject("features", "blocks.dat", blockDatMatrix);
-                error = m_storageComponent.SaveObject("features", "mpeg7.dat", m_mpeg7Matrix);
-                error = m_storageComponent.SaveObject("categories", "categories.dat", m_categoryManager);
+                // The first failed save ends the method, and the dialog closes with Abort.
+                if (m_storageComponent.SaveObject("features", "blocks.dat", blockDatMatrix).Code != 0 ||
+                    m_storageComponent.SaveObject("features", "mpeg7.dat", m_mpeg7Matrix).Code != 0 ||
+                    m_storageComponent.SaveObject("categories", "categories.dat", m_categoryManager).Code != 0) {
+                    form.Done(DialogResult.Abort);
+                    return;
+                }
             }
             catch (Exception) {
+                form.Done(DialogResult.Abort);
                 return;
             }
             // Closing the dialog with OK is the only signal of success back to Initialize.

@@ -300,7 +300,7 @@ namespace TaldeRo.RelevanceFeedback
 
                 // The 1-row, 4-column layout holds image size, thumbnail size, feature count and
                 // category count, in that order.
-                if (histogramProperties.Rows != 1 && histogramProperties.Columns != 4)
+                if (histogramProperties.Rows != 1 || histogramProperties.Columns != 4)
                     return new NLCHError(NLCHError.CorruptDatabase);
 
                 m_imageSize = histogramProperties.Data[0, 0];
@@ -357,6 +357,8 @@ namespace TaldeRo.RelevanceFeedback
                     error = m_storageComponent.DeleteFile("synthetic", image + "_s.jpg");
                     if (error.Code != 0)
                         return new NLCHError(NLCHError.CorruptDatabase);
+                    m_storageComponent.DeleteFile("synthetic", image + "_t.jpg");
+                    m_storageComponent.DeleteFile("synthetic", image + ".dat");
 
                     image++;
                 }
@@ -428,7 +430,7 @@ namespace TaldeRo.RelevanceFeedback
             // result other than OK signals the thread to stop and waits for it before returning.
             using (ProgressForm progressForm = new ProgressForm("Performing NLCH..."))
             {
-                ManualResetEvent stopEvent = new ManualResetEvent(false);
+                using ManualResetEvent stopEvent = new ManualResetEvent(false);
                 ThreadStart threadJob = delegate
                 {
                     Calculate(progressForm, stopEvent);
@@ -508,7 +510,9 @@ namespace TaldeRo.RelevanceFeedback
             {
                 using (MemoryStream stream = new MemoryStream(buffer))
                 {
-                    image = (Bitmap)(Image.FromStream(stream));
+                    // The image is copied, for a loaded image needs its stream, which closes here.
+                    using (Image loaded = Image.FromStream(stream))
+                        image = new Bitmap(loaded);
                 }
             }
             catch (Exception ex)
@@ -541,7 +545,8 @@ namespace TaldeRo.RelevanceFeedback
             {
                 using (MemoryStream stream = new MemoryStream(buffer))
                 {
-                    image = (Bitmap)(Image.FromStream(stream));
+                    using (Image loaded = Image.FromStream(stream))
+                        image = new Bitmap(loaded);
                 }
             }
             catch (Exception ex)

@@ -16,8 +16,12 @@ namespace TaldeRo.RelevanceFeedback
         {
             List<MatrixF> blockList = HmmdBlocks.Sample(m_imageList, m_imageSize, m_blockSize, m_blockCount, m_thumbnailSize,
                 m_storageComponent, m_categoryManager, m_categoryImageNumbers, MatrixToBitmap, form, stopEvent);
+            // Without any block the dialog closes with Abort (after a cancel Done does nothing).
             if (blockList == null || blockList.Count == 0)
+            {
+                form.Done(DialogResult.Abort);
                 return;
+            }
 
             // The stored images are the blocks from here on.
             m_imageCount = blockList.Count;
@@ -63,7 +67,10 @@ namespace TaldeRo.RelevanceFeedback
             if (m_storageComponent.SaveObject("features", "blocks.dat", blockSize).Code != 0u ||
                 m_storageComponent.SaveObject("features", "features.dat", m_featureMatrix).Code != 0u ||
                 m_storageComponent.SaveObject("categories", "categories.dat", m_categoryManager).Code != 0u)
+            {
+                form.Done(DialogResult.Abort);
                 return;
+            }
 
             form.Done(DialogResult.OK);
         }

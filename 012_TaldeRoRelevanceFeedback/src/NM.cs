@@ -209,7 +209,10 @@ namespace TaldeRo.RelevanceFeedback
             using (MForm form = new MForm(@"D:\Media\Image Databases"))
             {
                 if (form.ShowDialog() != DialogResult.OK)
+                {
+                    MPEG7.Terminate();
                     return new NMError(NMError.Cancel);
+                }
 
                 m_imageList = form.ImageList;
                 m_imageSize = form.ImageSize;
@@ -227,10 +230,10 @@ namespace TaldeRo.RelevanceFeedback
 
             // Calculate runs on a background thread while the progress dialog blocks this one; any
             // result other than OK sets stopEvent and waits for the thread to end before returning
-            // Cancel.
+            // Cancel, or Error when the worker closed the dialog with Abort.
             using (ProgressForm form = new ProgressForm("Performing NLCH and MPEG-7..."))
             {
-                ManualResetEvent stopEvent = new ManualResetEvent(false);
+                using ManualResetEvent stopEvent = new ManualResetEvent(false);
                 ThreadStart threadStart = delegate() { Calculate(form, stopEvent); };
                 Thread thread = new Thread(threadStart);
                 thread.IsBackground = true;
@@ -241,7 +244,9 @@ namespace TaldeRo.RelevanceFeedback
                 {
                     stopEvent.Set();
                     thread.Join();
-                    return new NMError(NMError.Cancel);
+                    MPEG7.Terminate();
+                    // Abort comes from a build without any block or from a failed save.
+                    return new NMError(result == DialogResult.Abort ? NMError.Error : NMError.Cancel);
                 }
 
                 // The block settings and category image list are only needed while building.
@@ -312,7 +317,9 @@ namespace TaldeRo.RelevanceFeedback
             {
                 using (MemoryStream stream = new MemoryStream(buffer))
                 {
-                    image = (Bitmap)Bitmap.FromStream(stream);
+                    // The image is copied, for a loaded image needs its stream, which closes here.
+                    using (Image loaded = Image.FromStream(stream))
+                        image = new Bitmap(loaded);
                 }
             }
             catch (Exception ex)
@@ -347,7 +354,8 @@ namespace TaldeRo.RelevanceFeedback
             {
                 using (MemoryStream stream = new MemoryStream(buffer))
                 {
-                    image = (Bitmap)Bitmap.FromStream(stream);
+                    using (Image loaded = Image.FromStream(stream))
+                        image = new Bitmap(loaded);
                 }
             }
             catch (Exception ex)
