@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -55,13 +56,21 @@ namespace TaldeRo.RelevanceFeedback.Tests
         [Theory, MemberData(nameof(Parts))]
         public void DoubleClickShowsTheOriginal(string part, string form, string list, uint errors)
         {
-            Profiles.Run(Profiles.Create(part, Online.Rocchio001), form, f =>
+            var profile = Profiles.Create(part, Online.Rocchio001);
+            Profiles.Run(profile, form, f =>
             {
                 var view = Ui.Field<ListView>(f, list);
                 string title = null;
                 using (Ui.When("ImageForm", image => { title = image.Text; image.Close(); }))
                     Ui.DoubleClick(view, 0);
                 Assert.Equal("Original image (" + Ui.Shown(view, 0).Identifier + ")", title);
+
+                // An original that cannot be read is reported.
+                File.Delete(Path.Combine(profile.Location, "db", "images", Ui.Shown(view, 1).Identifier + "_s.jpg"));
+                string message = null;
+                using (Ui.When("MessageBoxForm", box => { message = Ui.Text(box); Ui.Press(box, "OK"); }))
+                    Ui.DoubleClick(view, 1);
+                Assert.StartsWith("View image failed", message);
             });
         }
 

@@ -455,9 +455,12 @@ namespace TaldeRo.RelevanceFeedback
 		{
 			// --- Method's body:
 			Bitmap bitmap = null;
-			// The error returned here is not checked; a null bitmap makes ImageForm throw
-			// ArgumentException.
-			m_interfaceComponent.OfflineComponent.GetImageOriginal(r.Identifier, out bitmap);
+			IError error = m_interfaceComponent.OfflineComponent.GetImageOriginal(r.Identifier, out bitmap);
+			if (error.Code != 0)
+			{
+				MessageBox.Show(error.ToString(), "View image failed", MessageBoxButtons.OK);
+				return;
+			}
 			using (ImageForm f = new ImageForm(bitmap))
 			{
 				f.Text = "Original image (" + r.Identifier + ")";

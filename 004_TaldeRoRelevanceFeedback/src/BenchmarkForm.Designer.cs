@@ -448,7 +448,12 @@ namespace TaldeRo.RelevanceFeedback
 		{
 			// retrieve original RGB image from OfflineComponent
 			Bitmap bitmap;
-			m_interfaceComponent.OfflineComponent.GetImageOriginal(r.Identifier, out bitmap);
+			IError error = m_interfaceComponent.OfflineComponent.GetImageOriginal(r.Identifier, out bitmap);
+			if (error.Code != 0)
+			{
+				MessageBox.Show(error.ToString(), "View image failed", MessageBoxButtons.OK);
+				return;
+			}
 			using (ImageForm imageForm = new ImageForm(bitmap))
 			{
 				imageForm.Text = "Original image (" + r.Identifier + ")";

@@ -608,7 +608,12 @@ namespace TaldeRo.RelevanceFeedback
         private void ThumbnailOriginal(Representation r)
         {
             Bitmap bitmap;
-            m_interfaceComponent.OfflineComponent.GetImageOriginal(r.Identifier, out bitmap);
+            IError error = m_interfaceComponent.OfflineComponent.GetImageOriginal(r.Identifier, out bitmap);
+            if (error.Code != 0)
+            {
+                MessageBox.Show(error.ToString(), "View image failed", MessageBoxButtons.OK);
+                return;
+            }
 
             using (ImageForm f = new ImageForm(bitmap))
             {

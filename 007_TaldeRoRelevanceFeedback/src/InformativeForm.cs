@@ -26,7 +26,7 @@ namespace TaldeRo.RelevanceFeedback
 
         private IError m_error;
         private Informative m_interfaceComponent;
-        private int m_sessionId;
+        private int m_sessionId = -1;
         private List<Representation> m_relevantList;
         private List<Representation> m_informativeList;
 
@@ -292,11 +292,9 @@ namespace TaldeRo.RelevanceFeedback
                     m_informativeList = new List<Representation>(m_informativeDisplay);
                     m_positiveFeedbackSet = new List<Representation>();
                     m_negativeFeedbackSet = new List<Representation>();
-                    GetInitialImages(m_relevantList);
+                    // At this point, the interface is open; only the initial images may fail.
+                    m_error = GetInitialImages(m_relevantList);
                     relevantListView.SetThumbnails(m_relevantList);
-
-                    // At this point, the interface is open and no error should occur
-                    m_error = new Success();
                 }
             }
         }
@@ -329,17 +327,16 @@ namespace TaldeRo.RelevanceFeedback
         /// <param name="list">Destination list for initial images.</param>
         private IError GetInitialImages(List<Representation> list)
         {
-            // m_sessionId is never assigned before this, so it starts at 0, not -1, and
-            // CloseSession is also called on the first session. Every later call closes the
-            // previous session before NewSession replaces the id.
+            // m_sessionId starts at -1, so only a later call closes the previous session before
+            // NewSession replaces the id.
             if (m_sessionId != -1)
             {
                 m_interfaceComponent.OnlineComponent.CloseSession(m_sessionId);
             }
             m_interfaceComponent.OnlineComponent.NewSession(out m_sessionId);
 
-            // The result is returned, but both callers ignore it, so a failed fetch just leaves
-            // the list short or empty.
+            // The constructor keeps the result as the form's error; a failed fetch leaves the
+            // list short or empty.
             IError error = m_interfaceComponent.OnlineComponent.GetRandomImages(m_sessionId, list);
 
             if (error.Code != 0)
@@ -405,7 +402,12 @@ namespace TaldeRo.RelevanceFeedback
             Bitmap image;
             // The bitmap passed back belongs to this method and is disposed once the dialog
             // closes.
-            m_interfaceComponent.OfflineComponent.GetImageOriginal(r.Identifier, out image);
+            IError error = m_interfaceComponent.OfflineComponent.GetImageOriginal(r.Identifier, out image);
+            if (error.Code != 0)
+            {
+                MessageBox.Show(error.ToString(), "View image failed", MessageBoxButtons.OK);
+                return;
+            }
 
             using (ImageForm form = new ImageForm(image))
             {

@@ -207,7 +207,7 @@ namespace TaldeRo.RelevanceFeedback
 			m_positiveFeedbackSet					= new List<Representation>();
 			m_negativeFeedbackSet					= new List<Representation>();
 
-			GetInitialImages(m_retrievedList);
+			m_error = GetInitialImages(m_retrievedList);
 			thumbnailListView.SetThumbnails(m_retrievedList);
 
 		} // constructor
@@ -237,8 +237,8 @@ namespace TaldeRo.RelevanceFeedback
 		
 			// open a session 
 			IError error = m_interfaceComponent.OnlineComponent.GetRandomImages(m_sessionId, list);
-			// Any nonzero code is a failure. The constructor and sessionButton_Click ignore the
-			// returned error, so a failed fetch shows an empty thumbnail list.
+			// Any nonzero code is a failure. The constructor keeps it as the form's error, and a
+			// failed fetch shows an empty thumbnail list.
 			if (error.Code != 0)
 			{
 				return error;
@@ -306,7 +306,12 @@ namespace TaldeRo.RelevanceFeedback
 		{
 			Bitmap bitmapOriginal = null;
 
-			m_interfaceComponent.OfflineComponent.GetImageOriginal(r.Identifier, out bitmapOriginal);
+			IError error = m_interfaceComponent.OfflineComponent.GetImageOriginal(r.Identifier, out bitmapOriginal);
+			if (error.Code != 0)
+			{
+				MessageBox.Show(error.ToString(), "View image failed", MessageBoxButtons.OK);
+				return;
+			}
 
 			using(ImageForm imageForm = new ImageForm(bitmapOriginal))
 			{
