@@ -17,10 +17,10 @@ namespace TaldeRo.RelevanceFeedback.Tests
             list.SelectedIndex = list.Items.Cast<object>().ToList().FindIndex(c => which(c));
         }
 
-        /// <summary>A click on the shared load/remove button, which answers mouse clicks only.</summary>
-        private static void ClickProfileButton(ProfileForm form)
+        /// <summary>Enter in the load or remove menu, which presses the shared load/remove button.</summary>
+        private static void PressEnter(ProfileForm form)
         {
-            Ui.Call(form, "profileButton_MouseClick", Ui.Field<Button>(form, "profileButton"), new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0));
+            form.AcceptButton.PerformClick();
         }
 
         [Fact]
@@ -51,7 +51,7 @@ namespace TaldeRo.RelevanceFeedback.Tests
                 shown = false;
                 using (Ui.When("MForm", f => { rebuilt = true; f.Close(); }))
                 using (Ui.When("StandardForm", f => { shown = true; f.Close(); }))
-                    ClickProfileButton(form);
+                    PressEnter(form);
                 Ui.Check();
                 Assert.True(shown);
                 Assert.False(rebuilt);
@@ -59,7 +59,7 @@ namespace TaldeRo.RelevanceFeedback.Tests
                 Ui.Field<Button>(form, "removeProfileButton").PerformClick();
                 Choose(List(form, "profileList"), p => p.ToString() == name);
                 using (Ui.When("MessageBoxForm", f => Ui.Press(f, "Yes")))
-                    ClickProfileButton(form);
+                    PressEnter(form);
                 Ui.Check();
                 Assert.False(Directory.Exists(folder));
                 Assert.DoesNotContain(name, List(form, "profileList").Items.Cast<object>().Select(p => p.ToString()));

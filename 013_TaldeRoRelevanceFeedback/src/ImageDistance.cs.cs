@@ -19,13 +19,13 @@ namespace TaldeRo.RelevanceFeedback
 
         /// <summary>
         /// Comparison for List.Sort that puts smaller distances first. NaN distances compare as
-        /// greater than everything, including each other.
+        /// greater than every number and equal to each other.
         /// </summary>
         public static int Sort(ImageDistance a, ImageDistance b)
         {
-            if (a.Distance < b.Distance)
+            if (a.Distance < b.Distance || float.IsNaN(b.Distance) && !float.IsNaN(a.Distance))
                 return -1;
-            else if (a.Distance == b.Distance)
+            else if (a.Distance == b.Distance || float.IsNaN(a.Distance) && float.IsNaN(b.Distance))
                 return 0;
 
             return 1;

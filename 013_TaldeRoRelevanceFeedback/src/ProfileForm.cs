@@ -154,7 +154,7 @@ namespace TaldeRo.RelevanceFeedback
             this.profileButton.TabIndex = 4;
             this.profileButton.Text = "Load profile";
             this.profileButton.UseVisualStyleBackColor = true;
-            this.profileButton.MouseClick += new System.Windows.Forms.MouseEventHandler(this.profileButton_MouseClick);
+            this.profileButton.Click += new System.EventHandler(this.profileButton_MouseClick);
             // 
             // profileList
             // 
@@ -542,7 +542,7 @@ namespace TaldeRo.RelevanceFeedback
             }
         }
 
-        private void profileButton_MouseClick(object sender, MouseEventArgs e)
+        private void profileButton_MouseClick(object sender, EventArgs e)
         {
             // check what kind of menu we are in
             if (profileMenu != ProfileMenu.LOAD && profileMenu != ProfileMenu.REMOVE)

@@ -414,12 +414,13 @@ namespace TaldeRo.RelevanceFeedback
         #region EventHandlers
 
         /// <summary>
-        /// Only a Yes sets Cancel. From then on every public member returns false, which lets the
-        /// worker notice the cancellation.
+        /// Only a Yes sets Cancel, unless Done closed the dialog while the question was open. From
+        /// then on every public member returns false, which lets the worker notice the
+        /// cancellation.
         /// </summary>
         private void cancelButton_Click(object sender, EventArgs e)
         {
-            if (MessageBox.Show(this, "Are you sure you want to cancel?", "Confirm cancellation", MessageBoxButtons.YesNo) == DialogResult.Yes)
+            if (MessageBox.Show(this, "Are you sure you want to cancel?", "Confirm cancellation", MessageBoxButtons.YesNo) == DialogResult.Yes && DialogResult == DialogResult.None)
             {
                 DialogResult = DialogResult.Cancel;
                 this.Close();

@@ -64,9 +64,8 @@ namespace TaldeRo.RelevanceFeedback
         {
             // Capture the screen/window and save it to the specified file-name
             // and format:
-            Image img = CaptureWindow(handle);
-            // The captured Image is not disposed after saving.
-            img.Save(filename, format);
+            using (Image img = CaptureWindow(handle))
+                img.Save(filename, format);
         }
 
         /// <summary>
@@ -80,8 +79,8 @@ namespace TaldeRo.RelevanceFeedback
         {
             // Capture the primary screen and save it to the specified file-name
             // and format:
-            Image img = CaptureScreen();
-            img.Save(filename, format);
+            using (Image img = CaptureScreen())
+                img.Save(filename, format);
         }
     }
 }
