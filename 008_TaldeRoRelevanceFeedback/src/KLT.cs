@@ -756,17 +756,8 @@ namespace TaldeRo.RelevanceFeedback {
                 form.Done(DialogResult.Abort);
                 return;
             }
-            // Block files of an earlier, larger build are removed, so that the next start counts
-            // only the blocks of this one.
-            for (int stale = sampleImages.Count; ; ++stale) {
-                bool exists;
-                m_storageComponent.ExistsFile("images", stale + "_t.jpg", out exists);
-                if (!exists) {
-                    break;
-                }
-                m_storageComponent.DeleteFile("images", stale + "_s.jpg");
-                m_storageComponent.DeleteFile("images", stale + "_t.jpg");
-            }
+            // Block files of an earlier, larger build are removed.
+            BlockFiles.DeleteFrom(m_storageComponent, sampleImages.Count);
 
             // 3. calculate the mean image
             m_imageCount = sampleImages.Count;

@@ -879,17 +879,8 @@ namespace TaldeRo.RelevanceFeedback
                 form.Done(DialogResult.Abort);
                 return;
             }
-            // Block files of an earlier, larger build are removed, so that the next start counts
-            // only the blocks of this one.
-            for (int stale = samplificationList.Count; ; ++stale)
-            {
-                bool exists;
-                m_storageComponent.ExistsFile("images", stale + "_t.jpg", out exists);
-                if (exists == false)
-                    break;
-                m_storageComponent.DeleteFile("images", stale + "_s.jpg");
-                m_storageComponent.DeleteFile("images", stale + "_t.jpg");
-            }
+            // Block files of an earlier, larger build are removed.
+            BlockFiles.DeleteFrom(m_storageComponent, samplificationList.Count);
 
             m_imageCount = samplificationList.Count;
             // From here on each sampled block is treated as a stored image. The image size becomes

@@ -144,17 +144,8 @@ namespace TaldeRo.RelevanceFeedback
                 if (!form.PerformStep(ProgressForm.ProgressBar.LAST) && stopEvent.WaitOne(0, false))
                     return null;
             }
-            // Block files of an earlier, larger build are removed, so that the next start counts
-            // only the blocks of this one.
-            for (int stale = blockList.Count; ; ++stale)
-            {
-                bool exists;
-                storage.ExistsFile("images", stale + "_t.jpg", out exists);
-                if (!exists)
-                    break;
-                storage.DeleteFile("images", stale + "_s.jpg");
-                storage.DeleteFile("images", stale + "_t.jpg");
-            }
+            // Block files of an earlier, larger build are removed.
+            BlockFiles.DeleteFrom(storage, blockList.Count);
             return blockList;
 
         }
