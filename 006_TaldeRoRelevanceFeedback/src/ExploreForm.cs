@@ -393,6 +393,8 @@ namespace TaldeRo.RelevanceFeedback
             m_activeSet = new List<Representation>();
 
             m_error = GetInitialImages(m_informativeList);
+            if (m_error.Code != 0)
+                MessageBox.Show(m_error.ToString(), "New session failed", MessageBoxButtons.OK);
             m_informativeDisplay.AddRange(m_informativeList);
             thumbnailListView.SetThumbnails(m_informativeDisplay);
         }
@@ -417,7 +419,9 @@ namespace TaldeRo.RelevanceFeedback
             informativeBox.BackgroundImage = m_informativeActiveBitmap;
             bestBox.BackgroundImage = m_bestDisabledBitmap;
 
-            GetInitialImages(m_informativeList);
+            IError error = GetInitialImages(m_informativeList);
+            if (error.Code != 0)
+                MessageBox.Show(error.ToString(), "New session failed", MessageBoxButtons.OK);
             m_informativeDisplay.AddRange(m_informativeList);
             thumbnailListView.SetThumbnails(m_informativeDisplay);
 
