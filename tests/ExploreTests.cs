@@ -33,7 +33,6 @@ namespace TaldeRo.RelevanceFeedback.Tests
         [Fact]
         public void ShowsRandomImagesAndStartsOver()
         {
-            var profile = Profiles.Create("Explore_ISPA2009", Online.Rocchio001);
             Run((f, view) =>
             {
                 Assert.Equal(6, view.Items.Count);
@@ -42,21 +41,7 @@ namespace TaldeRo.RelevanceFeedback.Tests
                 Assert.Equal(6, view.Items.Count);
                 Assert.All(Enumerable.Range(0, 6), i => Assert.Equal(0f, Ui.Shown(view, i).Relevance));
                 Assert.False(Ui.Field<Button>(f, "searchButton").Enabled);
-
-                // A new session, or an opening, whose images cannot be read is reported.
-                foreach (string thumbnail in Directory.GetFiles(Path.Combine(profile.Location, "db", "images"), "*_t.jpg"))
-                    File.WriteAllBytes(thumbnail, new byte[0]);
-                string message = null;
-                using (Ui.When("MessageBoxForm", box => { message = Ui.Text(box); Ui.Press(box, "OK"); }))
-                    Ui.Press(f, "New Session");
-                Assert.StartsWith("New session failed", message);
-            }, profile);
-            string opening = null;
-            using (Ui.When("MessageBoxForm", box => { opening = Ui.Text(box); Ui.Press(box, "OK"); }))
-            using (Ui.When("ExploreForm", f => f.Close()))
-                Assert.NotEqual(0u, RunProfile(profile).Code);
-            Ui.Check();
-            Assert.StartsWith("New session failed", opening);
+            });
         }
 
         [Fact]

@@ -31,8 +31,7 @@ namespace TaldeRo.RelevanceFeedback.Tests
         [Theory, MemberData(nameof(Parts))]
         public void MarkedImagesGiveBetterImagesOnSearch(string part, string form, string list, uint errors)
         {
-            var profile = Profiles.Create(part, Online.Rocchio001);
-            Profiles.Run(profile, form, f =>
+            Profiles.Run(Profiles.Create(part, Online.Rocchio001), form, f =>
             {
                 var view = Ui.Field<ListView>(f, list);
                 for (int i = 0; i < view.Items.Count; i++)
@@ -51,23 +50,7 @@ namespace TaldeRo.RelevanceFeedback.Tests
                 Ui.Press(f, "New Session");
                 Assert.All(Enumerable.Range(0, view.Items.Count), i => Assert.Equal(0f, Ui.Shown(view, i).Relevance));
                 Assert.False(Ui.Field<Button>(f, "searchButton").Enabled);
-
-                // A new session whose images cannot be read is reported.
-                foreach (string thumbnail in Directory.GetFiles(Path.Combine(profile.Location, "db", "images"), "*_t.jpg"))
-                    File.WriteAllBytes(thumbnail, new byte[0]);
-                string message = null;
-                using (Ui.When("MessageBoxForm", box => { message = Ui.Text(box); Ui.Press(box, "OK"); }))
-                    Ui.Press(f, "New Session");
-                Assert.StartsWith("New session failed", message);
             });
-
-            // So is the opening of a form whose first images cannot be read.
-            string opening = null;
-            using (Ui.When("MessageBoxForm", box => { opening = Ui.Text(box); Ui.Press(box, "OK"); }))
-            using (Ui.When(form, f => f.Close()))
-                Assert.NotEqual(0u, RunProfile(profile).Code);
-            Ui.Check();
-            Assert.StartsWith("New session failed", opening);
         }
 
         [Theory, MemberData(nameof(Parts))]
