@@ -294,10 +294,6 @@ namespace TaldeRo.RelevanceFeedback
                     m_negativeFeedbackSet = new List<Representation>();
                     // At this point, the interface is open; only the initial images may fail.
                     m_error = GetInitialImages(m_relevantList);
-                    if (m_error.Code != 0)
-                    {
-                        MessageBox.Show(m_error.ToString(), "New session failed", MessageBoxButtons.OK);
-                    }
                     relevantListView.SetThumbnails(m_relevantList);
                 }
             }
@@ -315,11 +311,7 @@ namespace TaldeRo.RelevanceFeedback
             m_informativeList.Clear();
             m_positiveFeedbackSet.Clear();
             m_negativeFeedbackSet.Clear();
-            IError error = GetInitialImages(m_relevantList);
-            if (error.Code != 0)
-            {
-                MessageBox.Show(error.ToString(), "New session failed", MessageBoxButtons.OK);
-            }
+            GetInitialImages(m_relevantList);
             relevantListView.SetThumbnails(m_relevantList);
             informativeListView.Visible = false;
             searchButton.Enabled = false;
@@ -343,12 +335,13 @@ namespace TaldeRo.RelevanceFeedback
             }
             m_interfaceComponent.OnlineComponent.NewSession(out m_sessionId);
 
-            // Both callers report a failure, and the constructor also keeps it as the form's error;
-            // a failed fetch leaves the list short or empty.
+            // A failure is shown here, and the constructor also keeps it as the form's error; a
+            // failed fetch leaves the list short or empty.
             IError error = m_interfaceComponent.OnlineComponent.GetRandomImages(m_sessionId, list);
 
             if (error.Code != 0)
             {
+                MessageBox.Show(error.ToString(), "New session failed", MessageBoxButtons.OK);
                 return error;
             }
             return m_success;

@@ -208,10 +208,6 @@ namespace TaldeRo.RelevanceFeedback
 			m_negativeFeedbackSet					= new List<Representation>();
 
 			m_error = GetInitialImages(m_retrievedList);
-			if (m_error.Code != 0)
-			{
-				MessageBox.Show(m_error.ToString(), "New session failed", MessageBoxButtons.OK);
-			}
 			thumbnailListView.SetThumbnails(m_retrievedList);
 
 		} // constructor
@@ -222,11 +218,7 @@ namespace TaldeRo.RelevanceFeedback
 			m_positiveFeedbackSet.Clear();
 			m_negativeFeedbackSet.Clear();
 
-			IError error = GetInitialImages(m_retrievedList);
-			if (error.Code != 0)
-			{
-				MessageBox.Show(error.ToString(), "New session failed", MessageBoxButtons.OK);
-			}
+			GetInitialImages(m_retrievedList);
 			thumbnailListView.SetThumbnails(m_retrievedList);
 
 			searchButton.Enabled					= false;
@@ -245,10 +237,11 @@ namespace TaldeRo.RelevanceFeedback
 		
 			// open a session 
 			IError error = m_interfaceComponent.OnlineComponent.GetRandomImages(m_sessionId, list);
-			// Any nonzero code is a failure. Both callers report it, the constructor also keeps it
-			// as the form's error, and a failed fetch shows a short or empty thumbnail list.
+			// Any nonzero code is a failure. It is shown here, the constructor also keeps it as the
+			// form's error, and a failed fetch shows a short or empty thumbnail list.
 			if (error.Code != 0)
 			{
+				MessageBox.Show(error.ToString(), "New session failed", MessageBoxButtons.OK);
 				return error;
 			}
 					
