@@ -144,15 +144,16 @@ namespace TaldeRo.RelevanceFeedback
 
             try
             {
-                if (directory.Length == 0) return new ProfileError(9000u);
-                if (name.Length == 0) return new ProfileError(9001u);
+                if (directory.Length == 0) return new ProfileError(ProfileError.EmptyDirectoryName);
+                if (name.Length == 0) return new ProfileError(ProfileError.EmptyProfileName);
 
                 // The parent directory is created on demand. The profile folder itself must not
-                // exist yet, so an existing name yields 9002u instead of being overwritten.
+                // exist yet, so an existing name yields ProfileNameAlreadyExists instead of being
+                // overwritten.
                 if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
 
                 string location = directory + Path.DirectorySeparatorChar + name;
-                if (Directory.Exists(location)) return new ProfileError(9002u);
+                if (Directory.Exists(location)) return new ProfileError(ProfileError.ProfileNameAlreadyExists);
                 else Directory.CreateDirectory(location);
 
                 {
@@ -207,8 +208,8 @@ namespace TaldeRo.RelevanceFeedback
             {
                 // Without the empty-name check the path would be the profiles directory itself
                 // followed by a separator, and the recursive delete would remove every profile.
-                if (directory.Length == 0) return new ProfileError(9000u);
-                if (name.Length == 0) return new ProfileError(9001u);
+                if (directory.Length == 0) return new ProfileError(ProfileError.EmptyDirectoryName);
+                if (name.Length == 0) return new ProfileError(ProfileError.EmptyProfileName);
 
                 Directory.Delete(directory + Path.DirectorySeparatorChar + name, true);
             }
