@@ -97,10 +97,10 @@ namespace TaldeRo.RelevanceFeedback
         {
             // check initialized flag
             if(storageComponent == null)
-                return new DMError(3202u);
+                return new DMError(DMError.InvalidParameter);
             // Initialize runs once. Terminate must be called before another Initialize.
             if(m_initialized)
-                return new DMError(3201u);
+                return new DMError(DMError.AlreadyInitialized);
 
             // initialize member variables
             m_pixelFormat = new PixelType(PixelType.ColorSpace.GRAYSCALE);
@@ -125,11 +125,11 @@ namespace TaldeRo.RelevanceFeedback
                 // MPEG-7 must be initialized before GetFeatureCount, which sets the descriptor
                 // length used in every feature vector.
                 if(MPEG7.Initialize() == false)
-                    return new DMError(3208u);
+                    return new DMError(DMError.InitializeDLL);
             }
             catch(Exception)
             {
-                return new DMError(3207u);
+                return new DMError(DMError.MissingDLL);
             }
 
             // get number of MPEG-7 features
@@ -146,7 +146,7 @@ namespace TaldeRo.RelevanceFeedback
                     throw new Exception(error.ToString());
 
                 if(matrixI.Rows != 1 || matrixI.Columns != 6)
-                    return new DMError(3205u);
+                    return new DMError(DMError.CorruptDatabase);
 
                 m_pixelFormat = new PixelType((PixelType.ColorSpace)matrixI.Data[0, 0]);
                 m_imageSize = matrixI.Data[0, 1];
@@ -199,12 +199,12 @@ namespace TaldeRo.RelevanceFeedback
                 {
                     error = m_storageComponent.ExistsFile("synthetic", syntheticCount + "_s.jpg", out exists);
                     if(error.Code != 0u)
-                        return new DMError(3205u);
+                        return new DMError(DMError.CorruptDatabase);
                     if(exists == false)
                         break;
                     error = m_storageComponent.DeleteFile("synthetic", syntheticCount + "_s.jpg");
                     if(error.Code != 0u)
-                        return new DMError(3205u);
+                        return new DMError(DMError.CorruptDatabase);
                     ++syntheticCount;
                 }
 
@@ -214,7 +214,7 @@ namespace TaldeRo.RelevanceFeedback
                    m_transformationMatrix.Rows != m_imageCount || m_transformationMatrix.Columns != m_coefficientsPerChannel * m_pixelFormat.Channels ||
                    m_mpeg7Matrix.Rows != m_imageCount || m_mpeg7Matrix.Columns != m_mpeg7Features ||
                    m_categoryManager.CategoryList.Count != categoryCount || mpeg7Features != m_mpeg7Features)
-                    return new DMError(3205u);
+                    return new DMError(DMError.CorruptDatabase);
 
                 // set image list to null since no longer needed
                 m_imageList = null;
@@ -256,13 +256,13 @@ namespace TaldeRo.RelevanceFeedback
                     categoryRoot = dialog.Folder;
                 }
                 else
-                    return new DMError(3203u);
+                    return new DMError(DMError.Cancel);
 
             // load category descriptions from file
             m_categoryManager = new CategoryManager();
             m_categoryImageNumbers = new List<ImageNumber>();
             if(m_categoryManager.ParseCategories(categoryRoot, m_categoryImageNumbers) == false)
-                return new DMError(3212u);
+                return new DMError(DMError.ParseCategoriesError);
 
 
             // perform DCT and MPEG-7
@@ -284,7 +284,7 @@ namespace TaldeRo.RelevanceFeedback
                     // collection without any block.
                     stopEvent.Set();
                     thread.Join();
-                    return new DMError(dialogResult == DialogResult.Abort ? 3204u : 3203u);
+                    return new DMError(dialogResult == DialogResult.Abort ? DMError.Error : DMError.Cancel);
                 }
 
                 // process successful, remove members
@@ -301,7 +301,7 @@ namespace TaldeRo.RelevanceFeedback
         public IError Terminate()
         {
             if(m_initialized == false)
-                return new DMError(3200u);
+                return new DMError(DMError.NotYetInitialized);
 
             m_initialized = false;
 
@@ -342,7 +342,7 @@ namespace TaldeRo.RelevanceFeedback
 
             // check initialized flag
             if(m_initialized == false)
-                return new DMError(3200u);
+                return new DMError(DMError.NotYetInitialized);
 
             // load image into byte array
             byte[] buffer;
@@ -379,7 +379,7 @@ namespace TaldeRo.RelevanceFeedback
 
             // check initialized flag
             if(m_initialized == false)
-                return new DMError(3200u);
+                return new DMError(DMError.NotYetInitialized);
 
             // load image into byte array
             byte[] buffer;
@@ -413,7 +413,7 @@ namespace TaldeRo.RelevanceFeedback
 
             // check initialized flag
             if(m_initialized == false)
-                return new DMError(3200u);
+                return new DMError(DMError.NotYetInitialized);
 
             // if this is not a synthetic image
             if(identifier >= 0)
@@ -437,7 +437,7 @@ namespace TaldeRo.RelevanceFeedback
 
                 // check number of columns
                 if(matrix.Columns != FeatureCount)
-                    return new DMError(3206u);
+                    return new DMError(DMError.CorruptSynthetic);
 
                 // get features from matrix
                 features = new float[matrix.Columns];
@@ -453,13 +453,13 @@ namespace TaldeRo.RelevanceFeedback
         {
             // check initialized flag
             if(m_initialized == false)
-                return new DMError(3200u);
+                return new DMError(DMError.NotYetInitialized);
 
             // only implemented for non-synthetic images
             if(identifier >= 0)
             {
                 if(identifier >= m_imageCount)
-                    return new DMError(3202u);
+                    return new DMError(DMError.InvalidParameter);
 
                 // IdentifierMap is indexed by image identifier. Synthetic images have no
                 // categories and yield an empty list.
@@ -512,7 +512,7 @@ namespace TaldeRo.RelevanceFeedback
         {
             // check initialized flag
             if(m_initialized == false)
-                return new DMError(3200u);
+                return new DMError(DMError.NotYetInitialized);
 
             // calculate maximum number of distances to return
             int max = distanceList.Capacity;
@@ -552,13 +552,13 @@ namespace TaldeRo.RelevanceFeedback
 
             // check initialized flag
             if(m_initialized == false)
-                return new DMError(3200u);
+                return new DMError(DMError.NotYetInitialized);
 
             // check feature vectors
             if(features1 == null || features2 == null)
-                return new DMError(3202u);
+                return new DMError(DMError.InvalidParameter);
             if(features1.Length != FeatureCount || features1.Length != features2.Length)
-                return new DMError(3202u);
+                return new DMError(DMError.InvalidParameter);
             
             distance = 0.0f;
 
@@ -590,13 +590,13 @@ namespace TaldeRo.RelevanceFeedback
             thumbnail = null;
 
             if(m_initialized == false)
-                return new DMError(3200u);
+                return new DMError(DMError.NotYetInitialized);
 
             // check feature list
             if(features == null)
-                return new DMError(3202u);
+                return new DMError(DMError.InvalidParameter);
             if(features.Length != FeatureCount)
-                return new DMError(3202u);
+                return new DMError(DMError.InvalidParameter);
 
             // initialize data arrays
             MatrixF data = new MatrixF(m_pixelFormat.Channels, m_imageSize * m_imageSize);

@@ -30,21 +30,17 @@ namespace TaldeRo.RelevanceFeedback
             get { return m_code; }
         }
 
-        /// <summary>
-        /// The case values repeat the constants above, so a changed constant must be changed here
-        /// too.
-        /// </summary>
         public override string ToString()
         {
             switch (m_code)
             {
-                case 2100:
+                case NotYetInitialized:
                     return "Interface has not been initialized yet";
-                case (2101):
+                case AlreadyInitialized:
                     return "Interface has already been initialized";
-                case (2102):
+                case InvalidParameter:
                     return "Interface has received invalid parameters to a function call";
-                case (2103):
+                case NotImplemented:
                     return "The requested function is not implemented";
                 default:
                     return "Unknown error code";

@@ -87,10 +87,10 @@ namespace TaldeRo.RelevanceFeedback {
         }
         public IError Initialize(IStorageComponent storageComponent) {
             if (storageComponent == null) {
-                return new KLTError(3002);
+                return new KLTError(KLTError.InvalidParameter);
             }
             if (m_initialized) {
-                return new KLTError(3001);
+                return new KLTError(KLTError.AlreadyInitialized);
             }
 
             m_pixelFormat = new PixelType(PixelType.ColorSpace.GRAYSCALE);
@@ -119,7 +119,7 @@ namespace TaldeRo.RelevanceFeedback {
                 // A header that is not one row of five values is rejected; the full consistency
                 // checks run in step 4 below.
                 if (blocks.Rows != 1 || blocks.Columns != 5) {
-                    return new KLTError(3005);
+                    return new KLTError(KLTError.CorruptDatabase);
                 }
                 // The stored value is cast directly to the ColorSpace enum, so the enum values
                 // must match what Calculate writes from m_pixelFormat.Color.
@@ -178,14 +178,14 @@ namespace TaldeRo.RelevanceFeedback {
                 while (true) {
                     error = m_storageComponent.ExistsFile("synthetic", n + "_s.jpg", out exists);
                     if (error.Code != 0) {
-                        return new KLTError(3005);
+                        return new KLTError(KLTError.CorruptDatabase);
                     }
                     if (!exists) {
                         break;
                     }
                     error = m_storageComponent.DeleteFile("synthetic", n + "_s.jpg");
                     if (error.Code != 0) {
-                        return new KLTError(3005);
+                        return new KLTError(KLTError.CorruptDatabase);
                     }
                     ++n;
                 }
@@ -207,7 +207,7 @@ namespace TaldeRo.RelevanceFeedback {
                    m_eigenSpace.Rows != m_imageCount) {
                     // Validation failures return an error without showing the selection dialog;
                     // only exceptions during loading fall through to a recalculation.
-                    return new KLTError(3005);
+                    return new KLTError(KLTError.CorruptDatabase);
                 }
 
                 m_imageList = null;
@@ -235,7 +235,7 @@ namespace TaldeRo.RelevanceFeedback {
             string directoryName;
             using (var form = new KLTForm(@"D:\Media\Image Databases")) {
                 if (form.ShowDialog() != DialogResult.OK) {
-                    return new KLTError(3003);
+                    return new KLTError(KLTError.Cancel);
                 }
                 m_imageList = form.ImageList;
                 m_pixelFormat = form.PixelFormat;
@@ -253,7 +253,7 @@ namespace TaldeRo.RelevanceFeedback {
             // ParseCategories fills m_categoryImageNumbers, which Calculate uses to map each file
             // name to its category numbers. It must run before the worker thread starts.
             if (!m_categoryManager.ParseCategories(directoryName, m_categoryImageNumbers)) {
-                return new KLTError(3010);
+                return new KLTError(KLTError.ParseCategoriesError);
             }
 
             // 3. run the task in an thread
@@ -280,7 +280,7 @@ namespace TaldeRo.RelevanceFeedback {
                     // background thread keeps writing fields or files after a failed Initialize.
                     stopEvent.Set();
                     thread.Join();
-                    return new KLTError(result == DialogResult.Abort ? 3004u : 3003u);
+                    return new KLTError(result == DialogResult.Abort ? KLTError.Error : KLTError.Cancel);
                 }
                 // These fields are only needed while building, and they are cleared once the build
                 // has succeeded.
@@ -294,7 +294,7 @@ namespace TaldeRo.RelevanceFeedback {
         }
         public IError Terminate() {
             if (!m_initialized) {
-                return new KLTError(3000);
+                return new KLTError(KLTError.NotYetInitialized);
             }
             m_initialized = false;
             return m_success;
@@ -314,7 +314,7 @@ namespace TaldeRo.RelevanceFeedback {
             image = null;
 
             if (!m_initialized) {
-                return new KLTError(3000);
+                return new KLTError(KLTError.NotYetInitialized);
             }
             IError error;
             byte[] bytes;
@@ -345,7 +345,7 @@ namespace TaldeRo.RelevanceFeedback {
             image = null;
 
             if (!m_initialized) {
-                return new KLTError(3000);
+                return new KLTError(KLTError.NotYetInitialized);
             }
             IError error;
             byte[] bytes;
@@ -373,7 +373,7 @@ namespace TaldeRo.RelevanceFeedback {
             features = null;
 
             if (!m_initialized) {
-                return new KLTError(3000);
+                return new KLTError(KLTError.NotYetInitialized);
             }
             if (identifier >= 0) {
                 features = new float[m_vectorCount];
@@ -390,7 +390,7 @@ namespace TaldeRo.RelevanceFeedback {
                 // A stored synthetic vector is only accepted if it has the current feature count,
                 // so vectors from a differently sized eigenspace are rejected.
                 if (features2.Columns != m_vectorCount) {
-                    return new KLTError(3006);
+                    return new KLTError(KLTError.CorruptSynthetic);
                 }
                 features = new float[features2.Columns];
                 Buffer.BlockCopy(features2.Data, 0, features, 0, features2.Columns * sizeof(float));
@@ -400,13 +400,13 @@ namespace TaldeRo.RelevanceFeedback {
         }
         public IError GetImageCategories(int identifier, List<Category> categories) {
             if (!m_initialized) {
-                return new KLTError(3000);
+                return new KLTError(KLTError.NotYetInitialized);
             }
             // Synthetic images (negative identifiers) have no categories, so the list is returned
             // unchanged.
             if (identifier >= 0) {
                 if (identifier >= m_imageCount) {
-                    return new KLTError(3002);
+                    return new KLTError(KLTError.InvalidParameter);
                 }
                 // Categories are appended to the caller's list without clearing it first.
                 foreach (Category c in m_categoryManager.IdentifierMap[identifier]) {
@@ -438,7 +438,7 @@ namespace TaldeRo.RelevanceFeedback {
         }
         public IError GetNearestImages(float[] features, List<ImageDistance> distanceList) {
             if (!m_initialized) {
-                return new KLTError(3000);
+                return new KLTError(KLTError.NotYetInitialized);
             }
             int actualCapacity = distanceList.Capacity;
             // A capacity of 0 means "return every image", and a capacity above the image count is
@@ -480,13 +480,13 @@ namespace TaldeRo.RelevanceFeedback {
             distance = float.MaxValue;
 
             if (!m_initialized) {
-                return new KLTError(3000);
+                return new KLTError(KLTError.NotYetInitialized);
             }
             if (features1 == null || features2 == null) {
-                return new KLTError(3002);
+                return new KLTError(KLTError.InvalidParameter);
             }
             if (features1.Length != m_vectorCount || features1.Length != features2.Length) {
-                return new KLTError(3002);
+                return new KLTError(KLTError.InvalidParameter);
             }
             double dist = 0;
             // Compares the last m_featuresToUse components, for example indices 9, 8 and 7 when
@@ -510,13 +510,13 @@ namespace TaldeRo.RelevanceFeedback {
             identifier = 0;
             thumbnail = null;
             if (!m_initialized) {
-                return new KLTError(3000);
+                return new KLTError(KLTError.NotYetInitialized);
             }
             if (features == null) {
-                return new KLTError(3002);
+                return new KLTError(KLTError.InvalidParameter);
             }
             if (features.Length != m_vectorCount) {
-                return new KLTError(3002);
+                return new KLTError(KLTError.InvalidParameter);
             }
             var samplingMatrix = new MatrixF(m_pixelFormat.Channels, m_imageSize * m_imageSize);
             // calculate mean image

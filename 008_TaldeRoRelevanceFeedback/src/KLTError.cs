@@ -51,31 +51,31 @@ namespace TaldeRo.RelevanceFeedback
         {
             switch (m_code)
             {
-                case 3000:
+                case NotYetInitialized:
                     return "KLT has not been initialized yet";
-                case 3001:
+                case AlreadyInitialized:
                     return "KLT has already been initialized";
-                case 3002:
+                case InvalidParameter:
                     return "KLT has received invalid parameters to a function call";
-                case 3003:
+                case Cancel:
                     return "KLT initialization cancelled";
-                case 3004:
+                case Error:
                     return "An error occurred during KLT calculation";
-                case 3005:
+                case CorruptDatabase:
                     return "KLT database has become corrupted";
-                case 3006:
+                case CorruptSynthetic:
                     return "The synthetic image features have become corrupted";
-                case 3007:
+                case ImageLoadError:
                     return "Could not load image";
-                case 3008:
+                case ImageFeatureError:
                     return "Could not load image features";
-                case 3009:
+                case NotImplemented:
                     return "The requested function is not implemented by KLT";
-                case 3010:
+                case ParseCategoriesError:
                     return "Could not parse the category xml files";
                 // For exception errors the stored exception text is returned in place of a fixed
                 // message.
-                case 3999:
+                case ExceptionError:
                     return m_ex;
                 default:
                     return "Unknown error code";

@@ -87,9 +87,9 @@ namespace TaldeRo.RelevanceFeedback
 			// A storage component is required, and a second Initialize without Terminate is
 			// refused.
 			if (storageComponent == null)
-				return new KMError(3302U);
+				return new KMError(KMError.InvalidParameter);
 			if (m_initialized == true)
-				return new KMError(3301U);
+				return new KMError(KMError.AlreadyInitialized);
 
 			m_pixelFormat = new PixelType(PixelType.ColorSpace.GRAYSCALE);
             m_imageSize = 0;
@@ -113,7 +113,7 @@ namespace TaldeRo.RelevanceFeedback
             {
                 // The MPEG-7 library must initialise before its feature count is read.
                 if (MPEG7.Initialize() == false)
-                    return new KMError(3308U);
+                    return new KMError(KMError.InitializeDLL);
             }
             catch (Exception ex)
             {
@@ -135,7 +135,7 @@ namespace TaldeRo.RelevanceFeedback
                 if (error.Code != 0)
                     throw new Exception(error.ToString());
                 if (dataMatrix.Rows != 1 || dataMatrix.Columns != 6)
-                    return new KMError(3305U);
+                    return new KMError(KMError.CorruptDatabase);
                 colorValue = dataMatrix.Data[0, 0];
                 m_pixelFormat = new PixelType((PixelType.ColorSpace)colorValue);
                 m_imageSize = dataMatrix.Data[0, 1];
@@ -189,12 +189,12 @@ namespace TaldeRo.RelevanceFeedback
                 {
                     error = m_storageComponent.ExistsFile("synthetic", syntheticIndex.ToString() + "_s.jpg", out fileFound);
                     if (error.Code != 0)
-                        return new KMError(3305U);
+                        return new KMError(KMError.CorruptDatabase);
                     if (fileFound == false)
                         break;
                     error = m_storageComponent.DeleteFile("synthetic", syntheticIndex.ToString() + "_s.jpg");
                     if (error.Code != 0)
-                        return new KMError(3305U);
+                        return new KMError(KMError.CorruptDatabase);
                     syntheticIndex++;
                 }
 
@@ -207,7 +207,7 @@ namespace TaldeRo.RelevanceFeedback
                      m_eigenVectors.Columns != m_eigenValues.Rows || m_eigenSpace.Columns != m_vectorCount || m_eigenSpace.Rows != m_imageCount || 
                      m_mpeg7Matrix.Rows != m_imageCount || m_mpeg7Matrix.Columns != m_mpeg7Features ||
                      m_categoryManager.CategoryList.Count != categoryCount || mpeg7Features != m_mpeg7Features)
-                    return new KMError(3305U);
+                    return new KMError(KMError.CorruptDatabase);
 
                 m_imageList = null;
                 m_initialized = true;
@@ -236,7 +236,7 @@ namespace TaldeRo.RelevanceFeedback
             using (KMForm kmForm = new KMForm(@"D:\Media\Image Databases"))
             {
                 if (kmForm.ShowDialog() != DialogResult.OK)
-                    return new KMError(3303U);
+                    return new KMError(KMError.Cancel);
                 m_imageList = kmForm.ImageList;
                 m_pixelFormat = kmForm.PixelFormat;
                 m_imageSize = kmForm.ImageSize;
@@ -250,7 +250,7 @@ namespace TaldeRo.RelevanceFeedback
             m_categoryManager = new CategoryManager();
             m_categoryImageNumbers = new List<ImageNumber>();
             if (m_categoryManager.ParseCategories(folder, m_categoryImageNumbers) == false)
-                return new KMError(3312U);
+                return new KMError(KMError.ParseCategoriesError);
 
             using (ProgressForm form = new ProgressForm("Performing KLT and MPEG-7..."))
             {
@@ -269,7 +269,7 @@ namespace TaldeRo.RelevanceFeedback
                     // from a collection without any block.
                     stopEvent.Set();
                     thread.Join();
-                    return new KMError(dialogResult == DialogResult.Abort ? 3304U : 3303U);
+                    return new KMError(dialogResult == DialogResult.Abort ? KMError.Error : KMError.Cancel);
                 }
             }
 
@@ -285,7 +285,7 @@ namespace TaldeRo.RelevanceFeedback
 		public IError Terminate()
 		{
 			if (m_initialized == false)
-				return new KMError(3300U);
+				return new KMError(KMError.NotYetInitialized);
 
             m_initialized = false;
             try
@@ -312,7 +312,7 @@ namespace TaldeRo.RelevanceFeedback
 		{
 			image = null;
 			if (m_initialized == false)
-				return new KMError(3300U);
+				return new KMError(KMError.NotYetInitialized);
 
             byte[] data;
             IError error;
@@ -348,7 +348,7 @@ namespace TaldeRo.RelevanceFeedback
 		{
 			image = null;
 			if (m_initialized == false)
-				return new KMError(3300U);
+				return new KMError(KMError.NotYetInitialized);
 
             byte[] data;
             IError error;
@@ -380,7 +380,7 @@ namespace TaldeRo.RelevanceFeedback
 		{
 			features = null;
 			if (m_initialized == false)
-				return new KMError(3300U);
+				return new KMError(KMError.NotYetInitialized);
 
             if (identifier >= 0)
             {
@@ -404,7 +404,7 @@ namespace TaldeRo.RelevanceFeedback
                 // A stored synthetic vector must have the current feature length. Otherwise it
                 // belongs to a different basis.
                 if (fm.Columns != FeatureCount)
-                    return new KMError(3306U);
+                    return new KMError(KMError.CorruptSynthetic);
                 features = new float[fm.Columns];
                 Buffer.BlockCopy(fm.Data, 0, features, 0, fm.Columns * 4);
             }
@@ -415,14 +415,14 @@ namespace TaldeRo.RelevanceFeedback
         public IError GetImageCategories(int identifier, List<Category> categories)
         {
             if (m_initialized == false)
-                return new KMError(3300U);
+                return new KMError(KMError.NotYetInitialized);
 
             // Synthetic identifiers have no categories, so negative values leave the list
             // unchanged.
             if (identifier >= 0)
             {
                 if (identifier >= m_imageCount)
-                    return new KMError(3302U);
+                    return new KMError(KMError.InvalidParameter);
                 foreach (Category category in m_categoryManager.IdentifierMap[identifier])
                     categories.Add(category);
             }
@@ -460,7 +460,7 @@ namespace TaldeRo.RelevanceFeedback
         public IError GetNearestImages(float[] features, List<ImageDistance> distanceList)
         {
             if (m_initialized == false)
-                return new KMError(3300U);
+                return new KMError(KMError.NotYetInitialized);
 
             int maxImages;
             maxImages = distanceList.Capacity;
@@ -506,11 +506,11 @@ namespace TaldeRo.RelevanceFeedback
         {
             distance = float.MaxValue;
             if (m_initialized == false)
-                return new KMError(3300U);
+                return new KMError(KMError.NotYetInitialized);
             if (features1 == null || features2 == null)
-                return new KMError(3302U);
+                return new KMError(KMError.InvalidParameter);
             if (features1.Length != this.FeatureCount || features1.Length != features2.Length)
-                return new KMError(3302U);
+                return new KMError(KMError.InvalidParameter);
             distance = 0;
             unsafe
             {
@@ -538,11 +538,11 @@ namespace TaldeRo.RelevanceFeedback
             identifier = 0;
             thumbnail = null;
             if (m_initialized == false)
-                return new KMError(3300U);
+                return new KMError(KMError.NotYetInitialized);
             if (features == null)
-                return new KMError(3302U);
+                return new KMError(KMError.InvalidParameter);
             if (features.Length != this.FeatureCount)
-                return new KMError(3302U);
+                return new KMError(KMError.InvalidParameter);
 
             MatrixF image;
             image = new MatrixF(m_pixelFormat.Channels, m_imageSize * m_imageSize);

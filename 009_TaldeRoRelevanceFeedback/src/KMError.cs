@@ -45,7 +45,7 @@ namespace TaldeRo.RelevanceFeedback
         /// </summary>
         public KMError(string ex)
         {
-            m_code = 3999;
+            m_code = ExceptionError;
             m_ex = ex;
         }
 

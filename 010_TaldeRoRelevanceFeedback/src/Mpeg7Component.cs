@@ -71,10 +71,10 @@ namespace TaldeRo.RelevanceFeedback {
         /// </summary>
         public IError Initialize(IStorageComponent storageComponent) {
             if (storageComponent == null) {
-                return new MError(3602);
+                return new MError(MError.InvalidParameter);
             }
             if (m_initialized) {
-                return new MError(3601);
+                return new MError(MError.AlreadyInitialized);
             }
             m_pixelFormat = new PixelType(PixelType.ColorSpace.RGB);
             m_imageSize = 0;
@@ -91,7 +91,7 @@ namespace TaldeRo.RelevanceFeedback {
                 // The native MPEG-7 library must be initialized before its feature count is read
                 // and before any feature or distance call.
                 if (!MPEG7.Initialize()) {
-                    return new MError(3608);
+                    return new MError(MError.InitializeDLL);
                 }
             }
             catch (Exception e) {
@@ -107,7 +107,7 @@ namespace TaldeRo.RelevanceFeedback {
                 // The header matrix must hold one row of five values: colour space, block size,
                 // thumbnail size, feature count and category count, in that order.
                 if (blockDatMatrix.Rows != 1 || blockDatMatrix.Columns != 5) {
-                    return new MError(3605);
+                    return new MError(MError.CorruptDatabase);
                 }
                 m_pixelFormat = new PixelType((PixelType.ColorSpace)blockDatMatrix.Data[0, 0]);
                 m_imageSize = blockDatMatrix.Data[0, 1];
@@ -141,14 +141,14 @@ namespace TaldeRo.RelevanceFeedback {
                 for (int i = 0; ; i++) {
                     error = m_storageComponent.ExistsFile("synthetic", i + "_s.jpg", out exists);
                     if (error.Code != 0) {
-                        return new MError(3605);
+                        return new MError(MError.CorruptDatabase);
                     }
                     if (exists == false) {
                         break;
                     }
                     error = m_storageComponent.DeleteFile("synthetic", i + "_s.jpg");
                     if (error.Code != 0) {
-                        return new MError(3605);
+                        return new MError(MError.CorruptDatabase);
                     }
                 }
                 // The saved data is accepted only if the feature rows match the counted block
@@ -161,7 +161,7 @@ namespace TaldeRo.RelevanceFeedback {
                     m_mpeg7Matrix.Columns != m_mpeg7Features ||
                     m_categoryManager.CategoryList.Count != categoryCount ||
                     mpeg7FeatureCount != m_mpeg7Features) {
-                    return new MError(3605);
+                    return new MError(MError.CorruptDatabase);
                 }
                 m_imageList = null;
                 m_initialized = true;
@@ -182,7 +182,7 @@ namespace TaldeRo.RelevanceFeedback {
             string folder;
             using (MForm form = new MForm("D:\\Media\\Image Databases")) {
                 if (form.ShowDialog() != DialogResult.OK) {
-                    return new MError(3603);
+                    return new MError(MError.Cancel);
                 }
                 m_imageList = form.ImageList;
                 m_pixelFormat = form.PixelFormat;
@@ -195,7 +195,7 @@ namespace TaldeRo.RelevanceFeedback {
             m_categoryManager = new CategoryManager();
             m_categoryImageNumbers = new List<ImageNumber>();
             if (!m_categoryManager.ParseCategories(folder, m_categoryImageNumbers)) {
-                return new MError(3612);
+                return new MError(MError.ParseCategoriesError);
             }
             using (ProgressForm form = new ProgressForm("Performing MPEG-7...")) {
                 ManualResetEvent stopEvent = new ManualResetEvent(false);
@@ -214,7 +214,7 @@ namespace TaldeRo.RelevanceFeedback {
                     // Abort comes from a failed save or from a collection without any block.
                     stopEvent.Set();
                     thread.Join();
-                    return new MError(result == DialogResult.Abort ? 3604U : 3603U);
+                    return new MError(result == DialogResult.Abort ? MError.Error : MError.Cancel);
                 }
                 // Block size, block count and the per-file category list are only needed while
                 // sampling and are cleared once it is done.
@@ -232,7 +232,7 @@ namespace TaldeRo.RelevanceFeedback {
         /// </summary>
         public IError Terminate() {
             if (!m_initialized) {
-                return new MError(3600);
+                return new MError(MError.NotYetInitialized);
             }
             m_initialized = false;
             try {
@@ -256,7 +256,7 @@ namespace TaldeRo.RelevanceFeedback {
             image = null;
 
             if (!m_initialized) {
-                return new MError(3600);
+                return new MError(MError.NotYetInitialized);
             }
 
             byte[] imageData;
@@ -292,7 +292,7 @@ namespace TaldeRo.RelevanceFeedback {
             image = null;
 
             if (!m_initialized) {
-                return new MError(3600);
+                return new MError(MError.NotYetInitialized);
             }
 
             byte[] imageData;
@@ -325,7 +325,7 @@ namespace TaldeRo.RelevanceFeedback {
             features = null;
 
             if (!m_initialized) {
-                return new MError(3600);
+                return new MError(MError.NotYetInitialized);
             }
 
             if (identifier >= 0) {
@@ -345,7 +345,7 @@ namespace TaldeRo.RelevanceFeedback {
                     return error;
                 }
                 if (matrix.Columns != FeatureCount) {
-                    return new MError(3606);
+                    return new MError(MError.CorruptSynthetic);
                 }
                 features = new float[matrix.Columns];
                 // The copy counts bytes, not floats, so the length is multiplied by sizeof(float):
@@ -358,14 +358,14 @@ namespace TaldeRo.RelevanceFeedback {
 
         public IError GetImageCategories(int identifier, List<Category> categories) {
             if (!m_initialized) {
-                return new MError(3600);
+                return new MError(MError.NotYetInitialized);
             }
 
             if (identifier >= 0) {
                 // Only sampled blocks carry categories; synthetic identifiers return an empty list
                 // without error.
                 if (identifier >= m_imageCount) {
-                    return new MError(3602);
+                    return new MError(MError.InvalidParameter);
                 }
                 foreach (Category category in m_categoryManager.IdentifierMap[identifier]) {
                     categories.Add(category);
@@ -403,7 +403,7 @@ namespace TaldeRo.RelevanceFeedback {
 
         public IError GetNearestImages(float[] features, List<ImageDistance> distanceList) {
             if (!m_initialized) {
-                return new MError(3600);
+                return new MError(MError.NotYetInitialized);
             }
             // The caller passes the wanted result count through the list capacity; zero or a value
             // above the image count means every image is returned.
@@ -442,15 +442,15 @@ namespace TaldeRo.RelevanceFeedback {
             distance = float.MaxValue;
 
             if (!m_initialized) {
-                return new MError(3600);
+                return new MError(MError.NotYetInitialized);
             }
             if (features1 == null || features2 == null) {
-                return new MError(3602);
+                return new MError(MError.InvalidParameter);
             }
             // Both vectors must have exactly the configured feature length, because the native
             // distance routine receives only raw pointers and no length.
             if (features1.Length != m_mpeg7Features || features1.Length != features2.Length) {
-                return new MError(3602);
+                return new MError(MError.InvalidParameter);
             }
 
             double tdistance = 0;
@@ -486,13 +486,13 @@ namespace TaldeRo.RelevanceFeedback {
             thumbnail = null;
 
             if (!m_initialized) {
-                return new MError(3600);
+                return new MError(MError.NotYetInitialized);
             }
             if (features == null) {
-                return new MError(3602);
+                return new MError(MError.InvalidParameter);
             }
             if (features.Length != m_mpeg7Features) {
-                return new MError(3602);
+                return new MError(MError.InvalidParameter);
             }
 
             IError error;
