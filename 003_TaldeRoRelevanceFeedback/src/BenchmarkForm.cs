@@ -112,12 +112,12 @@ namespace TaldeRo.RelevanceFeedback
 
 			// Construct common components of context menu:
 			m_contextMenu = new ContextMenuStrip();
-			ToolStripMenuItem s = new ToolStripMenuItem( "Set all unlabeled images to positive" );
-			s.Click += new EventHandler( this.ContextMenuSetUnlabeledPositive );
-			m_contextMenu.Items.Add( s);
-			ToolStripMenuItem m1 = new ToolStripMenuItem("Set all unlabeled images to negative");
-			m1.Click += new EventHandler(this.ContextMenuSetUnlabeledNegative);
-			m_contextMenu.Items.Add(m1);
+			ToolStripMenuItem setAllPositive = new ToolStripMenuItem( "Set all unlabeled images to positive" );
+			setAllPositive.Click += new EventHandler( this.ContextMenuSetUnlabeledPositive );
+			m_contextMenu.Items.Add( setAllPositive);
+			ToolStripMenuItem setAllNegative = new ToolStripMenuItem("Set all unlabeled images to negative");
+			setAllNegative.Click += new EventHandler(this.ContextMenuSetUnlabeledNegative);
+			m_contextMenu.Items.Add(setAllNegative);
 			// Add (dynamically generated) component-specific items to context menu:
 			List<ToolStripMenuItem>[] itemList = new List<ToolStripMenuItem>[3] { new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>() };
 			// Only slot 1 of the three lists returned by each component is used for this context
@@ -387,16 +387,16 @@ namespace TaldeRo.RelevanceFeedback
 			// to decide whether search is allowed.
 			if (r.Relevance == 0.0f)
 			{
-				bool b = false;
+				bool anyLabeled = false;
 				foreach ( Representation thumb in m_imageList )
 				{
 					if ( thumb.Relevance != 0.0f )
 					{
-						b = true;
+						anyLabeled = true;
 						break;
 					}
 				}
-				searchButton.Enabled = b;
+				searchButton.Enabled = anyLabeled;
 			}
 			else
 			{
@@ -426,16 +426,16 @@ namespace TaldeRo.RelevanceFeedback
 			}
 			if (r.Relevance == 0.0f)
 			{
-				bool b = false;
+				bool anyLabeled = false;
 				foreach ( Representation thumb in m_imageList )
 				{
 					if ( thumb.Relevance != 0.0f )
 					{
-						b = true;
+						anyLabeled = true;
 						break;
 					}
 				}
-				searchButton.Enabled = b;
+				searchButton.Enabled = anyLabeled;
 			}
 			else
 			{

@@ -89,22 +89,22 @@ namespace TaldeRo.RelevanceFeedback
 			// Get working area size:
 			// No bitmap is larger than this size. Otherwise it should be scaled down to 
 			// fit the size, while preserving its aspect ratio.
-			Rectangle r1 = Screen.GetWorkingArea(this);
+			Rectangle workingArea = Screen.GetWorkingArea(this);
 			// If the bitmap is larger than the working area, then scale it to the maximum size:
-			if ((bitmap.Width > r1.Width) || (bitmap.Height > r1.Height))
+			if ((bitmap.Width > workingArea.Width) || (bitmap.Height > workingArea.Height))
 			{
 				// Compare the current aspect ratio with the required one:
-				if ((bitmap.Width * r1.Height / r1.Width) < bitmap.Height)
+				if ((bitmap.Width * workingArea.Height / workingArea.Width) < bitmap.Height)
 				{
 					// The max height of the working area is more than enough to get the bitmap
 					// resized to the maximum allowed width:
-					ClientSize = new Size(bitmap.Width * r1.Height / bitmap.Height, r1.Height); 
+					ClientSize = new Size(bitmap.Width * workingArea.Height / bitmap.Height, workingArea.Height); 
 				}
 				else
 				{
 					// The max width of the working area is more than enough to get the bitmap
 					// resized to the maximum allowed height:
-					ClientSize = new Size(r1.Width, bitmap.Height * r1.Width / bitmap.Width); 
+					ClientSize = new Size(workingArea.Width, bitmap.Height * workingArea.Width / bitmap.Width); 
 				}
 			}
 			else
