@@ -78,7 +78,7 @@ namespace TaldeRo.RelevanceFeedback
             // answers zero; its large-icon rows are too far apart for the list, so its small-icon
             // layout, with rows as high as the images, is used there.
             if (Win32.SendMessage(this.Handle, LVM_SETICONSPACING, 
-                IntPtr.Zero, new IntPtr((Int32)n)) == IntPtr.Zero)
+                IntPtr.Zero, new IntPtr(n)) == IntPtr.Zero)
             {
                 this.SmallImageList = m_thumbnailList;
                 this.View = View.SmallIcon;
@@ -88,9 +88,9 @@ namespace TaldeRo.RelevanceFeedback
         public ThumbnailListView()
         {
             m_thumbnailList = new ImageList();
-            // The image list height adds 20 for the score strip. This only sizes the item cells,
-            // since drawing is done in DrawItem.
-            m_thumbnailList.ImageSize = new System.Drawing.Size(m_thumbnailSize, m_thumbnailSize + 20);
+            // The image list height adds the score strip. This only sizes the item cells, since
+            // drawing is done in DrawItem.
+            m_thumbnailList.ImageSize = new System.Drawing.Size(m_thumbnailSize, m_thumbnailSize + m_stripSize);
             this.LargeImageList = m_thumbnailList;
             this.DoubleBuffered = true;
             // Mono's ListView sends no custom draw notifications, so items are drawn through
@@ -354,17 +354,17 @@ namespace TaldeRo.RelevanceFeedback
                     }
                 case OCM_NOTIFY:
                     {
-                        Win32.NMHDR NmHDR = (Win32.NMHDR)m.GetLParam(typeof(Win32.NMHDR));
+                        Win32.NMHDR nmhdr = (Win32.NMHDR)m.GetLParam(typeof(Win32.NMHDR));
 
                         // Item changes turn off background painting, while custom draw from this
                         // control turns it back on. Both checks run on the same notification, so
                         // the custom-draw check wins when both match.
-                        if (NmHDR.code == LVN_ITEMCHANGED)
+                        if (nmhdr.code == LVN_ITEMCHANGED)
                         {
                             m_paintBackground = false;
                         }
 
-                        if(NmHDR.hwndFrom.Equals(this.Handle) && NmHDR.code == NM_CUSTOMDRAW)
+                        if(nmhdr.hwndFrom.Equals(this.Handle) && nmhdr.code == NM_CUSTOMDRAW)
                         {
                             m_paintBackground = true;
                         }

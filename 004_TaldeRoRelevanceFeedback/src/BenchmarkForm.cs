@@ -160,38 +160,38 @@ namespace TaldeRo.RelevanceFeedback
 			m_contextMenu.Items.Add(setAllNegative);
 
 			// call online component to retrieve additional menu items
-			List<ToolStripMenuItem>[] toolMenus = new List<ToolStripMenuItem>[] { new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>() };
-			m_interfaceComponent.OnlineComponent.GetMenuItems(toolMenus);
+			List<ToolStripMenuItem>[] onlineMenus = new List<ToolStripMenuItem>[] { new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>() };
+			m_interfaceComponent.OnlineComponent.GetMenuItems(onlineMenus);
 
 			// add additional tools if any are returned
-			if (toolMenus[1].Count > 0)
+			if (onlineMenus[1].Count > 0)
 			{
 				m_contextMenu.Items.Add(new ToolStripSeparator());
-				foreach (ToolStripMenuItem item in toolMenus[1])
+				foreach (ToolStripMenuItem item in onlineMenus[1])
 					m_contextMenu.Items.Add(item);
 			}
 
 			// call offline component to retrieve additional menu items
-			List<ToolStripMenuItem>[] toolMenuso = new List<ToolStripMenuItem>[] { new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>() };
-			m_interfaceComponent.OfflineComponent.GetMenuItems(toolMenuso);
+			List<ToolStripMenuItem>[] offlineMenus = new List<ToolStripMenuItem>[] { new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>() };
+			m_interfaceComponent.OfflineComponent.GetMenuItems(offlineMenus);
 
 			// add additional tools if any are returned
-			if (toolMenuso[1].Count > 0)
+			if (offlineMenus[1].Count > 0)
 			{
 				m_contextMenu.Items.Add(new ToolStripSeparator());
-				foreach (ToolStripMenuItem item in toolMenuso[1])
+				foreach (ToolStripMenuItem item in offlineMenus[1])
 					m_contextMenu.Items.Add(item);
 			}
 
 			// call storage component to retrieve additional menu items
-			List<ToolStripMenuItem>[] toolMenusr = new List<ToolStripMenuItem>[] { new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>() };
-			m_interfaceComponent.StorageComponent.GetMenuItems(toolMenusr);
+			List<ToolStripMenuItem>[] storageMenus = new List<ToolStripMenuItem>[] { new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>() };
+			m_interfaceComponent.StorageComponent.GetMenuItems(storageMenus);
 
 			// add additional tools if any are returned
-			if (toolMenusr[1].Count > 0)
+			if (storageMenus[1].Count > 0)
 			{
 				m_contextMenu.Items.Add(new ToolStripSeparator());
-				foreach (ToolStripMenuItem item in toolMenusr[1])
+				foreach (ToolStripMenuItem item in storageMenus[1])
 					m_contextMenu.Items.Add(item);
 			}
 
@@ -471,7 +471,7 @@ namespace TaldeRo.RelevanceFeedback
 			{
 				if (item.Text == "View image")
 				{
-					item.Enabled = (r != null ? true : false );
+					item.Enabled = (r != null);
 					break;
 				}
 			}
