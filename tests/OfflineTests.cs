@@ -11,7 +11,7 @@ namespace TaldeRo.RelevanceFeedback.Tests
     /// <summary>
     /// The offline parts, each with its settings dialog, the files it stores and its first error
     /// code: "MPEG-7" (010), "DCT and MPEG-7" (005) and "NLCH and MPEG-7" (012), all with the
-    /// MPEG-7.fn stand-in.
+    /// MPEG-7.dll stand-in.
     /// </summary>
     public class OfflineTests
     {

@@ -6,7 +6,7 @@ namespace TaldeRo.RelevanceFeedback
 {
     class ARPACK
     {
-        [DllImport("arpack.fn")]
+        [DllImport("arpack.dll")]
         private static extern int dsaupd_(
                 ref int ido,
                 char[] bmat,
@@ -25,7 +25,7 @@ namespace TaldeRo.RelevanceFeedback
                 ref int lworkl,
                 ref int info);
 
-        [DllImport("arpack.fn")]
+        [DllImport("arpack.dll")]
         private static extern void dseupd_(
                 ref int rvec,
                 char[] all,

@@ -81,9 +81,9 @@ namespace TaldeRo.RelevanceFeedback
                 case CorruptSynthetic:
                     return "The synthetic image features have become corrupted";
                 case MissingDLL:
-                    return "The MPEG-7.fn file is missing";
+                    return "The MPEG-7.dll file is missing";
                 case InitializeDLL:
-                    return "The MPEG-7.fn helper file could not be initialized";
+                    return "The MPEG-7.dll helper file could not be initialized";
                 case ImageLoadError:
                     return "Could not load image";
                 case ImageFeatureError:

@@ -10,15 +10,15 @@ namespace TaldeRo.RelevanceFeedback
     class MPEG7
     {
         #region External library calls
-        [DllImport("MPEG-7.fn")]
+        [DllImport("MPEG-7.dll")]
         public static extern bool Initialize();
-        [DllImport("MPEG-7.fn")]
+        [DllImport("MPEG-7.dll")]
         public static extern bool Terminate();
-        [DllImport("MPEG-7.fn")]
+        [DllImport("MPEG-7.dll")]
         public static extern int GetFeatureCount();
-        [DllImport("MPEG-7.fn")]
+        [DllImport("MPEG-7.dll")]
         public static extern bool GetFeatures(Byte[] pixelsRGB, Byte[] pixelsGrayscale, int width, int height, Single[] features);
-        [DllImport("MPEG-7.fn")]
+        [DllImport("MPEG-7.dll")]
         public unsafe static extern double GetDistance(float* features1, float* features2);
         #endregion
     }

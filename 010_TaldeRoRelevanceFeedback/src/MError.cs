@@ -38,8 +38,8 @@ namespace TaldeRo.RelevanceFeedback
         case Error: return "An error occurred during MPEG-7 calculation";
         case CorruptDatabase: return "MPEG-7 database has become corrupted";
         case CorruptSynthetic: return "The synthetic image features have become corrupted";
-        case MissingDLL: return "The MPEG-7.fn file is missing";
-        case InitializeDLL: return "The MPEG-7.fn helper file could not be initialized";
+        case MissingDLL: return "The MPEG-7.dll file is missing";
+        case InitializeDLL: return "The MPEG-7.dll helper file could not be initialized";
         case ImageLoadError: return "Could not load image";
         case ImageFeatureError: return "Could not load image features";
         case NotImplemented: return "The requested function is not implemented by MPEG-7";

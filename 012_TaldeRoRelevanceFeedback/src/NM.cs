@@ -792,23 +792,23 @@ namespace TaldeRo.RelevanceFeedback
 
     #region MPEG-7 helper class
     /// <summary>
-    /// P/Invoke bindings to the MPEG-7.fn native library.
+    /// P/Invoke bindings to the MPEG-7.dll native library.
     /// </summary>
     internal class MPEG7
     {
-        [DllImport("MPEG-7.fn")]
+        [DllImport("MPEG-7.dll")]
         public extern static bool Initialize();
 
-        [DllImport("MPEG-7.fn")]
+        [DllImport("MPEG-7.dll")]
         public extern static bool Terminate();
 
-        [DllImport("MPEG-7.fn")]
+        [DllImport("MPEG-7.dll")]
         public extern static int GetFeatureCount();
 
-        [DllImport("MPEG-7.fn")]
+        [DllImport("MPEG-7.dll")]
         public extern static bool GetFeatures(byte[] pixelsRGB, byte[] pixelsGrayscale, int width, int height, float[] features);
 
-        [DllImport("MPEG-7.fn")]
+        [DllImport("MPEG-7.dll")]
         unsafe public extern static double GetDistance(float* features1, float* features2);
     }
     #endregion

@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native MPEG-7 descriptor library "MPEG-7.fn", which cannot be had here.
+ * Stand-in for the native MPEG-7 descriptor library "MPEG-7.dll", which cannot be had here.
  * Written from its callers (the offline parts' MPEG7 classes): it computes two real descriptors
  * from the pixels it is given,
  *   - a colour histogram: 64 bins (4 x 4 x 4 levels of R, G, B), the share of pixels in each;
@@ -7,7 +7,7 @@
  *     each the share of image blocks whose strongest edge is vertical, horizontal, 45 degrees,
  *     135 degrees or non-directional (80 bins);
  * and the distance between two such vectors is the L1 distance. Built by the project's build
- * with gcc into bin/offline/MPEG-7.fn.
+ * with gcc into bin/offline/libMPEG-7.so, the file Mono loads for that name.
  */
 #include <math.h>
 #include <stddef.h>
