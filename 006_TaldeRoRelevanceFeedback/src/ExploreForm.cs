@@ -353,33 +353,33 @@ namespace TaldeRo.RelevanceFeedback
             menuItem.Click += new EventHandler(ContextMenuImageInfo);
             m_contextMenu.Items.Add(menuItem);
 
-            List<ToolStripMenuItem>[] components = new List<ToolStripMenuItem>[3] { new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>() };
-            m_interfaceComponent.OnlineComponent.GetMenuItems(components);
+            List<ToolStripMenuItem>[] menuItemLists = new List<ToolStripMenuItem>[3] { new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>() };
+            m_interfaceComponent.OnlineComponent.GetMenuItems(menuItemLists);
             // Only the second group of menu items from each component is added, with a separator
             // before each non-empty group.
-            if (components[1].Count > 0)
+            if (menuItemLists[1].Count > 0)
             {
                 m_contextMenu.Items.Add(new ToolStripSeparator());
-                foreach (ToolStripMenuItem component in components[1])
-                    m_contextMenu.Items.Add(component);
+                foreach (ToolStripMenuItem item in menuItemLists[1])
+                    m_contextMenu.Items.Add(item);
             }
 
-            components = new List<ToolStripMenuItem>[3] { new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>() };
-            m_interfaceComponent.OfflineComponent.GetMenuItems(components);
-            if (components[1].Count > 0)
+            menuItemLists = new List<ToolStripMenuItem>[3] { new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>() };
+            m_interfaceComponent.OfflineComponent.GetMenuItems(menuItemLists);
+            if (menuItemLists[1].Count > 0)
             {
                 m_contextMenu.Items.Add(new ToolStripSeparator());
-                foreach (ToolStripMenuItem component in components[1])
-                    m_contextMenu.Items.Add(component);
+                foreach (ToolStripMenuItem item in menuItemLists[1])
+                    m_contextMenu.Items.Add(item);
             }
 
-            components = new List<ToolStripMenuItem>[3] { new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>() };
-            m_interfaceComponent.StorageComponent.GetMenuItems(components);
-            if (components[1].Count > 0)
+            menuItemLists = new List<ToolStripMenuItem>[3] { new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>(), new List<ToolStripMenuItem>() };
+            m_interfaceComponent.StorageComponent.GetMenuItems(menuItemLists);
+            if (menuItemLists[1].Count > 0)
             {
                 m_contextMenu.Items.Add(new ToolStripSeparator());
-                foreach (ToolStripMenuItem component in components[1])
-                    m_contextMenu.Items.Add(component);
+                foreach (ToolStripMenuItem item in menuItemLists[1])
+                    m_contextMenu.Items.Add(item);
             }
 
             m_positiveFeedbackSet = new List<Representation>();
@@ -708,7 +708,7 @@ namespace TaldeRo.RelevanceFeedback
                 {
                     // "View image" and "Image info" are disabled when the menu opens over an
                     // empty area and no image is attached.
-                    menuItem.Enabled = (r == null) ? false : true;
+                    menuItem.Enabled = (r != null);
                 }
             }
             m_contextMenu.Show(thumbnailListView, x, y);

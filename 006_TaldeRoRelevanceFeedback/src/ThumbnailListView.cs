@@ -145,12 +145,12 @@ namespace TaldeRo.RelevanceFeedback
                 int margin = 5;
                 // With the defaults 48 - 15 = 33, the x position of a negative number, which needs
                 // room for its minus sign.
-                int centraltextpositioningfix = (m_thumbnailSize / 2) - (margin * 3);
+                int offsetMiddle = (m_thumbnailSize / 2) - (margin * 3);
                 // With the defaults 48 - 9 = 39, the x position of a zero or positive number.
-                int postivestextpositioningfix = (m_thumbnailSize / 2) - 9;
+                int offsetMiddle2 = (m_thumbnailSize / 2) - 9;
                 // With the defaults 96 - 20 = 76, the x position of the "+" button at the right
                 // end of the strip.
-                int stripsize = m_thumbnailSize - m_stripSize;
+                int offsetRight = m_thumbnailSize - m_stripSize;
                 // Draw thumbnail image
                 imageg.DrawImage(r.Bitmap, 0,0, m_thumbnailSize, m_thumbnailSize);
                 // Draw outer rectangle
@@ -167,17 +167,17 @@ namespace TaldeRo.RelevanceFeedback
                     imageg.DrawString("-", m_fontNeutral, m_brushGray, margin, m_thumbnailSize);
                 // Draw relevance number
                 if(r.Relevance < 0)
-                    imageg.DrawString(r.Relevance.ToString(), m_fontIrrelevant, m_brushIrrelevant, centraltextpositioningfix, m_thumbnailSize);
+                    imageg.DrawString(r.Relevance.ToString(), m_fontIrrelevant, m_brushIrrelevant, offsetMiddle, m_thumbnailSize);
                 else if(r.Relevance > 0)
-                    imageg.DrawString(r.Relevance.ToString(), m_fontRelevant, m_brushRelevant, postivestextpositioningfix, m_thumbnailSize);
+                    imageg.DrawString(r.Relevance.ToString(), m_fontRelevant, m_brushRelevant, offsetMiddle2, m_thumbnailSize);
                 else
-                    imageg.DrawString(r.Relevance.ToString(), m_fontNeutral, m_brushNeutral, postivestextpositioningfix, m_thumbnailSize);
+                    imageg.DrawString(r.Relevance.ToString(), m_fontNeutral, m_brushNeutral, offsetMiddle2, m_thumbnailSize);
                 // "+" is gray once relevance has reached the maximum, matching the click handler,
                 // which then ignores increases.
                 if(r.Relevance < m_relevanceMax)
-                    imageg.DrawString("+", m_fontNeutral, m_brushRelevant, stripsize, m_thumbnailSize);
+                    imageg.DrawString("+", m_fontNeutral, m_brushRelevant, offsetRight, m_thumbnailSize);
                 else
-                    imageg.DrawString("+", m_fontNeutral, m_brushGray, stripsize, m_thumbnailSize);
+                    imageg.DrawString("+", m_fontNeutral, m_brushGray, offsetRight, m_thumbnailSize);
                 // If the alpha value is between 0 and 255 (threshold for nonopaqueness), draw gray rectangle with opacity alpha
                 if(m_alpha != -1)
                 {
@@ -347,7 +347,7 @@ namespace TaldeRo.RelevanceFeedback
                     if (!ProcessBackground()) return;
                     break;
                 // Here painting happens
-                case 0x204E: // WM_NOTIFY
+                case 0x204E: // OCM_NOTIFY, the WM_NOTIFY reflected to the control
                     // Determine what sent the WM_NOTIFY 
                     Win32.NMHDR nmhdr = (Win32.NMHDR)m.GetLParam(typeof(Win32.NMHDR));
                     // NM_CUSTOMDRAW notifications arrive here; from the control itself, -12 turns
@@ -371,12 +371,12 @@ namespace TaldeRo.RelevanceFeedback
             switch (nmcustomdraw.dwDrawStage)
             {
                 case Win32.CustomDrawDrawingStage.PrePaint:
-                    m.Result = new IntPtr(Convert.ToInt64(Win32.ControlMessages.CDRF_NOTIFYITEMDRAW));
+                    m.Result = new IntPtr(Win32.ControlMessages.CDRF_NOTIFYITEMDRAW);
                     break;
                 case Win32.CustomDrawDrawingStage.ItemPrePaint:
                     // Every item stage returns CDRF_SKIPDEFAULT, so native drawing never runs and
                     // items out of view are left blank.
-                    m.Result = new IntPtr(Convert.ToInt64(Win32.ControlMessages.CDRF_SKIPDEFAULT));
+                    m.Result = new IntPtr(Win32.ControlMessages.CDRF_SKIPDEFAULT);
                     if (IsItemVisible((int)nmcustomdraw.dwItemSpec))
                     {
                         // The Graphics wraps the native DC for this notification only and is
@@ -395,7 +395,7 @@ namespace TaldeRo.RelevanceFeedback
                     else result = true;
                     break;
                 default:
-                    m.Result = new IntPtr(Convert.ToInt64(Win32.ControlMessages.CDRF_DODEFAULT));
+                    m.Result = new IntPtr(Win32.ControlMessages.CDRF_DODEFAULT);
                     break;
             }
             return result;
@@ -404,9 +404,8 @@ namespace TaldeRo.RelevanceFeedback
         // If there is a background drawing do it!
         private bool ProcessBackground()
         {
-            // True tells WndProc to skip the default erase; false lets the base class erase the
-            // background.
-            bool dontpaintback = true;
+            // True lets the base class erase the background; false makes WndProc skip the erase.
+            bool paintBackground = true;
             if (!m_backgroundDirty)
             {
                 if (!m_paintBackground)
@@ -423,10 +422,10 @@ namespace TaldeRo.RelevanceFeedback
                     }
                 }
             }
-            if (!m_paintBackground && !m_backgroundDirty) dontpaintback = false;
+            if (!m_paintBackground && !m_backgroundDirty) paintBackground = false;
             // A dirty flag applies to one erase only.
             m_backgroundDirty = false;
-            return dontpaintback;
+            return paintBackground;
         }
 
         private bool IsItemVisible(int index)
