@@ -124,7 +124,6 @@ namespace TaldeRo.RelevanceFeedback
 
 			try
 			{
-                int colorValue;
                 int mpeg7Features;
                 int categoryCount;
                 int syntheticIndex;
@@ -136,8 +135,7 @@ namespace TaldeRo.RelevanceFeedback
                     throw new Exception(error.ToString());
                 if (dataMatrix.Rows != 1 || dataMatrix.Columns != 6)
                     return new KMError(KMError.CorruptDatabase);
-                colorValue = dataMatrix.Data[0, 0];
-                m_pixelFormat = new PixelType((PixelType.ColorSpace)colorValue);
+                m_pixelFormat = new PixelType((PixelType.ColorSpace)dataMatrix.Data[0, 0]);
                 m_imageSize = dataMatrix.Data[0, 1];
                 m_thumbnailSize = dataMatrix.Data[0, 2];
                 m_vectorCount = dataMatrix.Data[0, 3];
@@ -633,13 +631,13 @@ namespace TaldeRo.RelevanceFeedback
             mimg.UnlockBits(bitmapData);
             mimg.Dispose();
 
-            float[] dnf;
-            dnf = new float[m_mpeg7Features];
-            MPEG7.GetFeatures(threeChannels, oneChannel, m_imageSize, m_imageSize, dnf);
+            float[] mpeg7Descriptor;
+            mpeg7Descriptor = new float[m_mpeg7Features];
+            MPEG7.GetFeatures(threeChannels, oneChannel, m_imageSize, m_imageSize, mpeg7Descriptor);
             // The computed MPEG-7 descriptors are written back into the caller's features array.
             // After the call, that array holds the descriptors of the image actually rendered, not
             // the ones passed in.
-            Buffer.BlockCopy(dnf, 0, features, m_vectorCount * 4, m_mpeg7Features * 4);
+            Buffer.BlockCopy(mpeg7Descriptor, 0, features, m_vectorCount * 4, m_mpeg7Features * 4);
 
             MatrixF fm;
             fm = new MatrixF(1, features.Length);
