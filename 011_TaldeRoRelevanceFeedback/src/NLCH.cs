@@ -102,7 +102,7 @@ namespace TaldeRo.RelevanceFeedback
                     // The 510 is the largest possible max + min for 0-255 channels, so this scales
                     // the sum into [0, sumCount]. Example: max 255, min 255 with 4 bins gives
                     // exactly 4, which is then clamped to 3.
-                    sumBin = (int)Math.Floor((double)((maxValue + minValue) / 510f * sumCount));
+                    sumBin = (int)Math.Floor((maxValue + minValue) / 510f * sumCount);
                     if (sumBin == sumCount)
                         sumBin--;
 
@@ -134,7 +134,7 @@ namespace TaldeRo.RelevanceFeedback
                         // in binsHue, and at most 10 bins can come out of them.
                         if (difBin == 1)
                         {
-                            hueBin = (int)Math.Floor((double)(hue / 360f * hueCount));
+                            hueBin = (int)Math.Floor(hue / 360f * hueCount);
                             if (hueBin == hueCount)
                                 hueBin--;
                         }
