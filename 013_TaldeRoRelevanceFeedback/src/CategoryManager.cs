@@ -99,26 +99,26 @@ namespace TaldeRo.RelevanceFeedback
                         throw new System.Exception();
                     }
 
-                    XmlNode tmp = element.FirstChild;
+                    XmlNode nameNode = element.FirstChild;
 
-                    if (tmp.Name != "name")
+                    if (nameNode.Name != "name")
                     {
                         throw new System.Exception();
                     }
 
-                    XmlNode tmp2 = tmp.NextSibling;
+                    XmlNode idNode = nameNode.NextSibling;
 
-                    if (tmp2.Name != "id")
+                    if (idNode.Name != "id")
                     {
                         throw new System.Exception();
                     }
 
-                    string name = tmp.InnerText;
-                    int number = Int32.Parse(tmp2.InnerText);
+                    string name = nameNode.InnerText;
+                    int number = Int32.Parse(idNode.InnerText);
 
-                    foreach (Category testc in m_categoryList)
+                    foreach (Category existing in m_categoryList)
                     {
-                        if (testc.Name == name || testc.Number == number)
+                        if (existing.Name == name || existing.Number == number)
                         {
                             throw new System.Exception();
                         }
@@ -129,7 +129,7 @@ namespace TaldeRo.RelevanceFeedback
                         throw new System.Exception();
                     }
 
-                    for (XmlNode child = tmp2.NextSibling; child != null; child = child.NextSibling)
+                    for (XmlNode child = idNode.NextSibling; child != null; child = child.NextSibling)
                     {
                         if (child.Name != "image")
                         {

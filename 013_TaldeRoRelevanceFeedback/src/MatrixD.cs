@@ -144,8 +144,7 @@ namespace TaldeRo.RelevanceFeedback
             {
                 for (int y = 0; y < m1.Columns; y++)
                 {
-                    double f = m1.Data[x, y] + m2.Data[x, y];
-                    ret.Data[x, y] = f;
+                    ret.Data[x, y] = m1.Data[x, y] + m2.Data[x, y];
                 }
             }
 

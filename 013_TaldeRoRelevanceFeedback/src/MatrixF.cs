@@ -149,8 +149,7 @@ namespace TaldeRo.RelevanceFeedback
             {
                 for (int y = 0; y < m1.Columns; y++)
                 {
-                    float f = m1.Data[x, y] + m2.Data[x, y];
-                    ret.Data[x, y] = f;
+                    ret.Data[x, y] = m1.Data[x, y] + m2.Data[x, y];
                 }
             }
 

@@ -8,7 +8,7 @@ namespace TaldeRo.RelevanceFeedback
     /// </summary>
     public class MultiMap<T, V>
     {
-        private Dictionary<T, List<V>> _m = new Dictionary<T, List<V>>();
+        private Dictionary<T, List<V>> m_map = new Dictionary<T, List<V>>();
     
         private int m_count = 0;
 
@@ -18,19 +18,19 @@ namespace TaldeRo.RelevanceFeedback
         {
             List<V> l;
 
-            if (_m.TryGetValue(key, out l))
+            if (m_map.TryGetValue(key, out l))
                 l.Add(value);
             else
             {
                 l = new List<V>();
                 l.Add(value);
-                _m[key] = l;
+                m_map[key] = l;
             }
 
             m_count++;
         }
 
-        public IEnumerable<T> Keys { get { return _m.Keys; } }
+        public IEnumerable<T> Keys { get { return m_map.Keys; } }
 
         /// <summary>
         /// A missing key gives a fresh empty list that is not stored, so adding to it does not
@@ -42,7 +42,7 @@ namespace TaldeRo.RelevanceFeedback
             {
                 List<V> l;
 
-                if (_m.TryGetValue(key, out l))
+                if (m_map.TryGetValue(key, out l))
                 {
                     return l;
                 }
