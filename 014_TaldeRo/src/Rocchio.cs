@@ -66,7 +66,7 @@ namespace TaldeRo
             }
 
             /// <summary>
-            /// Åflag that says, wether the Rocchio profile component between a Initialize
+            /// A flag that says whether the Rocchio profile component is between an Initialize
             /// and a Terminate call.
             /// 
             /// Initialized to false by default.
@@ -393,7 +393,7 @@ namespace TaldeRo
                             }
                             // The first query point is the plain mean of the relevant features.
                             // For example, features 2 and 4 give 3.
-                            currentSession.m_queryPoint[i] = mean / (float)relevantList.Count;
+                            currentSession.m_queryPoint[i] = mean / relevantList.Count;
                         }
                     }
                 }
@@ -412,7 +412,7 @@ namespace TaldeRo
                             // relevant mean. For example, old 0 and mean 10 give 0.1*0 + 0.9*10 =
                             // 9.
                             currentSession.m_queryPoint[i] = m_alpha * (currentSession.m_queryPoint[i])
-                                + (1.0f - m_alpha) * (mean / (float)relevantList.Count);
+                                + (1.0f - m_alpha) * (mean / relevantList.Count);
                         }
                     }
                 }
@@ -428,7 +428,7 @@ namespace TaldeRo
                         }
                         // With these factors the irrelevant mean has no effect, and m_beta is not
                         // used here.
-                        currentSession.m_queryPoint[i] = 1.0f * currentSession.m_queryPoint[i] + 0.0f * (mean / (float)irrelevantList.Count);
+                        currentSession.m_queryPoint[i] = 1.0f * currentSession.m_queryPoint[i] + 0.0f * (mean / irrelevantList.Count);
                     }
                 }
 
@@ -512,7 +512,7 @@ namespace TaldeRo
 
                     for (int i = 0; i < featureCount; ++i)
                     {
-                        irrelevantMean[i] /= (float)irrelevantList.Count;
+                        irrelevantMean[i] /= irrelevantList.Count;
                     }
                 }
 
