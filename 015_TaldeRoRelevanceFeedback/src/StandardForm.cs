@@ -13,7 +13,7 @@ namespace TaldeRo.RelevanceFeedback
 	{
 		private const int	m_listDisplay = 20;
 
-		private System.ComponentModel.IContainer TheComponentHolder;
+		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.Button sessionButton;
 		private System.Windows.Forms.PictureBox bannerBox;
 		private System.Windows.Forms.Button searchButton;
@@ -28,13 +28,13 @@ namespace TaldeRo.RelevanceFeedback
 
 		protected override void Dispose(bool disposing)
 		{
-			if (disposing)     {  if(TheComponentHolder!=null)TheComponentHolder.Dispose(); }
+			if (disposing)     {  if(components!=null)components.Dispose(); }
 			base.Dispose(disposing);
 		}
 
 		private void InitializeComponent()
 		{
-            this.TheComponentHolder = new System.ComponentModel.Container();
+            this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(StandardForm));
             this.sessionButton = new System.Windows.Forms.Button();
             this.bannerBox = new System.Windows.Forms.PictureBox();
