@@ -392,7 +392,7 @@ namespace TaldeRo.RelevanceFeedback
       if (m_imageList.Count == 0)
       {
         MessageBox.Show("No supported image formats found in specified directory.\n" +
-          "Supported image formats are: " + "BMP" + ", " + "JPG" + ", " + "PNG" + " and " + "TIFF", "No images found", MessageBoxButtons.OK);
+          "Supported image formats are: BMP, JPG, PNG and TIFF", "No images found", MessageBoxButtons.OK);
         // The user must browse again before OK is enabled.
         okButton.Enabled = false;
         return;
