@@ -344,7 +344,7 @@ namespace TaldeRo.RelevanceFeedback
             if (currentIteration == 1 || (currentIteration % 4 == 0))
             {
                 MessageBox.Show("Please fill in the number of images that you think are relevant to your query\n"
-                       + "in the appropriate text box (Algorithm = Clubs, Initial Screen = " + currentTest.ToString() + ", " + "Iteration = " + currentIteration.ToString() + ").",
+                       + "in the appropriate text box (Algorithm = Clubs, Initial Screen = " + currentTest.ToString() + ", Iteration = " + currentIteration.ToString() + ").",
                        "Checkpoint", MessageBoxButtons.OK);
             }
 
