@@ -821,8 +821,7 @@ namespace TaldeRo.RelevanceFeedback {
             int rowsPerThread = ((((covariance.Rows * covariance.Rows) + covariance.Rows) / 2) / Environment.ProcessorCount);
             var threads = new Thread[Environment.ProcessorCount];
             for (int t = 0, last = -1; t < Environment.ProcessorCount; ++t) {
-                int LastLocal = last;
-                int startRow = LastLocal + 1;
+                int startRow = last + 1;
                 int endRow = startRow;
                 int count = 0;
                 // A row r holds Rows - r cells from the diagonal outward. Rows are taken until the
