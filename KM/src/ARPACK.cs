@@ -60,7 +60,7 @@ namespace TaldeRo.RelevanceFeedback
             eigenvectors = null;
             eigenvalues = null;
 
-            int n = (int)(covariance.Rows);
+            int n = covariance.Rows;
             int ido = 0;
             string bmat = "I";
             string which = "LM";
@@ -185,7 +185,7 @@ namespace TaldeRo.RelevanceFeedback
             }
 
             eigenvalues = new MatrixF(numberOfVectors, 1);
-            eigenvectors = new MatrixF((int)n, numberOfVectors);
+            eigenvectors = new MatrixF(n, numberOfVectors);
             for (uint i = 0; i < numberOfVectors; i++)
             {
                 eigenvalues.Data[i, 0] = (float)dr[i];
