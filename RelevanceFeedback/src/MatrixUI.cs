@@ -218,9 +218,9 @@ namespace TaldeRo.RelevanceFeedback
                         uint swap = m.Data[i, column];
                         m.Data[i, column] = m.Data[i + 1, column];
                         m.Data[i + 1, column] = swap;
-                        int swapindex = indices[i];
+                        int swapRow = indices[i];
                         indices[i] = indices[i + 1];
-                        indices[i + 1] = swapindex;
+                        indices[i + 1] = swapRow;
                         swapIndex = i;
                     }
                 }
